@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Data;
+
+using IxvitoUtils;
+using JalveTia.C;
+
+namespace JalveTia.Classes
+{
+    /// <summary>
+    /// Maps a whole list of flash targets to their display strings in one pass, so a list control
+    /// can bind to the list directly.
+    /// </summary>
+    [System.Windows.Data.ValueConversion(typeof(List<FlashTarget>), typeof(List<string>))]
+    public class FlashTargetsToStringsConverter : IValueConverter
+    {
+        /// <summary>
+        /// The cast throws if value is null or is not a List&lt;FlashTarget&gt;. A new list is
+        /// returned, so later edits to it do not reach the source list.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ((List<FlashTarget>)value)
+                .Select(ZalneDex.Utils.enumToString).ToList();
+        }
+
+        /// <summary>
+        /// This is the reverse of Convert, item by item. Every string must parse as a FlashTarget
+        /// through stringToEnum, and the result is a new list.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ((List<string>)value)
+                .Select(ZalneDex.Utils.stringToEnum<FlashTarget>).ToList();
+        }
+    }
+}

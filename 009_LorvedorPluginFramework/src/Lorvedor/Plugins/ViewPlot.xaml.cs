@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Lorvedor.Plugins
+{
+    public partial class ViewPlot : UserControl
+    {
+    }
+}

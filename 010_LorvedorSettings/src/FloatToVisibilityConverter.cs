@@ -1,0 +1,10 @@
+using System.Windows;
+using System.Windows.Data;
+
+namespace Lorvedor.Settings {
+	/// <summary>
+	/// The attribute declares the types for tools and does not enforce them.
+	/// </summary>
+	[ValueConversion(typeof(float), typeof(Visibility))]
+	public class FloatToVisibilityConverter : TToVConverter<float, Visibility> { }
+}

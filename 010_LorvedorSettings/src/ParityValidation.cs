@@ -1,0 +1,13 @@
+using System.IO.Ports;
+
+namespace Lorvedor.Settings
+{
+    public class ParityValidation : EnumValidation<Parity>
+    {
+        /// <summary>
+        /// Checking is done by EnumValidation over Parity values.
+        /// </summary>
+        public ParityValidation()
+        { }
+    }
+}
