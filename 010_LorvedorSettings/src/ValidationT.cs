@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Windows.Controls;
 
@@ -22,6 +23,25 @@ namespace Lorvedor.Settings
 
         public ValidationT()
         {
+        }
+
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            var str = (value as string)?.Trim();
+            if (string.IsNullOrEmpty(str))
+                return allowEmpty ? ValidationResult.ValidResult : new ValidationResult(false, "A value is required");
+            T val;
+            try
+            {
+                val = (T)Convert.ChangeType(str, typeof(T), cultureInfo);
+            }
+            catch
+            {
+                return new ValidationResult(false, "Not a valid " + typeof(T).Name);
+            }
+            if (val.CompareTo(min) < 0 || val.CompareTo(max) > 0)
+                return new ValidationResult(false, $"Out of range {min} .. {max}");
+            return ValidationResult.ValidResult;
         }
     }
 }
