@@ -1,5 +1,4 @@
 using JalveTia;
-using JalveTia.Utils;
 using JalveTia.Enums;
 using JalveTia.Classes;
 

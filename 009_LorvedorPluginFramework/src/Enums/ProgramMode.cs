@@ -16,6 +16,14 @@ namespace Lorvedor.PluginFramework.Enums
         /// <summary>
         /// The most advanced
         /// </summary>
-        Expert = 2
+        Expert = 2,
+        /// <summary>
+        /// Automatic register polling is off
+        /// </summary>
+        PhotoMode = 3,
+        /// <summary>
+        /// A selected region is recorded into statistics
+        /// </summary>
+        RECORD = 4
     }
 }

@@ -2,7 +2,7 @@ namespace Lorvedor.PluginFramework.Modules
 {
     using System.Windows;
     using PluginFramework.Modules;
-    using static Lorvedor.Settings;
+    using Lorvedor.Settings;
     /// <summary>
     /// BarsViewSettings class
     /// </summary>

@@ -47,9 +47,9 @@ namespace Lorvedor.PluginFramework.Modules {
         }
 
         public void paint(Frame frame, Channel channel, PaintInfo paintInfo) {
-            // Empty input clears the image and popup; the COUNT id is not a real channel and is
+            // Empty input clears the image and popup; the None id is not a data channel and is
             // treated as empty too.
-            if(frame == null || channel == null || channel.xRes == 0 || channel.yRes == 0 || channel.id == Channel.Id.COUNT) {
+            if(frame == null || channel == null || channel.xRes == 0 || channel.yRes == 0 || channel.id == JalveTia.C.ChannelId.None) {
                 Dispatcher.BeginInvoke(new Action(() => {
                     img.Source = null;
                 }));
@@ -68,15 +68,15 @@ namespace Lorvedor.PluginFramework.Modules {
             HistoData[] histoData;
             int xRes = 100;
             int yRes = 50;
-            // The colour palette is passed by ref and may be set up by the call; the sizes are
-            // outputs, so the 100 and 50 above are replaced.
+            // xRes goes in as the number of value buckets and comes back as the image width;
+            // yRes is the image height.
             int[] pic = channel.calcHistogramm(
-                ref paintInfo.colorPalette,
-                out xRes,
-                out yRes,
-                out histoData,
+                paintInfo.colorPalette,
                 paintInfo.minMaxRange,
-                paintInfo.colorMapOfInvalids);
+                paintInfo.colorMapOfInvalids,
+                out histoData,
+                ref xRes,
+                yRes);
 
             // get any hover text and coords
             int mouseHistoBinIndex = -1;
@@ -127,6 +127,9 @@ namespace Lorvedor.PluginFramework.Modules {
         /******************************************************************************************************/
 
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e) {
+            // The image (bound to ImgWidth x ImgHeight) fills the control inside its 1 px border.
+            moduleSettings.ImgWidth = e.NewSize.Width - 2;
+            moduleSettings.ImgHeight = e.NewSize.Height - 2;
             xResHisto_ = (int)moduleSettings.ImgWidth - 2;
             // The histogram height is a third of its width; for example width 302 gives 300 by
             // 100.

@@ -94,9 +94,9 @@ namespace Lorvedor.PluginFramework.Modules
             {
                 if (pluginRep.type == null || pluginRep.displayName == "---")
                 {
-                    // GetItemAt(Count - 1) is read before any check on Count, so the list must
-                    // already hold an item when the first marker arrives.
-                    if (!(menuTools.Items.GetItemAt(menuTools.Items.Count - 1) is Separator))
+                    // A separator follows only an item that is not one already, so leading and
+                    // repeated markers add none.
+                    if (menuTools.Items.Count > 0 && !(menuTools.Items.GetItemAt(menuTools.Items.Count - 1) is Separator))
                         menuTools.Items.Add(new Separator());
                     continue;
                 }
@@ -158,7 +158,7 @@ namespace Lorvedor.PluginFramework.Modules
 
                 // The error box is shown from the pool thread, so it has no owner window and does
                 // not block the main UI.
-                if (status != Status.LORVEDOR_E_SUCCESS)
+                if (status != Status.Ok)
                     MessageBox.Show("BTAsetFrameMode returned: " + status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             });
         }
@@ -207,7 +207,7 @@ namespace Lorvedor.PluginFramework.Modules
             {
                 Status status = lorvedorTofApi.sendReset();
 
-                if (status != Status.LORVEDOR_E_SUCCESS)
+                if (status != Status.Ok)
                     MessageBox.Show(status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             });
         }
@@ -225,7 +225,7 @@ namespace Lorvedor.PluginFramework.Modules
             {
                 Status status = lorvedorTofApi.writeRegMapToNvm();
 
-                if (status == Status.LORVEDOR_E_SUCCESS)
+                if (status == Status.Ok)
                     MessageBox.Show("Saved register map to NVM successfully", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 else
                     MessageBox.Show("Error saving register map to NVM: " + status.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -248,7 +248,7 @@ namespace Lorvedor.PluginFramework.Modules
             {
                 Status status = lorvedorTofApi.restoreDefaultRegMap();
 
-                if (status == Status.LORVEDOR_E_SUCCESS)
+                if (status == Status.Ok)
                 {
                     if (MessageBox.Show("Restored default register map successfully." + Utils.nl + "Do you want to reset the device now?", "Success", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {

@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using Lorvedor.PluginFramework.Enums;
 using Lorvedor.PluginFramework.Interfaces;
 using static JalveTia.LorvedorTofApi;
+using JalveTia.C;
 
 namespace Lorvedor.PluginFramework.Modules
 {
@@ -127,22 +128,22 @@ namespace Lorvedor.PluginFramework.Modules
                                 JalveTia.Classes.Frame.drawLine(ref pic, xRes, yRes, (int)Math.Round(rectCorners[i].X), (int)Math.Round(rectCorners[i].Y), (int)Math.Round(rectCorners[(i + 1) % 4].X), (int)Math.Round(rectCorners[(i + 1) % 4].Y), rectColor.ToArgb());
                             }
                         }
-                        if (meta.id == MetadataId.Crosshair) {
-                            meta.parseCrosshair(ref crosshairPos, ref crosshairColor);
+                        if (meta.id == MetadataId.CrossHair) {
+                            meta.parseCrosshair(out crosshairPos, out crosshairColor);
                             JalveTia.Classes.Frame.drawCrossHair(ref pic, xRes, yRes, (int)Math.Round(crosshairPos.X), (int)Math.Round(crosshairPos.Y), crosshairColor.ToArgb());
                         }
                         if (meta.id == MetadataId.Points) {
-                            meta.parsePoints(ref points, ref pointsColor);
+                            meta.parsePoints(out points, out pointsColor);
                             foreach (Point point in points) {
                                 JalveTia.Classes.Frame.drawPoint(ref pic, xRes, yRes, (int)Math.Round(point.X), (int)Math.Round(point.Y), pointsColor.ToArgb());
                             }
                         }
                         if (meta.id == MetadataId.Circle) {
-                            meta.parseCircle(ref circleCenter, ref circleRadius, ref circleColor);
+                            meta.parseCircle(out circleCenter, out circleRadius, out circleColor);
                             JalveTia.Classes.Frame.drawCircle(ref pic, xRes, yRes, (int)Math.Round(circleCenter.X), (int)Math.Round(circleCenter.Y), (int)circleRadius, circleColor.ToArgb());
                         }
                         if (meta.id == MetadataId.XMark) {
-                            meta.parseXMark(ref xMarkPos, ref xMarkSize, ref xMarkColor);
+                            meta.parseXMark(out xMarkPos, out xMarkSize, out xMarkColor);
                             JalveTia.Classes.Frame.drawXMark(ref pic, xRes, yRes, (int)Math.Round(xMarkPos.X), (int)Math.Round(xMarkPos.Y), (int)xMarkSize, xMarkColor.ToArgb());
                         }
                     }
@@ -233,6 +234,20 @@ namespace Lorvedor.PluginFramework.Modules
             double posX = pos.X / moduleSettings.ImgWidth;
             double posY = pos.Y / moduleSettings.ImgHeight;
             return new Point(posX, posY);
+        }
+
+        /// <summary>
+        /// Keeps the image size (before the zoom transform, as GetPosition measures) and the viewer
+        /// size that the popup placement and getPixelCoordinates divide by.
+        /// </summary>
+        private void img_SizeChanged(object sender, SizeChangedEventArgs e) {
+            moduleSettings.ImgWidth = e.NewSize.Width;
+            moduleSettings.ImgHeight = e.NewSize.Height;
+        }
+
+        private void scrollViewer_SizeChanged(object sender, SizeChangedEventArgs e) {
+            moduleSettings.ScrollViewerWidth = e.NewSize.Width;
+            moduleSettings.ScrollViewerHeight = e.NewSize.Height;
         }
     }
 }

@@ -2,7 +2,7 @@ namespace Lorvedor.PluginFramework.Modules
 {
     using System.Windows;
     using PluginFramework.Modules;
-    using static Lorvedor.Settings;
+    using Lorvedor.Settings;
 
     /// <summary>
     /// PixelsViewSettings class
@@ -16,7 +16,7 @@ namespace Lorvedor.PluginFramework.Modules
         private Thickness borders_;
         private double imgWidth_;
         private double imgHeight_;
-        private double imgScale_;
+        private double imgScale_ = 1;
         private double scrollViewerWidth_;
         private double scrollViewerHeight_;
         private double popupHorizontalOffset_;

@@ -1,7 +1,7 @@
 using Lorvedor.PluginFramework.Modules;
 using JalveTia;
 using JalveTia.Classes;
-using static Lorvedor.Settings;
+using Lorvedor.Settings;
 
 namespace Lorvedor.PluginFramework.Modules
 {

@@ -64,13 +64,13 @@ namespace Lorvedor.PluginFramework.Modules {
             channelIdstring = channel.id.ToString();
             resolutionString = xRes.ToString() + "x" + yRes.ToString();
             if(channel.xRes > 0 && channel.yRes > 0) {
-                minString = channel.minD.toString(channel.unit);
-                maxString = channel.maxD.toString(channel.unit);
+                minString = Pix.toString(channel.minD, channel.unit);
+                maxString = Pix.toString(channel.maxD, channel.unit);
                 // A zero sample count means no valid pixels, so average and spread are not shown;
                 // the count is still shown.
                 if(channel.sct > 0) {
-                    avgString = channel.avg.toString(channel.unit) + " (" + channel.sct + " samples)";
-                    stdString = channel.std.toString(channel.unit);
+                    avgString = Pix.toString(channel.avg, channel.unit) + " (" + channel.sct + " samples)";
+                    stdString = Pix.toString(channel.std, channel.unit);
                 } else {
                     avgString = "N.a. (" + channel.sct + " samples)";
                 }
@@ -83,7 +83,7 @@ namespace Lorvedor.PluginFramework.Modules {
                     if(metadataString != "") {
                         metadataString += Utils.nl;
                     }
-                    if(metadata.id == Metadata.Id.POINTS_OF_INTEREST) {
+                    if(metadata.id == JalveTia.C.MetadataId.ChessboardCorners) {
                         List<Point> crns;
                         System.Drawing.Color col;
                         // Points of interest and rectangles are shown as corner lists at one
@@ -92,7 +92,7 @@ namespace Lorvedor.PluginFramework.Modules {
                         foreach(Point crn in crns) {
                             metadataString += "(" + crn.X.ToString("F1") + ", " + crn.Y.ToString("F1") + ")";
                         }
-                    } else if(metadata.id == Metadata.Id.RECTANGLE) {
+                    } else if(metadata.id == JalveTia.C.MetadataId.Rectangle) {
                         List<Point> crns;
                         System.Drawing.Color col;
                         metadata.parseRectangle(out crns, out col);

@@ -228,7 +228,7 @@ namespace Lorvedor.PluginFramework.Modules
                 case "ConnectionState":
                     // A fresh ToF connection drops any user-set time basis, so timestamps are
                     // shown relative to device power-up again.
-                    if ((ConnectionState)value == ConnectionState.CONNECTED_TOF)
+                    if ((ConnectionState)value == ConnectionState.Connected)
                     {
                         moduleSettings.TimeStampBasis = new TimeSpan(0);
                         moduleSettings.TimeStampToolTip = "The timestamp of the shown frame";
@@ -385,7 +385,7 @@ namespace Lorvedor.PluginFramework.Modules
                     // Channels without a known id have no integration time, modulation frequency
                     // or meaningful colour range, so they are forced to the plain pixel view
                     // without a histogram.
-                    if (channel.id != ChannelId._INVALID__USE_NUM_INSTEAD_)
+                    if (channel.id != ChannelId.Invalid)
                     {
                         moduleSettings.IntegrationTime = channel.integrationTime.ToString() + "µs";
                         // Hz to MHz, e.g. 20000000 becomes "20MHz".
@@ -420,13 +420,13 @@ namespace Lorvedor.PluginFramework.Modules
                     if (colorPalette == ColorPalette.Default)
                         colorPalette = Helper.getStdColorPalette(channel.id);
 
-                    moduleSettings.ScaleVisible = channel.id != ChannelId._INVALID__USE_NUM_INSTEAD_;
+                    moduleSettings.ScaleVisible = channel.id != ChannelId.Invalid;
 
                     if (repaintScale_)
                     {
                         // For a channel without id, repaintScale_ stays set so the scale is built
                         // once a valid channel appears.
-                        if ( channel.id == ChannelId._INVALID__USE_NUM_INSTEAD_)
+                        if ( channel.id == ChannelId.Invalid)
                         {
                             xResScale = 0;
                             yResScale = 0;
@@ -440,7 +440,7 @@ namespace Lorvedor.PluginFramework.Modules
                             Channel<double> channelScale = Channel.createScale(1, 100, channel.id, 1.0);
                             xResScale = channelScale.xRes;
                             yResScale = channelScale.yRes;
-                            scale = channelScale.calcColor24(colorPalette, new MinMaxRange<double>(0.0, 1.0));
+                            scale = channelScale.calcColor24(colorPalette, new MinMaxRange<double>(0.0, 1.0), moduleSettings.colorMapOfInvalids.sourceVal);
                         }
                     }
 
@@ -480,7 +480,7 @@ namespace Lorvedor.PluginFramework.Modules
                     }
 
                     MinMaxRange minMaxRange = null;
-                    if (channel.id != ChannelId._INVALID__USE_NUM_INSTEAD_)
+                    if (channel.id != ChannelId.Invalid)
                     {
                         // The computed range is written back to the settings so the min and max
                         // boxes show what is used, also in the automatic modes.
@@ -610,11 +610,11 @@ namespace Lorvedor.PluginFramework.Modules
                 }
 
                 // The preview uses a fixed channel id; only the palette differs between entries.
-                Channel scaleChannel = (Channel)Channel.createScale(10, 1, ChannelId.A, 1.0f);
+                Channel scaleChannel = (Channel)Channel.createScale(10, 1, ChannelId.Amplitude, 1.0f);
                 int     scaleX       = scaleChannel.xRes;
                 int     scaleY       = scaleChannel.yRes;
                 int[]   scale        = scaleChannel.calcColor24(colorPalette,
-                                                                new MinMaxRange<double>(0.0, 1.0));
+                                                                new MinMaxRange<double>(0.0, 1.0), moduleSettings.colorMapOfInvalids.sourceVal);
 
                 Image scaleImage = new Image();
                 scaleImage.Source = BitmapSource.Create( scaleX, scaleY, 96, 96, PixelFormats.Bgr32, null,
@@ -676,7 +676,7 @@ namespace Lorvedor.PluginFramework.Modules
         /// </summary>
         private void tbColorMap_GotFocus(object sender, RoutedEventArgs e)
         {
-            colorMapAdaption_.mode = ColorMapAdaptionMode.User;
+            colorMapAdaption_.mode = ColorMapAdaptionMode.Manual;
             moduleSettings.colorMapAdaptionMode.sourceVal = colorMapAdaption_.mode;
         }
 

@@ -220,14 +220,14 @@ public class ViewHolderSettings : ModuleSettings {
 			return "Not a valid channel identifier or index";
 		return null;
 	});
-	public readonly SettingPlain<ColorPalette> colorPalette	= new SettingPlain<ColorPalette>(ColorPalette.Jet);
+	public readonly SettingPlain<ColorPalette> colorPalette	= new SettingPlain<ColorPalette>(ColorPalette.RedYellowGreenCyanBlue);
 	public readonly SettingPlain<string> colorMapOfInvalids	= new SettingPlain<string>("");
 
 	/// <summary>
-	/// Defaults to Automatic; the second argument is the out-of-range value -1 cast to the enum.
+	/// Defaults to Auto; the second argument is the out-of-range value -1 cast to the enum.
 	/// </summary>
 	public readonly SettingEnumString<ColorMapAdaptionMode> colorMapAdaptionMode
-			= new SettingEnumString<ColorMapAdaptionMode>(JalveTia.Classes.ColorMapAdaptionMode.Automatic, (ColorMapAdaptionMode)(-1));
+			= new SettingEnumString<ColorMapAdaptionMode>(JalveTia.Classes.ColorMapAdaptionMode.Auto, (ColorMapAdaptionMode)(-1));
 	/// <summary>
 	/// Both limits are constructed with 0 and NaN, limited to -999999..999999 and formatted with
 	/// "G5", e.g. 12345.678 shows as "12346".

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Frame = JalveTia.Classes.Frame;
 
 namespace Lorvedor.PluginFramework.Modules
 {
@@ -151,9 +152,9 @@ namespace Lorvedor.PluginFramework.Modules
     /// <param name="paintInfo">includes all needed data to paint the bar view with given settings. In particular color palette and min max range.</param>
     public void paint(Frame frame, Channel channel, PaintInfo paintInfo)
     {
-      // Clears the view for a missing frame or channel, a zero resolution, or the Device channel.
+      // Clears the view for a missing frame or channel, a zero resolution, or a non-data channel.
       // The popup is hidden as well.
-      if ((frame == null) || (channel == null) || (channel.xRes == 0) || (channel.yRes == 0) || (channel.id == JalveTia.C.ChannelId.Device))
+      if ((frame == null) || (channel == null) || (channel.xRes == 0) || (channel.yRes == 0) || (channel.id == JalveTia.C.ChannelId.None))
       {
         Dispatcher.BeginInvoke(new Action(() =>
         {
@@ -295,5 +296,15 @@ namespace Lorvedor.PluginFramework.Modules
 
       return new Point((double)xx / xRes_, (double)yy / yRes_);
     } // getPixelCoordinates
+
+    /// <summary>
+    /// Keeps the displayed size of the bars that the popup placement and getPixelCoordinates
+    /// divide by.
+    /// </summary>
+    private void imgBars_SizeChanged(object sender, SizeChangedEventArgs e)
+    {
+      moduleSettings.ImgWidth = e.NewSize.Width;
+      moduleSettings.ImgHeight = e.NewSize.Height;
+    } // imgBars_SizeChanged
   } // class BarsView
 } // namespace Lorvedor.PluginFramework.Modules

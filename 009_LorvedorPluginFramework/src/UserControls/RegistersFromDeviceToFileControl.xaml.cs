@@ -15,13 +15,13 @@ namespace Lorvedor.PluginFramework.UserControls
         /// <summary>
         /// Shows a borderless progress window, runs the read on a worker thread and blocks the
         /// caller until it finishes. Must not be called on the UI thread: the wait would block the
-        /// dispatcher the worker needs. Returns Err_ProcessingAborted when there is no application.
+        /// dispatcher the worker needs. Returns Aborted when there is no application.
         /// </summary>
         public static Status runInWindow(LorvedorTofApi jalveTia, string filename, int first = 0, int last = int.MaxValue, bool disableFeedbackMsg = false)
         {
             RegistersFromDeviceToFileControl userControl = null;
             Application app = Application.Current;
-            if (app == null) { return Status.Err_ProcessingAborted; }
+            if (app == null) { return Status.Aborted; }
 
             Window windowProgress = null;
             AutoResetEvent finishedEvent = new AutoResetEvent(false);
@@ -149,7 +149,7 @@ namespace Lorvedor.PluginFramework.UserControls
             {
                 if (!disableFeedbackMsg_)
                     MessageBox.Show("The device type is generic, which is not allowed", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                finish(Status.Err_InvalidConfig);
+                finish(Status.NotConfigured);
                 return;
             }
 
@@ -163,7 +163,7 @@ namespace Lorvedor.PluginFramework.UserControls
             {
                 if (!disableFeedbackMsg_)
                     MessageBox.Show("Could not open file for writing: " + filename_, "Error accessing file", MessageBoxButton.OK, MessageBoxImage.Error);
-                finish(Status.Err_Internal);
+                finish(Status.RuntimeError);
                 return;
             }
 
@@ -198,7 +198,7 @@ namespace Lorvedor.PluginFramework.UserControls
                 {
                     sw.WriteLine(Utils.nl + "# Operation aborrted");
                     sw.Close();
-                    finish(Status.Wrn_Abort);
+                    finish(Status.Aborted);
                     return;
                 }
 
@@ -214,9 +214,9 @@ namespace Lorvedor.PluginFramework.UserControls
                     if (!disableFeedbackMsg_)
                         MessageBox.Show("Register address 0x" + addr.ToString("x4") + " is not valid for the current device",
                         "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    finish(Status.Err_InvalidConfig);
+                    finish(Status.NotConfigured);
                     // No valid register can be created at this address, so the loop stops with
-                    // Err_InvalidConfig and the success message below is skipped because addr <=
+                    // NotConfigured and the success message below is skipped because addr <=
                     // last_.
                     break;
                 }
@@ -264,7 +264,7 @@ namespace Lorvedor.PluginFramework.UserControls
                 catch (ArgumentException)
                 {
                     sw.Close();
-                    finish(Status.OK);
+                    finish(Status.Ok);
                     if (!disableFeedbackMsg_)
                         MessageBox.Show("Finished successfully." + Utils.nl + countRegisters + " register values written from device to file.",
                         "Result", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -285,7 +285,7 @@ namespace Lorvedor.PluginFramework.UserControls
                     if (!disableFeedbackMsg_)
                         MessageBox.Show("Finished with error!" + Utils.nl + countRegisters + " register values written from device to file." + Utils.nl +
                         "Error occurred: " + ex.Message, "Result", MessageBoxButton.OK, MessageBoxImage.Error);
-                    finish(Status.Err_ProcessingAborted);
+                    finish(Status.Aborted);
                     break;
                 }
 
@@ -296,7 +296,7 @@ namespace Lorvedor.PluginFramework.UserControls
             if (addr > last_)
             {
                 sw.Close();
-                finish(Status.OK);
+                finish(Status.Ok);
                 if (!disableFeedbackMsg_)
                     MessageBox.Show("Finished successfully." + Utils.nl + countRegisters + " register values written from device to file.",
                     "Result", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -317,6 +317,6 @@ namespace Lorvedor.PluginFramework.UserControls
         private AutoResetEvent finishedEvent_ = null;
         private Thread thread_ = null;
         private bool abort_ = false;
-        private Status result_ = Status.OK;
+        private Status result_ = Status.Ok;
     }
 }

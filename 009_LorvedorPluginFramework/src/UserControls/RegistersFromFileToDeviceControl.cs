@@ -71,7 +71,7 @@ namespace Lorvedor.PluginFramework.UserControls
       RegistersFromFileToDeviceControl ctrl = null;
       Application app = Application.Current;
       if (app == null)
-        return Status.Error;
+        return Status.RuntimeError;
 
       Window window = null;
       AutoResetEvent finishedEvent = new AutoResetEvent(false);
@@ -178,12 +178,12 @@ namespace Lorvedor.PluginFramework.UserControls
     private void runFunction()
     {
       List<Register> registers;
-      // Any device type ordered below TWO_D is rejected before the file is read.
-      if (lorvedorTofApi_.lorvedorTofApiSettings.DeviceType < DeviceType.TWO_D) // at least 2D device is required
+      // Device types below 15 (generic ones) are rejected before the file is read.
+      if (lorvedorTofApi_.lorvedorTofApiSettings.DeviceType < 15) // at least 2D device is required
       {
         if (!disableFeedbackMsg_)
           MessageBox.Show("The device type is generic, which is not allowed", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-        finish(Status.ErrorDeviceType);
+        finish(Status.NotSupported);
         return;
       }
 
@@ -197,7 +197,7 @@ namespace Lorvedor.PluginFramework.UserControls
       {
         if (!disableFeedbackMsg_)
           MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-        finish(Status.ErrorLongMessage);
+        finish(Status.InvalidData);
         return;
       }
 
@@ -211,7 +211,7 @@ namespace Lorvedor.PluginFramework.UserControls
         progress++;
         if (abort_)
         {
-          finish(Status.OperationCanceled);
+          finish(Status.Aborted);
           return;
         }
         // Queued asynchronously to the UI thread. The lambda captures the loop variables progress
@@ -242,7 +242,7 @@ namespace Lorvedor.PluginFramework.UserControls
         {
           if (abort_)
           {
-            finish(Status.OperationCanceled);
+            finish(Status.Aborted);
             return;
           }
           try
@@ -289,7 +289,7 @@ namespace Lorvedor.PluginFramework.UserControls
                   s += Utils.nl + illegalOperationErrorCount.ToString() + " registers have not been written because they are write protected. Please check the log.";
                 MessageBox.Show(s, "Result", MessageBoxButton.OK, MessageBoxImage.Error);
               }
-              finish(Status.Error);
+              finish(Status.RuntimeError);
               return;
             }
           }
