@@ -429,47 +429,6 @@ namespace JalveTia.C
   }
 
   /// <summary>
-  /// Struct containing configuration parameters for frame data channel configuration.
-  /// </summary>
-  /// <remarks> match struct FrameDataChannel in lorvedor_ext.h </remarks>
-  [StructLayout(LayoutKind.Sequential)]
-  internal struct ChannelC
-  {
-    /// <summary>
-    /// Pointer to raw binary data.
-    /// </summary>
-    /// <remarks> match union FrameData in lorvedor_ext.h </remarks>
-    internal IntPtr data;
-
-    /// <summary>
-    /// Length of the underlying <see cref="data"/> in byte.
-    /// </summary>
-    internal UInt32 dataLen;
-
-    /// <summary>
-    /// Scaling factor mapping the measured distance to the values stored in the
-    /// array pointed to by pFramePixelData. Inverse: offset
-    /// </summary>
-    internal Single factor;
-
-    /// <summary>
-    /// Phase offset mapping the measured distance to the values stored in the
-    /// array pointed to by pFramePixelData. Inverse: facor
-    /// </summary>
-    internal Single offset;
-
-    /// <summary>
-    /// The unit of the data given by
-    /// </summary>
-    internal Unit unit;
-
-    /// <summary>
-    /// Data format of the array pointed to by pProgFrameData. Sign, Type, Size(in Byte) = 0100 0100b = U16
-    /// </summary>
-    internal DataFormat format;
-  }
-
-  /// <summary>
   /// Struct containing frame data of a camera device.
   /// </summary>
   /// <remarks> match struct Frame in lorvedor_ext.h </remarks>
@@ -806,6 +765,18 @@ namespace JalveTia.C
     /// The frame was uninitialized and no frame was returned.
     /// </summary>
     Uninitialized = unchecked((int)0xFFFFFFFF),
+  }
+
+  /// <summary>
+  /// Id of an info event from the native library. The ids are status codes, so an event id is
+  /// cast to <see cref="Status"/>.
+  /// </summary>
+  public enum EventId : int
+  {
+    Information = Status.Information,
+    Warning = Status.Warning,
+    Alive = Status.Alive,
+    ConfigParamError = Status.ConfigParamError,
   }
 
   #endregion

@@ -1,6 +1,5 @@
 using Lorvedor.Settings;
 using JalveTia.Classes;
-using JalveTia.Exceptions;
 using JalveTia.Structs;
 using System;
 using System.Collections.Generic;
@@ -1373,7 +1372,7 @@ namespace JalveTia.C
                 // The value read here is the pointer stored in the config field, not the layout
                 // entry. The name pointers in the layout point to library constants and must not
                 // be freed.
-                if (Marshal.ReadByte(configStructOrg_dings.pointer, 0) > 0) { Marshal.FreeHGlobal(Marshal.ReadIntPtr(value)); }
+                if (configStructOrg_dings.pointer > 0) { Marshal.FreeHGlobal(Marshal.ReadIntPtr(value)); }
                 
                 value = IntPtr.Add(value, length_count);
                 LorvedorTofApiConfig = IntPtr.Add(LorvedorTofApiConfig, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ConfigStructOrg)));
@@ -1515,6 +1514,32 @@ namespace JalveTia.C
             }
             return frameC;
         }
+        /// <summary>
+        /// Frees a native frame built by toFrameC: each channel with its data, its metadata and
+        /// its pointer array, then the frame's metadata, the frame's pointer arrays and the frame.
+        /// </summary>
+        private static unsafe void freeFrameC(FrameC* frameC)
+        {
+            for (int i = 0; i < frameC->channelsLen; i++)
+            {
+                ChannelC* channelC = frameC->channels[i];
+                freeMetadataC(channelC->metadata, channelC->metadataLen);
+                Marshal.FreeHGlobal((IntPtr)channelC->data);
+                Marshal.FreeHGlobal((IntPtr)channelC);
+            }
+            freeMetadataC(frameC->metadata, frameC->metadataLen);
+            Marshal.FreeHGlobal((IntPtr)frameC->channels);
+            Marshal.FreeHGlobal((IntPtr)frameC);
+        }
+        private static unsafe void freeMetadataC(MetadataC** metadata, uint metadataLen)
+        {
+            for (int i = 0; i < metadataLen; i++)
+            {
+                Marshal.FreeHGlobal((IntPtr)metadata[i]->data);
+                Marshal.FreeHGlobal((IntPtr)metadata[i]);
+            }
+            Marshal.FreeHGlobal((IntPtr)metadata);
+        }
         internal static unsafe DeviceInfo toDeviceInfo(DeviceInfoC* deviceInfoC)
         {
             try
@@ -1537,25 +1562,25 @@ namespace JalveTia.C
                 if (deviceInfoC->deviceMacAddr != null)
                 {
                     byte[] macAddrBytes = new byte[deviceInfoC->deviceMacAddrLen];
-                    Marshal.Copy((IntPtr)deviceInfoC->deviceMacAddr, macAddrBytes, 0, deviceInfoC->deviceMacAddrLen);
+                    Marshal.Copy((IntPtr)deviceInfoC->deviceMacAddr, macAddrBytes, 0, (int)deviceInfoC->deviceMacAddrLen);
                     deviceInfo.macAddr = new PhysicalAddress(macAddrBytes);
                 }
                 if (deviceInfoC->deviceIpAddr != null)
                 {
                     byte[] ipAddrBytes = new byte[deviceInfoC->deviceIpAddrLen];
-                    Marshal.Copy((IntPtr)deviceInfoC->deviceIpAddr, ipAddrBytes, 0, deviceInfoC->deviceIpAddrLen);
+                    Marshal.Copy((IntPtr)deviceInfoC->deviceIpAddr, ipAddrBytes, 0, (int)deviceInfoC->deviceIpAddrLen);
                     deviceInfo.ipAddr = new IPAddress(ipAddrBytes);
                 }
                 if (deviceInfoC->subnetMask != null)
                 {
                     byte[] subnetMaskBytes = new byte[deviceInfoC->subnetMaskLen];
-                    Marshal.Copy((IntPtr)deviceInfoC->subnetMask, subnetMaskBytes, 0, deviceInfoC->subnetMaskLen);
+                    Marshal.Copy((IntPtr)deviceInfoC->subnetMask, subnetMaskBytes, 0, (int)deviceInfoC->subnetMaskLen);
                     deviceInfo.subnetMask = new IPAddress(subnetMaskBytes);
                 }
                 if (deviceInfoC->gatewayIpAddr != null)
                 {
                     byte[] gatewayIpAddrBytes = new byte[deviceInfoC->gatewayIpAddrLen];
-                    Marshal.Copy((IntPtr)deviceInfoC->gatewayIpAddr, gatewayIpAddrBytes, 0, deviceInfoC->gatewayIpAddrLen);
+                    Marshal.Copy((IntPtr)deviceInfoC->gatewayIpAddr, gatewayIpAddrBytes, 0, (int)deviceInfoC->gatewayIpAddrLen);
                     deviceInfo.gatewayIpAddr = new IPAddress(gatewayIpAddrBytes);
                 }
                 deviceInfo.tcpControlPort = deviceInfoC->tcpControlPort;
@@ -1564,7 +1589,7 @@ namespace JalveTia.C
                 if (deviceInfoC->udpDataIpAddr != null)
                 {
                     byte[] udpDataIpAddrBytes = new byte[deviceInfoC->udpDataIpAddrLen];
-                    Marshal.Copy((IntPtr)deviceInfoC->udpDataIpAddr, udpDataIpAddrBytes, 0, deviceInfoC->udpDataIpAddrLen);
+                    Marshal.Copy((IntPtr)deviceInfoC->udpDataIpAddr, udpDataIpAddrBytes, 0, (int)deviceInfoC->udpDataIpAddrLen);
                     deviceInfo.udpDataIpAddr = new IPAddress(udpDataIpAddrBytes);
                 }
                 deviceInfo.udpDataPort = deviceInfoC->udpDataPort;
@@ -1601,7 +1626,7 @@ namespace JalveTia.C
                     {
                         MetadataC* bar1Ptr = *metaPtr;
                         byte[] md_data = new byte[bar1Ptr->dataLen];
-                        Marshal.Copy((IntPtr)bar1Ptr->data, md_data, 0, bar1Ptr->dataLen);
+                        Marshal.Copy((IntPtr)bar1Ptr->data, md_data, 0, (int)bar1Ptr->dataLen);
                         metadata[j] = new Metadata(bar1Ptr->id, md_data);
                     }
 
@@ -1667,7 +1692,7 @@ namespace JalveTia.C
                     switch (fooPtr->dataFormat)
                     {
                         case DataFormat.UInt8:
-                            Marshal.Copy((IntPtr)fooPtr->data, (byte[])tmp, 0, fooPtr->dataLen); break;
+                            Marshal.Copy((IntPtr)fooPtr->data, (byte[])tmp, 0, (int)fooPtr->dataLen); break;
                         case DataFormat.UInt16:
                         case DataFormat.SInt16:
                         case DataFormat.Rgb565:
@@ -1680,16 +1705,16 @@ namespace JalveTia.C
                             // ushort overload. The CLR allows this cast because both element types
                             // have the same size. dataLen is in bytes, so it is halved to give the
                             // element count.
-                            Marshal.Copy((IntPtr)fooPtr->data, (short[])tmp, 0, fooPtr->dataLen / 2); break;
+                            Marshal.Copy((IntPtr)fooPtr->data, (short[])tmp, 0, (int)(fooPtr->dataLen / 2)); break;
                         case DataFormat.UInt32:
                         case DataFormat.SInt32:
                             // The uint[] goes through the int[] overload the same way. dataLen
                             // divided by 4 gives the element count.
-                            Marshal.Copy((IntPtr)fooPtr->data, (int[])tmp, 0, fooPtr->dataLen / 4); break;
+                            Marshal.Copy((IntPtr)fooPtr->data, (int[])tmp, 0, (int)(fooPtr->dataLen / 4)); break;
                         case DataFormat.Float32:
-                            Marshal.Copy((IntPtr)fooPtr->data, (float[])tmp, 0, fooPtr->dataLen / 4); break;
+                            Marshal.Copy((IntPtr)fooPtr->data, (float[])tmp, 0, (int)(fooPtr->dataLen / 4)); break;
                         case DataFormat.Float64:
-                            Marshal.Copy((IntPtr)fooPtr->data, (double[])tmp, 0, fooPtr->dataLen / 8); break;
+                            Marshal.Copy((IntPtr)fooPtr->data, (double[])tmp, 0, (int)(fooPtr->dataLen / 8)); break;
                         case DataFormat.Rgb24:
                         case DataFormat.Yuv444:
                         case DataFormat.Yuv444UYV:
@@ -1711,7 +1736,7 @@ namespace JalveTia.C
                             }
                             break;
                         case DataFormat.Jpeg:
-                            Marshal.Copy((IntPtr)fooPtr->data, (byte[])tmp, 0, fooPtr->dataLen); break;
+                            Marshal.Copy((IntPtr)fooPtr->data, (byte[])tmp, 0, (int)fooPtr->dataLen); break;
                         default:
                             return null;
                     }
@@ -1853,7 +1878,7 @@ namespace JalveTia.C
                 {
                     MetadataC* bar2Ptr = *pMeta;
                     byte[] data = new byte[bar2Ptr->dataLen];
-                    Marshal.Copy((IntPtr)bar2Ptr->data, data, 0, bar2Ptr->dataLen);
+                    Marshal.Copy((IntPtr)bar2Ptr->data, data, 0, (int)bar2Ptr->dataLen);
                     metadata1[p] = new Metadata(bar2Ptr->id, data);
                 }
 

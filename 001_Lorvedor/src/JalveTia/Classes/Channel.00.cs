@@ -1,18 +1,14 @@
 using JalveTia.StaticClasses;
-using Helpers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Settings;
-using Helpers.Parallel;
-using Helpers.Drawing;
-using Helpers.FileHandling;
 using System.Windows.Media.Media3D;
 using System.Windows.Documents;
 using System.Windows;
 using JalveTia.C;
+using DataFormat = JalveTia.C.DataFormat;
 using JalveTia.Classes;
 
 namespace JalveTia.Classes

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Collections.ObjectModel;
 using ZalneDex;
 using JalveTia.C;
+using DataFormat = JalveTia.C.DataFormat;
 using JalveTia.StaticClasses;
 
 namespace JalveTia.Classes
@@ -252,6 +253,10 @@ namespace JalveTia.Classes
     public override T getPixel<T>(int xy) => Pix.convert<TPix, T>(data_[xy]);
 
     public override T getPixel<T>(int x, int y) => Pix.convert<TPix, T>(data_[x + y * xRes]);
+
+    public override int isValidPixel(int index) => !validRange.spans(data_[index]) ? Array.IndexOf(valuesToIgnore, data_[index]) : -1;
+
+    public override bool isInvalidPixel(int index) => !validRange.spans(data_[index]);
 
     public override double getPixelIntrpl(double x, double y)
     {

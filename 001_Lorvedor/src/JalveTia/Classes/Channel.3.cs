@@ -181,7 +181,7 @@ namespace JalveTia.Classes {
                         else {
                             // The subtraction is widened to long before the multiply, so a large
                             // uint difference times xRes stays exact instead of wrapping.
-                            var mapped = ((long)(x - mnmxRngUInt.min) * xRes / mnmxRngUInt.amplitude);
+                            var mapped = (long)((long)(x - mnmxRngUInt.min) * xRes / mnmxRngUInt.amplitude);
                             if(!counts.TryGetValue(mapped, out HistoData<uint> histo))
                                 counts.Add(mapped, histo = new HistoData<uint>(x, x, 0));
                             ++histo.count;
@@ -217,7 +217,7 @@ namespace JalveTia.Classes {
                 foreach(var h in dists)
                     if(h.count / h.amplitude<double>() > dbleMax) dbleMax = h.count / h.amplitude<double>();
 
-                if(colorPalette == Enums.ColorPalette.none)
+                if(colorPalette == Enums.ColorPalette.Default)
                     colorPalette = StaticClasses.Helper.getStdColorPalette(id);
 
                 int[] colors = StaticClasses.Invalidation.getColors(null);

@@ -11,10 +11,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using JalveTia.C;
-using JalveTia.CustomEventArgs;
 using JalveTia.Enums;
 using JalveTia.StaticClasses;
-using Settings;
 using ZalneDex;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -581,7 +579,7 @@ namespace JalveTia.Classes
 
 					// The new gray channel has a full 0..255 range, no values to ignore, no
 					// reasons and no metadata; the -1 arguments mark unknown acquisition values.
-					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.Scalar, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
+					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.UnitLess, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
 				}
 				else if (dataFormat_ == C.DataFormat.Yuv444)
 				{
@@ -614,7 +612,7 @@ namespace JalveTia.Classes
 						}
 					}
 
-					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.Scalar, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
+					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.UnitLess, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
 				}
 				else if (dataFormat_ == C.DataFormat.Yuv444UYV)
 				{
@@ -644,7 +642,7 @@ namespace JalveTia.Classes
 						}
 					}
 
-					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.Scalar, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
+					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.UnitLess, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
 				}
 				else if (dataFormat_ == C.DataFormat.Rgb565)
 				{
@@ -668,7 +666,7 @@ namespace JalveTia.Classes
 						}
 					}
 
-					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.Scalar, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
+					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.UnitLess, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
 				}
 				else if (dataFormat_ == C.DataFormat.Jpeg)
 				{
@@ -696,7 +694,7 @@ namespace JalveTia.Classes
 						}
 					}
 
-					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.Scalar, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
+					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.UnitLess, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
 				}
 				else if (dataFormat == C.DataFormat.Rgb24)
 				{
@@ -720,7 +718,7 @@ namespace JalveTia.Classes
 						}
 					}
 
-					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.Scalar, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
+					return new Channel<byte>(this, C.ChannelId.Color, -1, -1, C.Unit.UnitLess, -1, -1, -1, null, -1, null, data, C.DataFormat.UInt8, new MinMaxRange<byte>(0, 255), new byte[0], new Invalidation.Reason[0], new Metadata[0]);
 				}
 				else
 				{

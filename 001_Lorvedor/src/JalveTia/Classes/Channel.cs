@@ -1,12 +1,10 @@
 using JalveTia.C;
+using DataFormat = JalveTia.C.DataFormat;
 using JalveTia.Enums;
-using JalveTia.RawConversion;
 using JalveTia.StaticClasses;
 using Invalidation = JalveTia.StaticClasses.Invalidation;
 using ColorPalette = JalveTia.Enums.ColorPalette;
 using Point = System.Windows.Point;
-using Helpers;
-using Settings;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -78,9 +76,8 @@ namespace JalveTia.Classes
         public abstract Type pxType { get; }
         #endregion
         #region data changhing operations
-        // returns 0 for valid pixel
-        // returns -ValueId for invalid pixel
-        // returns +ValueId for invalid pixel that should be ignored
+        // returns -1 for a valid pixel, or an invalid one whose value is not to be ignored
+        // returns the index into getValuesToIgnore/reasonsToIgnore for a pixel that should be ignored
         public abstract int isValidPixel(int index);
         public abstract bool isInvalidPixel(int index);
         public abstract Channel cutToRoi(int roiStartX, int roiStartY, int roiEndX, int roiEndY);
@@ -442,7 +439,7 @@ namespace JalveTia.Classes
                     return;                
 
                 // If the channels fail the ChannelRef check, the default results above are kept.
-                if (!JalveTia.Classes.ChannelRef.check(channels))
+                if (!global::JalveTia.Classes.ChannelRef.check(channels))
                     return;
 
                 // The calculator is set up by the first channel. Every channel is added to it, the
@@ -463,7 +460,7 @@ namespace JalveTia.Classes
             {
                 // When there is no input or the check fails, the outputs are an empty channel and
                 // empty arrays, never null.
-                if ((channels == null || !channels.Any()) || !JalveTia.Classes.ChannelRef.check(channels))
+                if ((channels == null || !channels.Any()) || !global::JalveTia.Classes.ChannelRef.check(channels))
                 {
                     avg = Channel.empty;
                     std = new double[0];
@@ -506,7 +503,7 @@ namespace JalveTia.Classes
             if (channels == null || channels.Count() == 0)
                 return;
 
-            if (!JalveTia.Classes.ChannelRef.check(channels))
+            if (!global::JalveTia.Classes.ChannelRef.check(channels))
                 return;
 
             List<T> mins = new List<T>(channels.Count());

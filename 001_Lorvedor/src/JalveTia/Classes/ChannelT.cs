@@ -1,6 +1,6 @@
 using ZalneDex;
 using JalveTia.C;
-using JalveTia.StaticClasses.Invalidation;
+using static JalveTia.StaticClasses.Invalidation;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -240,10 +240,10 @@ namespace JalveTia.Classes {
           }
         }
 
-        // The result takes the first channel as template and gets ChannelId.Custom with unknown
+        // The result takes the first channel as template and gets ChannelId.Custom01 with unknown
         // unit and format.
         Channel<TPix> channel = channels.ElementAt(0);
-        return new Channel<TPix>(channel, ChannelId.Custom, combinedXRes, combinedYRes, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])combinedData, DataFormat.Unknown, null, null, null, null);
+        return new Channel<TPix>(channel, ChannelId.Custom01, combinedXRes, combinedYRes, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])combinedData, DataFormat.Unknown, null, null, null, null);
       } catch (OutOfMemoryException) {
         // not enough memory to concat all channels, use only the first channel
         return channels.ElementAt(0);
@@ -458,7 +458,7 @@ namespace JalveTia.Classes {
 
       // The new channel takes the current channel as template and keeps its resolution (the -1
       // values).
-      return new Channel<TPix>(this, ChannelId.Custom, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Custom01, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
     }
 
     /// <summary>
@@ -642,7 +642,7 @@ namespace JalveTia.Classes {
         metadata_[i] = metadata_[i].mirrorAtYZPlane(xRes);
       }
 
-      return new Channel<TPix>(this, ChannelId.Custom, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Custom01, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
     }
 
     /// <summary>
@@ -715,7 +715,7 @@ namespace JalveTia.Classes {
       }
 
       // The output keeps this channel's resolution and takes the same element type as the input.
-      return new Channel<TPix>(this, ChannelId.Custom, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, dst, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Custom01, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, dst, DataFormat.Unknown, null, null, null, null);
     }
   }
 }

@@ -1,5 +1,4 @@
 using ZalneDex;
-using Json;
 using Newtonsoft.Json;
 using System;
 using System.Drawing;
@@ -269,10 +268,10 @@ namespace JalveTia.Classes
                         data[x + y * xRes] = (Byte)((kde[x + y * xRes] - min) * fac * (a * s / smax + b));
                     }
                 }
-                // The result is a new Pseudo channel holding 8-bit data. Its valid range is the
+                // The result is a new GrayScale channel holding 8-bit data. Its valid range is the
                 // full byte range, with no ignored values, invalidation reasons or metadata, so
                 // none of the source channel's validity rules carry over.
-                return new Channel<byte>(this, C.ChannelId.Pseudo, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], invalidationReasons: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
+                return new Channel<byte>(this, C.ChannelId.GrayScale, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], reasonsToIgnore: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
             }
             else if (data_ is Single[] rde)
             {
@@ -285,7 +284,7 @@ namespace JalveTia.Classes
                         data[x + y * xRes] = (Byte)((rde[x + y * xRes] - min) * fac * (a * s / smax + b));
                     }
                 }
-                return new Channel<byte>(this, C.ChannelId.Pseudo, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], invalidationReasons: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
+                return new Channel<byte>(this, C.ChannelId.GrayScale, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], reasonsToIgnore: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
             }
             else if (data_ is Double[] dbl)
             {
@@ -298,7 +297,7 @@ namespace JalveTia.Classes
                         data[x + y * xRes] = (Byte)((dbl[x + y * xRes] - min) * fac * (a * s / smax + b));
                     }
                 }
-                return new Channel<byte>(this, C.ChannelId.Pseudo, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], invalidationReasons: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
+                return new Channel<byte>(this, C.ChannelId.GrayScale, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], reasonsToIgnore: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
             }
             else
             {

@@ -1,5 +1,4 @@
 using System;
-using ColorScheme=ZalneDex.Utils.ColorScheme;
 using System.Collections.Generic;
 using System.Linq;
 using JalveTia.Classes;

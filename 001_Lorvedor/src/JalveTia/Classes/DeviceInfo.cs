@@ -47,15 +47,15 @@ public class DeviceInfo {
     var value=mode0;
     // When there is no API or no matching config, a placeholder is used: address -1, no delegates
     // and a full 64-bit mask, so the raw value is shown.
-    if(config==null) config=new RegisterConfig(name:String.Empty, address:-1, type:"Mode0"    , paramNames:new[] { " (device type missing)"}, paramSignMasks:new[] { false }, paramBitMasks:new[] { UInt64.MaxValue }, paramMultipliers:new[] {1.0}, readRegisterDelegate:null, writeRegisterDelegate:null);
-    return new Register(config: config, value: value);
+    if(config==null) config=new RegisterConfig(prefix:String.Empty, address:-1, name:"Mode0"    , fieldnames:new[] { " (device type missing)"}, signedflags:new[] { false }, masks:new[] { UInt64.MaxValue }, factors:new[] {1.0}, readRegister:null, writeRegister:null);
+    return new Register(registerConfig: config, rawValue: value);
   }
   public UInt32 status;
   public Register regStatus(LorvedorTofApi lorvedorTofApi) {
     var config=lorvedorTofApi?.getRegisterConfig(deviceType, "3:Status");
     var value=status;
-    if(config==null) config=new RegisterConfig(name:String.Empty, address:-1, type:"Status"   , paramNames:new[] { " (device type missing)"}, paramSignMasks:new[] { false }, paramBitMasks:new[] { UInt64.MaxValue }, paramMultipliers:new[] {1.0}, readRegisterDelegate:null, writeRegisterDelegate:null);
-    return new Register(config: config, value: value);
+    if(config==null) config=new RegisterConfig(prefix:String.Empty, address:-1, name:"Status"   , fieldnames:new[] { " (device type missing)"}, signedflags:new[] { false }, masks:new[] { UInt64.MaxValue }, factors:new[] {1.0}, readRegister:null, writeRegister:null);
+    return new Register(registerConfig: config, rawValue: value);
   }
   public TimeSpan uptime;
   public PhysicalAddress macAddr;
@@ -83,13 +83,13 @@ public class DeviceInfo {
           ponSplit=ponSplit.Substring(0, 8);
         }
         if(Regex.IsMatch(ponSplit, @"\d{3}-\d{4}")) {
-          if(JalveTia.StaticClasses.Helper.ponToProductNameDeviceType.ContainsKey(ponSplit)) {
-            return JalveTia.StaticClasses.Helper.ponToProductNameDeviceType[ponSplit].Item2;
+          if(global::JalveTia.StaticClasses.Helper.ponToProductNameDeviceType.ContainsKey(ponSplit)) {
+            return global::JalveTia.StaticClasses.Helper.ponToProductNameDeviceType[ponSplit].Item2;
           }
         }
       }
       if(deviceType!=0) {
-        var s=ZalneDex.Utils.enumToString((JalveTia.C.DeviceType)deviceType);
+        var s=ZalneDex.Utils.enumToString((global::JalveTia.C.DeviceType)deviceType);
         // When enumToString returns the plain number, the type has no enum name and a hex label is
         // used instead. For example, 300 becomes "Device <0x12C>".
         if(s==deviceType.ToString()) {

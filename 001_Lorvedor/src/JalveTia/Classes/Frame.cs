@@ -384,6 +384,13 @@ namespace JalveTia.Classes
             }
             return false;
         }
+        /// <summary>
+        /// Drops the frames that overflow on their own, as hasOverflow tells for each one alone.
+        /// </summary>
+        public static List<Frame> removeOverflow(IEnumerable<Frame> frames, double? range = null)
+        {
+            return frames.Where(frame => !hasOverflow(new[] { frame }, range)).ToList();
+        }
         public static List<Frame> addOffsetModulo(IEnumerable<Frame> frames, double? range = null)
         {
             var list = new List<Frame>();

@@ -204,9 +204,28 @@ namespace JalveTia.Classes
             count = countInit;
         }
 
+        /// <summary>
+        /// Middle of min and max
+        /// </summary>
+        public new TPix avg => Pix.convert<double, TPix>((Pix.convert<TPix, double>(min) + Pix.convert<TPix, double>(max)) / 2);
+
+        /// <summary>
+        /// Width of the span of values from min to max, both included: one epsilon of the pixel
+        /// type more than max - min, so a bucket of a single value is not of width 0. For double
+        /// the float epsilon is taken, as a count divided by double.Epsilon overflows.
+        /// </summary>
+        public new TPix amplitude => Pix.add(Pix.subt(max, min), typeof(TPix) == typeof(double) ? Pix.convert<float, TPix>(float.Epsilon) : Pix.epsilon<TPix>());
+
         #region overrides
 
         public override int count { get; set; }
+
+        public override string hoverValPosText(Unit unit)
+        {
+            if (Pix.compare(min, max) == 0)
+                return $"{Pix.toString(min, unit)}: {count}";
+            return $"{Pix.toString(min, unit)} .. {Pix.toString(max, unit)}: {count}";
+        }
 
         #endregion
     }

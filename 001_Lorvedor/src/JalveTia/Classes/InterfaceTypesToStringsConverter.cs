@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 
-using IxvitoUtils;
 using JalveTia.C;
 
 namespace JalveTia.Classes

@@ -207,6 +207,51 @@ namespace JalveTia.Classes
 
 
 
+        /// <summary>
+        /// Adds one pixel value, filtered like the pixels of a channel in add(Channel). T must be
+        /// TPix.
+        /// </summary>
+        public override void add<T>(T value)
+        {
+            if (!(value is TPix val))
+                throw new NotSupportedException("AvgStdCalc: add: " + typeof(T)?.ToString());
+            lock (data_)
+            {
+                if (data_.Count == int.MaxValue)
+                    return;
+                if (!validRange_.spans(val))
+                {
+                    if (invalids_.ContainsKey(val))
+                        invalids_[val]++;
+                }
+                else
+                    data_.Add(val);
+            }
+        }
+
+        /// <summary>
+        /// Population standard deviation of the valid samples around avg, NaN without samples.
+        /// </summary>
+        public TResult getStd(TResult avg)
+        {
+            lock (data_)
+            {
+                if (typeof(TResult) == typeof(double))
+                {
+                    if (data_.Count == 0)
+                        return (TResult)(object)double.NaN;
+                    double a = (double)(object)avg, sum = 0;
+                    foreach (var val in data_)
+                    {
+                        double d = Pix.convert<TPix, double>(val) - a;
+                        sum += d * d;
+                    }
+                    return (TResult)(object)Math.Sqrt(sum / data_.Count);
+                }
+            }
+            throw new Exception("AvgStdCalc: result type not supported: " + typeof(TResult)?.ToString());
+        }
+
         public override void getResult<T>(out T avg, out T std, out int sct)
         {
             // The generic override serves the base-class API, but it only works when T matches

@@ -28,17 +28,17 @@ public class LocalRegisters : RegisterExtension {
     List<RegisterConfig> configs=new List<RegisterConfig>();
     // Name and type come from splitting the constant at ':', so the name is "Local" and the type
     // is "Dummy1". The mask 4294967295 keeps the low 32 bits.
-    configs.Add(new RegisterConfig(name:Dummy1.Split(':')[0], address:Dummy1Addr, type:Dummy1.Split(':')[1], paramNames:["Dummy"], paramSignMasks:[false], paramBitMasks:[4294967295], paramMultipliers:[1], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
-    configs.Add(new RegisterConfig(name:Dummy2.Split(':')[0], address:Dummy2Addr, type:Dummy2.Split(':')[1], paramNames:["Dummy"], paramSignMasks:[false], paramBitMasks:[4294967295], paramMultipliers:[1], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
-    configs.Add(new RegisterConfig(name:Dummy3.Split(':')[0], address:Dummy3Addr, type:Dummy3.Split(':')[1], paramNames:["Dummy"], paramSignMasks:[false], paramBitMasks:[4294967295], paramMultipliers:[1], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
-    configs.Add(new RegisterConfig(name:Dummy4.Split(':')[0], address:Dummy4Addr, type:Dummy4.Split(':')[1], paramNames:["Dummy"], paramSignMasks:[false], paramBitMasks:[4294967295], paramMultipliers:[1], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
-    configs.Add(new RegisterConfig(name:Dummy5.Split(':')[0], address:Dummy5Addr, type:Dummy5.Split(':')[1], paramNames:["Dummy"], paramSignMasks:[false], paramBitMasks:[4294967295], paramMultipliers:[1], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Dummy1.Split(':')[0], address:Dummy1Addr, name:Dummy1.Split(':')[1], fieldnames:["Dummy"], signedflags:[false], masks:[4294967295], factors:[1], readRegister:readRegister, writeRegister:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Dummy2.Split(':')[0], address:Dummy2Addr, name:Dummy2.Split(':')[1], fieldnames:["Dummy"], signedflags:[false], masks:[4294967295], factors:[1], readRegister:readRegister, writeRegister:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Dummy3.Split(':')[0], address:Dummy3Addr, name:Dummy3.Split(':')[1], fieldnames:["Dummy"], signedflags:[false], masks:[4294967295], factors:[1], readRegister:readRegister, writeRegister:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Dummy4.Split(':')[0], address:Dummy4Addr, name:Dummy4.Split(':')[1], fieldnames:["Dummy"], signedflags:[false], masks:[4294967295], factors:[1], readRegister:readRegister, writeRegister:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Dummy5.Split(':')[0], address:Dummy5Addr, name:Dummy5.Split(':')[1], fieldnames:["Dummy"], signedflags:[false], masks:[4294967295], factors:[1], readRegister:readRegister, writeRegister:writeRegister));
     // The mask keeps all 64 bits. The multiplier 0.001 turns the millisecond value from
     // readRegister into seconds.
-    configs.Add(new RegisterConfig(name:Time.Split(':')[0],     address:TimeAddr,    type:Time.Split(':')[1],     paramNames:["SecondsSince1/1/0001,12:00am"], paramSignMasks:[false], paramBitMasks:[UInt64.MaxValue], paramMultipliers:[0.001], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Time.Split(':')[0],     address:TimeAddr,    name:Time.Split(':')[1],     fieldnames:["SecondsSince1/1/0001,12:00am"], signedflags:[false], masks:[UInt64.MaxValue], factors:[0.001], readRegister:readRegister, writeRegister:writeRegister));
     // Frequency is the low 16 bits (mask 65535). Duration is bits 16 to 31 (mask 4294901760, the
     // upper half of 32 bits).
-    configs.Add(new RegisterConfig(name:Buzzer.Split(':')[0],   address:BuzzerAddr,  type:Buzzer.Split(':')[1],  paramNames:["Frequency", "Duration"], paramSignMasks:[false, false], paramBitMasks:[65535, 4294901760], paramMultipliers:[1, 1], readRegisterDelegate:readRegister, writeRegisterDelegate:writeRegister));
+    configs.Add(new RegisterConfig(prefix:Buzzer.Split(':')[0],   address:BuzzerAddr,  name:Buzzer.Split(':')[1],  fieldnames:["Frequency", "Duration"], signedflags:[false, false], masks:[65535, 4294901760], factors:[1, 1], readRegister:readRegister, writeRegister:writeRegister));
 
 
     // writeRegister uses registerConfigs_[BuzzerAddr], so each config's position in this list must
@@ -74,7 +74,7 @@ public class LocalRegisters : RegisterExtension {
       case TimeAddr: throw new Exception("Read-only");
       // The value is cast to ulong, which drops any fraction. The Register then splits it into
       // Frequency and Duration using the masks above.
-      case BuzzerAddr: var reg=new Register(config:registerConfigs_[BuzzerAddr], value:(ulong?)value);
+      case BuzzerAddr: var reg=new Register(registerConfig:registerConfigs_[BuzzerAddr], rawValue:(ulong?)value);
                        ZalneDex.Utils.beep((int)reg["Frequency"], (int)reg["Duration"]);
         break;
 

@@ -112,6 +112,18 @@ public partial class MinMaxRange<TPix>: MinMaxRange where TPix:struct {
     }
   }
 
+  ///<summary>Computes the max-min difference as a double</summary>
+  public double calcAmp() => convert<TPix,double>(max)-convert<TPix,double>(min);
+
+  ///<summary>Returns true if value lies within min and max, both included</summary>
+  public bool spans(TPix value) => compare(min, value)<=0 && compare(value, max)<=0;
+
+  ///<summary>Maps a value of this range to 0..1, min giving 0 and max giving 1</summary>
+  public double normalize(TPix value) => (convert<TPix,double>(value)-convert<TPix,double>(min))/amplitude;
+
+  ///<summary>Maps 0..1 back to a value of this range, the inverse of normalize</summary>
+  public TPix denormalize(double value) => convert<double,TPix>(convert<TPix,double>(min)+value*amplitude);
+
   ///<summary>Returns a new MinMaxRange object, converted to the given type</summary>
   public override MinMaxRange<T> convert<T>() => new(min:convert<TPix,T>(min), max:convert<TPix,T>(max));
 

@@ -29,6 +29,10 @@ namespace JalveTia.Enums
     Connected,
     Connecting,
     Reconnecting,
-    Disconnecting
+    Disconnecting,
+    /// <summary>
+    /// No state: an unset slot of a converter, matched by no real state.
+    /// </summary>
+    None
   }
 }

@@ -812,6 +812,73 @@ namespace JalveTia.StaticClasses {
             return val1 >= val2 ? val1 : val2;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static string toString<TPix>(TPix pixelValue, string format, IFormatProvider provider) where TPix : struct {
+            // NaN is shown as "N.a.", as in the typed overloads.
+            if ((pixelValue is float f && float.IsNaN(f)) || (pixelValue is double d && double.IsNaN(d))) return "N.a.";
+            return ((IFormattable)pixelValue).ToString(format, provider);
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static string toString<TPix>(TPix? pixelValue, string format, IFormatProvider provider) where TPix : struct {
+            return pixelValue.HasValue ? toString(pixelValue.Value, format, provider) : "N.a.";
+        }
+
+        /// <summary>
+        /// Converts a pixel value between the eight pixel types. Integer targets get the value
+        /// rounded to the nearest integer and clamped to the type's range; NaN gives 0.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static TOut convert<TIn, TOut>(TIn value) where TIn : struct where TOut : struct {
+            if (typeof(TIn) == typeof(TOut)) return (TOut)(object)value;
+            double val;
+            if (typeof(TIn) == typeof(ushort)) val = (ushort)(object)value;
+            else if (typeof(TIn) == typeof(short)) val = (short)(object)value;
+            else if (typeof(TIn) == typeof(byte)) val = (byte)(object)value;
+            else if (typeof(TIn) == typeof(int)) val = (int)(object)value;
+            else if (typeof(TIn) == typeof(float)) val = (float)(object)value;
+            else if (typeof(TIn) == typeof(double)) val = (double)(object)value;
+            else if (typeof(TIn) == typeof(sbyte)) val = (sbyte)(object)value;
+            else if (typeof(TIn) == typeof(uint)) val = (uint)(object)value;
+            else throw new System.NotSupportedException("Pix: convert! " + typeof(TIn));
+
+            if (typeof(TOut) == typeof(double)) return (TOut)(object)val;
+            if (typeof(TOut) == typeof(float)) return (TOut)(object)(float)val;
+            if (double.IsNaN(val)) return zero<TOut>();
+            val = Math.Round(val, MidpointRounding.AwayFromZero);
+            if (typeof(TOut) == typeof(ushort)) return (TOut)(object)(ushort)Math.Max(ushort.MinValue, Math.Min(ushort.MaxValue, val));
+            else if (typeof(TOut) == typeof(short)) return (TOut)(object)(short)Math.Max(short.MinValue, Math.Min(short.MaxValue, val));
+            else if (typeof(TOut) == typeof(byte)) return (TOut)(object)(byte)Math.Max(byte.MinValue, Math.Min(byte.MaxValue, val));
+            else if (typeof(TOut) == typeof(int)) return (TOut)(object)(int)Math.Max(int.MinValue, Math.Min(int.MaxValue, val));
+            else if (typeof(TOut) == typeof(sbyte)) return (TOut)(object)(sbyte)Math.Max(sbyte.MinValue, Math.Min(sbyte.MaxValue, val));
+            else if (typeof(TOut) == typeof(uint)) return (TOut)(object)(uint)Math.Max(uint.MinValue, Math.Min(uint.MaxValue, val));
+            else throw new System.NotSupportedException("Pix: convert! " + typeof(TOut));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static TOut? convert<TIn, TOut>(TIn? value) where TIn : struct where TOut : struct {
+            return value.HasValue ? convert<TIn, TOut>(value.Value) : null;
+        }
+
+        /// <summary>
+        /// Compares two pixel values: negative if val1 is the smaller, 0 if equal, positive else.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static int compare<TPix>(TPix val1, TPix val2) where TPix : struct {
+            return Comparer<TPix>.Default.Compare(val1, val2);
+        }
+
+        /// <summary>
+        /// Sum and difference, clamped to the range of the pixel type like convert.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static TPix add<TPix>(TPix val1, TPix val2) where TPix : struct {
+            return convert<double, TPix>(convert<TPix, double>(val1) + convert<TPix, double>(val2));
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static TPix subt<TPix>(TPix val1, TPix val2) where TPix : struct {
+            return convert<double, TPix>(convert<TPix, double>(val1) - convert<TPix, double>(val2));
+        }
+
         /// <summary>
         /// Builds a new array of the requested element type, one element at a time, through
         /// convert&lt;TFrom, TTo&gt;. The input array is never modified, even when the type is
