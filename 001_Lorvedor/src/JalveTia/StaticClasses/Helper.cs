@@ -670,7 +670,7 @@ namespace JalveTia.StaticClasses
                 }
 
                 var crc2 = new ZalneDex.CrcTool();
-                crc2.Init(ZalneDex.CrcTool.CrcCode.CRC_32);
+                crc2.Init(ZalneDex.CrcTool.CrcCode.Crc32);
                 // The data CRC runs from byte 0, so it covers the header and its CRC as well as
                 // the calibration data.
                 uint realDatacrc = (uint)crc2.crctablefast(file, 0, offset);
