@@ -28,10 +28,10 @@ namespace Lorvedor.PluginHosts {
     /// <summary>
     /// Timeout in seconds, 0.01 to 60, default 5; read as sourceVal when a scan starts.
     /// </summary>
-    public readonly SettingNumberString <double> timeout = new SettingNumberString <double>(5, 5, 0.01, 60, caption: "timeout");
+    public readonly SettingNumberString <double> timeout = new SettingNumberString <double>(5, 5, 0.01, 60, name: "timeout");
 
     public readonly SettingNumberString <ushort> callbackPort =
-      new SettingNumberString <ushort>(0, 0, 1, ushort.MaxValue, caption: "callbackPort");
+      new SettingNumberString <ushort>(0, 0, 1, ushort.MaxValue, name: "callbackPort");
 
     public DiscoverySettings(IPluginHost pluginHost, string typeName) : base(pluginHost, typeName) {
     }

@@ -14,10 +14,10 @@ namespace Lorvedor.Plugins
     public class VisualizerSettings : PluginSettings
     {
         /// <summary>
-        /// The unset marker 0 lies below minVal 1, so it never clashes with a value the user can
+        /// The unset marker 0 lies below min 1, so it never clashes with a value the user can
         /// enter. The same holds for frameRate and modulationFrequency.
         /// </summary>
-        public readonly SettingNumberString<int> integrationTime = new SettingNumberString<int>(minVal: 1, maxVal: 99999, unsetVal: 0, currentVal: 0, desc: "integrationTime");
+        public readonly SettingNumberString<int> integrationTime = new SettingNumberString<int>(min: 1, max: 99999, emptyRep: 0, defaultValue: 0, name: "integrationTime");
 
         /// <summary>
         /// Each persisted string property reads and writes only the target value of its setting.
@@ -30,7 +30,7 @@ namespace Lorvedor.Plugins
             set { integrationTime.setTarget(value, false); }
         }
 
-        public readonly SettingNumberString<float> frameRate = new SettingNumberString<float>(minVal: 0.001f, maxVal: 99999.0f, unsetVal: 0f, currentVal: 0f, desc: "frameRate");
+        public readonly SettingNumberString<float> frameRate = new SettingNumberString<float>(min: 0.001f, max: 99999.0f, emptyRep: 0f, defaultValue: 0f, name: "frameRate");
 
         [Persistent]
         public string FrameRate
@@ -43,7 +43,7 @@ namespace Lorvedor.Plugins
         /// The unset marker is float.MinValue rather than 0, because an offset of 0 lies inside the
         /// -99999..99999 range and is a real setting, so 0 cannot stand for "not set".
         /// </summary>
-        public readonly SettingNumberString<float> distOffset = new SettingNumberString<float>(minVal: -99999f, maxVal: 99999f, unsetVal: float.MinValue, currentVal: float.MinValue, desc: "distOffset");
+        public readonly SettingNumberString<float> distOffset = new SettingNumberString<float>(min: -99999f, max: 99999f, emptyRep: float.MinValue, defaultValue: float.MinValue, name: "distOffset");
 
         [Persistent]
         public string DistOffset
@@ -52,7 +52,7 @@ namespace Lorvedor.Plugins
             set { distOffset.setTarget(value, false); }
         }
 
-        public readonly SettingNumberString<double> modulationFrequency = new SettingNumberString<double>(minVal: 1d, maxVal: 99999d, unsetVal: 0d, currentVal: 0d, desc: "modulationFrequency");
+        public readonly SettingNumberString<double> modulationFrequency = new SettingNumberString<double>(min: 1d, max: 99999d, emptyRep: 0d, defaultValue: 0d, name: "modulationFrequency");
 
         [Persistent]
         public string ModulationFrequency
@@ -64,7 +64,7 @@ namespace Lorvedor.Plugins
         /// <summary>
         /// The unset marker is -1 because 0 is a valid power in the 0..100 range.
         /// </summary>
-        public readonly SettingNumberString<int> illuminationPower = new SettingNumberString<int>(minVal: 0, maxVal: 100, unsetVal: -1, currentVal: -1, desc: "illuminationPower");
+        public readonly SettingNumberString<int> illuminationPower = new SettingNumberString<int>(min: 0, max: 100, emptyRep: -1, defaultValue: -1, name: "illuminationPower");
 
         [Persistent]
         public string IlluminationPower

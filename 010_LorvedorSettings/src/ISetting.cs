@@ -24,6 +24,11 @@ namespace Lorvedor.Settings {
 		/// </summary>
 		object targetValObjClone { get; }
 
+		/// <summary>
+		/// The key the setting raises its changes under (the name of its property).
+		/// </summary>
+		string key { get; set; }
+
 		bool isInitialized { get; set; }
 		bool hasError { get; }
 

@@ -21,7 +21,7 @@ namespace Lorvedor.Settings
     {
         // hooked in Settings.collectProperties
         protected ISettingsCallbacks callbacks_;
-        protected readonly Source sourceValDefault_;
+        protected Source sourceValDefault_;
         protected string error_;
         protected Target tValue_;
         protected Source sValue_;
@@ -29,6 +29,8 @@ namespace Lorvedor.Settings
         protected Func<Source, Target> sourcetoTarget_;//database value -> UI value
         protected Func<Target, Source> targetToSource_;//UI value -> database value
 
+        // the key changes are raised under: upperFirst(name), bound to the property name in Settings.collectProperties
+        public string key { get; set; }
         public Boolean isInitialized { get; set; } = false;
         public Boolean hasError { get => !string.IsNullOrEmpty(error); }
         public string error { get => error_; }
@@ -37,10 +39,11 @@ namespace Lorvedor.Settings
         public object targetValObj { get => tValue_; }
         public object targetValObjClone { get => clone(tValue_); }
         public Target targetVal { get => tValue_; }
-        public Source sourceVal { get => sValue_; }
+        public Source sourceVal { get => sValue_; set => setSourceIntern(value, key); }
 
-        protected Setting(Source sourceValDefault, Func<Target, string> validation, Func<Source, Target> sourceToTarget, Func<Target, Source> targetToSource)
+        protected Setting(Source sourceValDefault, Func<Target, string> validation, Func<Source, Target> sourceToTarget, Func<Target, Source> targetToSource, string name = null)
         {
+            key = name == null ? null : char.ToUpper(name[0]) + name.Substring(1);
             validation_ = validation;
             sourcetoTarget_ = sourceToTarget;
             targetToSource_ = targetToSource;
@@ -52,7 +55,7 @@ namespace Lorvedor.Settings
             this.callbacks_ = callbacks;
         }
 
-        public void setValidation(string key, Func<Target, string> validation)
+        public void setValidation(Func<Target, string> validation)
         {
             this.validation_ = validation;
             if (isInitialized)
@@ -64,6 +67,11 @@ namespace Lorvedor.Settings
         public void setSource(Source sValue, [CallerMemberName]string key = null)
         {
             setSourceIntern(sValue, char.ToUpper(key[0]) + key.Substring(1));
+        }
+
+        public void setTarget(Target tValue, bool revalidate)
+        {
+            setTarget(tValue, key, revalidate);
         }
 
         public virtual void setTarget(Target tValue, [CallerMemberName]string key = null, bool revalidate = false)
@@ -84,6 +92,11 @@ namespace Lorvedor.Settings
         public void setDefaultValue(string key)
         {
             setSourceIntern(sourceValDefault_, key);
+        }
+
+        public void changeDefaultValue(Source sourceValDefault)
+        {
+            sourceValDefault_ = sourceValDefault;
         }
 
         protected virtual void setSourceIntern(Source sValue, string key)
@@ -118,6 +131,11 @@ namespace Lorvedor.Settings
             setTarget(tValue_, key, true);
         }
 
+        public void revalidate()
+        {
+            revalidate(key);
+        }
+
         private static T clone<T>(T source)
         {
             if (ReferenceEquals(source, null))
@@ -140,18 +158,19 @@ namespace Lorvedor.Settings
 
     public class SettingPlain<T> : Setting<T, T>
     {
-        public SettingPlain(T defaultValue) : base(defaultValue, null, null, null)
+        public SettingPlain(T defaultValue, string name = null) : base(defaultValue, null, null, null, name)
         {
         }
     }
 
     public class SettingStringString : Setting<string, string>
     {
-        public SettingStringString(string defaultValue,
+        public SettingStringString(string defaultValue = null,
             Func<string, string> validation = null,
             Func<string, string> sourceToTarget = null,
-            Func<string, string> targetToSource = null)
-        : base(defaultValue, validation, sourceToTarget, targetToSource)
+            Func<string, string> targetToSource = null,
+            string name = null)
+        : base(defaultValue, validation, sourceToTarget, targetToSource, name)
         {
         }
 
@@ -230,7 +249,7 @@ namespace Lorvedor.Settings
         readonly T min_;
         readonly T max_;
 
-        public SettingNumberString(T defaultValue, T emptyRep, T min, T max) : base(defaultValue, null, null, null)
+        public SettingNumberString(T defaultValue, T emptyRep, T min, T max, string format = null, string name = null) : base(defaultValue, null, null, null, name)
         {
             this.emptyRep_ = emptyRep;
             this.min_ = min;
@@ -239,7 +258,7 @@ namespace Lorvedor.Settings
             {
                 if (Equals(sValue, emptyRep_))
                     return "";
-                return sValue.ToString();
+                return format == null ? sValue.ToString() : ((IFormattable)sValue).ToString(format, null);
             };
             this.targetToSource_ = (tValue) =>
             {
@@ -287,7 +306,7 @@ namespace Lorvedor.Settings
     {
         readonly T emptyRep_;
 
-        public SettingObjectString(T defaultValue, T emptyRep) : base(defaultValue, null, null, null)
+        public SettingObjectString(T defaultValue = null, T emptyRep = null, string name = null) : base(defaultValue, null, null, null, name)
         {
             this.emptyRep_ = emptyRep;
             sourcetoTarget_ = (sValue) =>
@@ -330,7 +349,7 @@ namespace Lorvedor.Settings
     {
         readonly Source emptyRep_;
 
-        public SettingEnumString(Source defaultValue, Source emptyRep, Func<Source, string> sourceToTarget = null, Func<string, Source> targetToSource = null) : base(defaultValue, null, sourceToTarget, targetToSource)
+        public SettingEnumString(Source defaultValue, Source emptyRep, Func<Source, string> sourceToTarget = null, Func<string, Source> targetToSource = null, string name = null) : base(defaultValue, null, sourceToTarget, targetToSource, name)
         {
             this.emptyRep_ = emptyRep;
             if (sourcetoTarget_ == null)
@@ -446,7 +465,11 @@ namespace Lorvedor.Settings
                 {
                     if (string.IsNullOrWhiteSpace(val))
                         continue;
-                    tVal.Add(val);
+                    var valError = validation_?.Invoke(val);
+                    if (valError != null)
+                        error = valError;
+                    else
+                        tVal.Add(val);
                 }
                 setFinally(key, tValue, tVal, error);
                 return;
@@ -459,6 +482,11 @@ namespace Lorvedor.Settings
             {
                 setFinally(key, string.Join(Utils.nl, sValue), sValue, null);
             }
+        }
+
+        public void addToSource(string value)
+        {
+            setSourceIntern(new List<string>(sValue_ ?? new List<string>()) { value }, key);
         }
     }
 }

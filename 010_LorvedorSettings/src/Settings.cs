@@ -22,11 +22,26 @@ namespace Lorvedor.Settings
         protected event SettingChangedDelegate settingChanged_;
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
 
+        public readonly string typeName;
+
         public Settings()
         {
         }
 
-        // needs outside call
+        public Settings(string typeName)
+        {
+            this.typeName = typeName;
+            collectProperties();
+        }
+
+        // [Persistent] P is backed by the field lowerFirst(P), [NotPersistent] P by lowerFirst(P)_,
+        // [Nested] P is a get-only auto-property
+        private static FieldInfo getField(PropertyInfo property, string fieldName)
+        {
+            return property.DeclaringType.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        }
+
+        // called by Settings(typeName); older subclasses call it themselves
         public void collectProperties()
         {
             var properties = this.GetType().GetProperties();
@@ -40,8 +55,8 @@ namespace Lorvedor.Settings
                 Attribute attrNotPersist = property.GetCustomAttribute(typeof(NotPersistent));
                 if (attrPersist != null)
                 {
-                    string fieldName = name.Substring(0, 1).ToLower() + name.Substring(1) + '_';
-                    FieldInfo field = this.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
+                    string fieldName = name.Substring(0, 1).ToLower() + name.Substring(1);
+                    FieldInfo field = getField(property, fieldName);
                     if (field == null)
                     {
                         throw new Exception("Field " + fieldName + " not found in Settings");
@@ -49,12 +64,13 @@ namespace Lorvedor.Settings
                     ISetting setting = (ISetting)field.GetValue(this);
                     if (setting == null) continue;
                     setting.setCallbacks(this);
+                    setting.key = name;
                     persistentSettings.Add(name, setting);
                 }
                 else if (attrNested != null)
                 {
-                    string fieldName = name.Substring(0, 1).ToLower() + name.Substring(1) + "_";
-                    FieldInfo field = this.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
+                    string fieldName = "<" + name + ">k__BackingField";
+                    FieldInfo field = getField(property, fieldName);
                     if (field == null)
                     {
                         Utils.saveBreak();
@@ -65,7 +81,7 @@ namespace Lorvedor.Settings
                 else if (attrNotPersist != null)
                 {
                     string fieldName = name.Substring(0, 1).ToLower() + name.Substring(1) + "_";
-                    FieldInfo field = this.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
+                    FieldInfo field = getField(property, fieldName);
                     if (field == null)
                     {
                         var ex = new Exception("The nonpersistent setting " + name + " is missing it's field " + fieldName);
@@ -93,30 +109,19 @@ namespace Lorvedor.Settings
                         catch (Exception ex)
                         {
                             Utils.saveBreak(ex);
-                            prop.SetValue(this, persistentSettings[kvp.Key].sourceValDefaultObj);
+                            persistentSettings[kvp.Key].setDefaultValue(kvp.Key);
                         }
                     }
                 }
                 else
                 {
-                    PropertyInfo prop = this.GetType().GetProperty(kvp.Key);
-                    if (prop != null)
-                    {
-                        try
-                        {
-                            prop.SetValue(this, persistentSettings[kvp.Key].sourceValDefaultObj);
-                        }
-                        catch (Exception ex)
-                        {
-                            Utils.saveBreak(ex);
-                        }
-                    }
+                    persistentSettings[kvp.Key].setDefaultValue(kvp.Key);
                 }
                 persistentSettings[kvp.Key].isInitialized = true;
             }
         }
 
-        public virtual void setDefaults()
+        public virtual void applyDefaultValues()
         {
             foreach (var kvp in persistentSettings)
             {
@@ -124,7 +129,7 @@ namespace Lorvedor.Settings
             }
         }
 
-        public void set(Dictionary<string, object> dic)
+        public void addOrReplace(Dictionary<string, object> dic)
         {
             foreach (var kvp in dic)
             {
@@ -247,7 +252,7 @@ namespace Lorvedor.Settings
 
         public Dictionary<string, object> getPersistentDic()
         {
-            var dic = new Dictionary<string, object>();
+            var dic = new Dictionary<string, object> { { "typeName", typeName } };
             foreach (var kvp in persistentSettings)
             {
                 dic.Add(kvp.Key, kvp.Value.targetValObjClone);
@@ -358,6 +363,11 @@ namespace Lorvedor.Settings
             if (dicSettings.ContainsKey(key))
                 return dicSettings[key];
             return defaultValue;
+        }
+
+        public static T tryGetSetting<T>(string key, Dictionary<string, object> dicSettings, T defaultValue)
+        {
+            return dicSettings.TryGetValue(key, out object value) && value is T t ? t : defaultValue;
         }
     }
 }

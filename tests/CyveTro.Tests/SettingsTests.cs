@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.IO;
+using Lorvedor.Settings;
+using Xunit;
+
+namespace CyveTro.Tests
+{
+  // Declared the way the program's settings classes declare theirs (001 LorvedorTofApiSettings,
+  // 009 ModuleSettings subclasses), which can't be built here yet.
+  public class SampleSettings : Settings
+  {
+    public SampleSettings() : base("Sample")
+    {
+      port.setValidation(p => p == "13" ? "unlucky" : null);
+    }
+
+    [Persistent] public string Port { get => port.targetVal; set => port.setTarget(value); }
+    public readonly SettingNumberString<ushort> port = new SettingNumberString<ushort>(10002, 0, 1, ushort.MaxValue, name: nameof(port));
+
+    [Persistent] public bool Enabled { get => enabled.targetVal; set => enabled.setTarget(value, false); }
+    public readonly SettingPlain<bool> enabled = new SettingPlain<bool>(true);
+
+    private string title_ = "";
+    [NotPersistent] public string Title { get => title_; set => setNotPersistent(ref title_, value); }
+
+    [Nested] public List<SampleSettings> Children { get; } = new List<SampleSettings>();
+  }
+
+  public class SettingsTests
+  {
+    [Fact]
+    public void ChangedSettingsSaveAndLoadIntoNewObject()
+    {
+      var settings = new SampleSettings();
+      settings.init(new Dictionary<string, object> { { "Port", "8080" } });
+      var child = new SampleSettings();
+      child.init(new Dictionary<string, object>());
+      child.Port = "9000";
+      settings.Children.Add(child);
+      var changed = new List<string>();
+      settings.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+      settings.enabled.sourceVal = false;
+      Assert.Contains("Enabled", changed);
+
+      var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".bltset");
+      try
+      {
+        Settings.save(settings.getPersistentDic(), path);
+        var dic = Settings.load(path);
+        Assert.Equal("Sample", dic["typeName"]);
+        var loaded = new SampleSettings();
+        loaded.init(dic);
+        Assert.Equal((ushort)8080, loaded.port.sourceVal);
+        Assert.False(loaded.Enabled);
+        var children = Settings.tryGetSetting("Children", dic, new List<Dictionary<string, object>>());
+        Assert.Equal("9000", Assert.Single(children)["Port"]);
+        Assert.Equal("Sample", children[0]["typeName"]);
+      }
+      finally
+      {
+        File.Delete(path);
+      }
+    }
+
+    [Theory]
+    [InlineData("13")]     // the setting's validation
+    [InlineData("70000")]  // out of range
+    [InlineData("abc")]    // not a number
+    public void InvalidValueIsReportedAndNotWrittenToSource(string value)
+    {
+      var settings = new SampleSettings();
+      settings.init(new Dictionary<string, object> { { "Port", "8080" } });
+      settings.Port = value;
+      Assert.True(settings.hasError("Port"));
+      Assert.NotEmpty(settings.GetErrors("Port"));
+      Assert.Equal(value, settings.Port);
+      Assert.NotEqual(value, settings.port.sourceVal.ToString());
+      settings.Port = "8081";
+      Assert.False(settings.HasErrors);
+    }
+
+    [Fact]
+    public void MissingKeyTakesItsDefault()
+    {
+      var settings = new SampleSettings();
+      settings.port.changeDefaultValue(440);
+      settings.init(new Dictionary<string, object>());
+      Assert.Equal((ushort)440, settings.port.sourceVal);
+      Assert.Equal("440", settings.Port);
+      Assert.True(settings.Enabled);
+    }
+  }
+}
