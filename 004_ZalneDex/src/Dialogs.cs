@@ -123,12 +123,19 @@ namespace ZalneDex
       panel.Children.Add(buttons);
 
       window.Content = panel;
-      window.Title = Application.Current?.MainWindow?.Title ?? "";
       window.Width = 420;
       window.SizeToContent = SizeToContent.Height;
       window.ResizeMode = ResizeMode.NoResize;
       window.ShowInTaskbar = false;
-      window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+      Window owner = Application.Current?.MainWindow;
+      if (owner != null && owner != window && owner.IsVisible)
+      {
+        window.Owner = owner;
+        window.Title = owner.Title;
+        window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+      }
+      else
+        window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
     }
 
     /// <summary>
