@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Lorvedor.Settings;
@@ -12,6 +13,7 @@ namespace CyveTro.Tests
     public SampleSettings() : base("Sample")
     {
       port.setValidation(p => p == "13" ? "unlucky" : null);
+      names.setValidation(n => n.StartsWith("r") ? null : "not a register");
     }
 
     [Persistent] public string Port { get => port.targetVal; set => port.setTarget(value); }
@@ -19,6 +21,9 @@ namespace CyveTro.Tests
 
     [Persistent] public bool Enabled { get => enabled.targetVal; set => enabled.setTarget(value, false); }
     public readonly SettingPlain<bool> enabled = new SettingPlain<bool>(true);
+
+    [Persistent] public string Names { get => names.targetVal; set => names.setTarget(value); }
+    public readonly SettingListOfStringString names = new SettingListOfStringString(new List<string>());
 
     private string title_ = "";
     [NotPersistent] public string Title { get => title_; set => setNotPersistent(ref title_, value); }
@@ -77,6 +82,19 @@ namespace CyveTro.Tests
       Assert.NotEqual(value, settings.port.sourceVal.ToString());
       settings.Port = "8081";
       Assert.False(settings.HasErrors);
+    }
+
+    [Fact]
+    public void ListAddsToSourceAndValidatesEachLine()
+    {
+      var settings = new SampleSettings();
+      settings.init(new Dictionary<string, object>());
+      settings.names.addToSource("r1");
+      settings.names.addToSource("r2");
+      Assert.Equal("r1" + Environment.NewLine + "r2", settings.Names);
+      settings.Names = "r1" + Environment.NewLine + "x";
+      Assert.True(settings.hasError("Names"));
+      Assert.Equal(new[] { "r1" }, settings.names.sourceVal);
     }
 
     [Fact]
