@@ -1223,6 +1223,42 @@ namespace JalveTia.C
     /// </summary>
     [Description("Log files")]
     LogFiles = 0x13,
+
+    /// <summary> Backup firmware </summary>
+    [Description("Backup firmware")]
+    BackupFirmware = 0x14,
+
+    /// <summary> Flash writer </summary>
+    [Description("Flash writer")]
+    FlashWriter = 0x15,
+
+    /// <summary> FPGA </summary>
+    [Description("FPGA")]
+    Fpga = 0x16,
+
+    /// <summary> MIG trim </summary>
+    [Description("MIG trim")]
+    MigTrim = 0x17,
+
+    /// <summary> Signal correction </summary>
+    [Description("Signal correction")]
+    SignalCorrection = 0x18,
+
+    /// <summary> RBT 1 </summary>
+    [Description("RBT 1")]
+    Rbt1 = 0x19,
+
+    /// <summary> RBT 2 </summary>
+    [Description("RBT 2")]
+    Rbt2 = 0x1A,
+
+    /// <summary> RBT 3 </summary>
+    [Description("RBT 3")]
+    Rbt3 = 0x1B,
+
+    /// <summary> RBT 4 </summary>
+    [Description("RBT 4")]
+    Rbt4 = 0x1C,
   }
 
   /// <summary>
@@ -1254,7 +1290,9 @@ namespace JalveTia.C
     /// <summary>
     /// SPI Flash in LIM.
     /// </summary>
-    Lim
+    Lim,
+    /// <summary> EEPROM. </summary>
+    Eeprom
   }
 
   /// <summary>
