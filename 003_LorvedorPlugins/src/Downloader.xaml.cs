@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Windows;
 using ZalneDex;
 using Lorvedor.PluginFramework;
+using Lorvedor.Settings;
 using JalveTia;
-using static JalveTia.C;
+using JalveTia.C;
+using Structs = JalveTia.Structs;
 
 namespace Lorvedor.Plugins;
 
@@ -24,6 +26,23 @@ public partial class Downloader : Plugin {
 
     public override bool bringToFrontInsteadOfNewInstance => false;
 
+    public Downloader(IPluginHost pluginHost, Dictionary<string, object> dicParent) : base(pluginHost) {
+        InitializeComponent();
+
+        base.pluginSettings = new DownloaderSettings(pluginHost, GetType().Name);
+        DataContext = pluginSettings;
+        // Settings stored in the app data first, then the parent's dictionary replaces them.
+        var dic = MasterSettings.loadFromAppData(GetType().Name);
+        pluginSettings.init(dic.addOrReplace(dicParent));
+
+        pluginSettings.FlashTargetsWrite = new List<FlashTarget>((FlashTarget[])Enum.GetValues(typeof(FlashTarget)));
+        pluginSettings.FlashTargetsRead = new List<FlashTarget>((FlashTarget[])Enum.GetValues(typeof(FlashTarget)));
+        comboFlashId.ItemsSource = Enum.GetValues(typeof(FlashId));
+        comboFlashIdRead.ItemsSource = Enum.GetValues(typeof(FlashId));
+
+        pluginSettings.WindowTitle = "Downloader";
+    }
+
     protected override void plugin_Loaded(object sender, RoutedEventArgs e) {
     }
 
@@ -34,17 +53,17 @@ public partial class Downloader : Plugin {
     #region Write
 
     /// <summary>
-    /// Progress callback for flashUpdate, which runs it on a thread pool thread. 0 with Success
-    /// shows a fresh green bar, 100 with Success hides it and offers a reset, and any other status
+    /// Progress callback for flashUpdate, which runs it on a thread pool thread. 0 with Ok
+    /// shows a fresh green bar, 100 with Ok hides it and offers a reset, and any other status
     /// turns the bar orange and red and shows the error.
     /// </summary>
     private void progressReportWrite(Status status, byte percentage) {
-        if(percentage == 0 && status == Status.Success) {
+        if(percentage == 0 && status == Status.Ok) {
             pluginSettings.ProgressBackground = System.Windows.Media.Brushes.White;
             pluginSettings.ProgressForeground = System.Windows.Media.Brushes.Green;
             pluginSettings.ProgressVisibility = Visibility.Visible;
         }
-        else if(percentage == 100 && status == Status.Success) {
+        else if(percentage == 100 && status == Status.Ok) {
             pluginSettings.ProgressVisibility = Visibility.Collapsed;
             // Passing nulls is allowed because the reset handler reads neither argument.
             if(MessageBox.Show("Flash write operation finished successfully." + Utils.nl + "Do you want to reset the device now?", "Success", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) {
@@ -55,7 +74,7 @@ public partial class Downloader : Plugin {
         // Set on every call, so a failure keeps the bar at the percentage it had reached.
         pluginSettings.ProgressValue = percentage;
 
-        if(status != Status.Success) {
+        if(status != Status.Ok) {
             pluginSettings.ProgressBackground = System.Windows.Media.Brushes.Orange;
             pluginSettings.ProgressForeground = System.Windows.Media.Brushes.Red;
             MessageBox.Show($"Flash write operation failed (Message: {status.ToString()})" + Utils.nl + "Check log (infoEvents) for a more detailed error", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -64,23 +83,23 @@ public partial class Downloader : Plugin {
 
     private void bttnFilenameWrite_Click(object sender, RoutedEventArgs e) {
         string filter;
-        // The write filter has no STORAGE case, unlike the read filter, so STORAGE falls to "Any
+        // The write filter has no LogFiles case, unlike the read filter, so LogFiles falls to "Any
         // type".
         switch(pluginSettings.flashTargetWrite.sourceVal) {
-        case FlashTarget.BACKUPFW:
-        case FlashTarget.BOOT:
-        case FlashTarget.FLASHWRITER:
-        case FlashTarget.FPGA:
-        case FlashTarget.MIGTRIM:
-        case FlashTarget.RUNFW:
-        case FlashTarget.SIGNALCORR:
-        case FlashTarget.RBT1:
-        case FlashTarget.RBT2:
-        case FlashTarget.RBT3:
-        case FlashTarget.RBT4:
+        case FlashTarget.BackupFirmware:
+        case FlashTarget.Bootloader:
+        case FlashTarget.FlashWriter:
+        case FlashTarget.Fpga:
+        case FlashTarget.MigTrim:
+        case FlashTarget.Application:
+        case FlashTarget.SignalCorrection:
+        case FlashTarget.Rbt1:
+        case FlashTarget.Rbt2:
+        case FlashTarget.Rbt3:
+        case FlashTarget.Rbt4:
             filter = "Binary files|*.bin;*.dat;*.ldr;*.bit;*.pt;*.rbt";
             break;
-        case FlashTarget.CONFIG:
+        case FlashTarget.Xml:
             filter = "XML files|*.xml";
             break;
         default:
@@ -127,8 +146,8 @@ public partial class Downloader : Plugin {
             MessageBox.Show("Not connected", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }
-        // sendReset returns a Status; only a non-Success result is reported.
-        if(lorvedorTofApi.sendReset() is Status status and not Status.Success) {
+        // sendReset returns a Status; only a non-Ok result is reported.
+        if(lorvedorTofApi.sendReset() is Status status and not Status.Ok) {
             MessageBox.Show(status.ToString(), "Failed", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
@@ -163,9 +182,9 @@ public partial class Downloader : Plugin {
             return;
         }
 
-        // Flash ID and address are only used for the RG target; other targets leave them at their
+        // Flash ID and address are only used for the Generic target; other targets leave them at their
         // defaults.
-        if(config.target == FlashTarget.RG) {
+        if(config.target == FlashTarget.Generic) {
             try {
                 config.flashId = pluginSettings.flashIdWrite.sourceVal;
             }
@@ -210,19 +229,19 @@ public partial class Downloader : Plugin {
     /// Same colour and visibility rules as progressReportWrite, without the reset prompt.
     /// </summary>
     private void progressReportRead(Status status, byte percentage) {
-        if(percentage == 0 && status == Status.Success) {
+        if(percentage == 0 && status == Status.Ok) {
             pluginSettings.ProgressBackground = System.Windows.Media.Brushes.White;
             pluginSettings.ProgressForeground = System.Windows.Media.Brushes.Green;
             pluginSettings.ProgressVisibility = Visibility.Visible;
         }
-        else if(percentage == 100 && status == Status.Success) {
+        else if(percentage == 100 && status == Status.Ok) {
             pluginSettings.ProgressVisibility = Visibility.Collapsed;
             MessageBox.Show("Flash read operation finished successfully.", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         pluginSettings.ProgressValue = percentage;
 
-        if(status != Status.Success) {
+        if(status != Status.Ok) {
             pluginSettings.ProgressBackground = System.Windows.Media.Brushes.Orange;
             pluginSettings.ProgressForeground = System.Windows.Media.Brushes.Red;
             MessageBox.Show($"Flash read operation failed (Message: {status.ToString()})" + Utils.nl + "Check log (infoEvents) for a more detailed error", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -244,7 +263,7 @@ public partial class Downloader : Plugin {
 
         Structs.FlashConfig config = new();
         config.target = pluginSettings.flashTargetRead.sourceVal;
-        if(config.target == FlashTarget.RG) {
+        if(config.target == FlashTarget.Generic) {
             if(hasError("FlashIdRead", out string error2)) {
                 MessageBox.Show("Select a valid flash ID, please.", error2, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -262,23 +281,23 @@ public partial class Downloader : Plugin {
             CheckFileExists = false
         };
         switch(config.target) {
-        case FlashTarget.BACKUPFW:
-        case FlashTarget.BOOT:
-        case FlashTarget.FLASHWRITER:
-        case FlashTarget.FPGA:
-        case FlashTarget.MIGTRIM:
-        case FlashTarget.RUNFW:
-        case FlashTarget.SIGNALCORR:
-        case FlashTarget.RBT1:
-        case FlashTarget.RBT2:
-        case FlashTarget.RBT3:
-        case FlashTarget.RBT4:
+        case FlashTarget.BackupFirmware:
+        case FlashTarget.Bootloader:
+        case FlashTarget.FlashWriter:
+        case FlashTarget.Fpga:
+        case FlashTarget.MigTrim:
+        case FlashTarget.Application:
+        case FlashTarget.SignalCorrection:
+        case FlashTarget.Rbt1:
+        case FlashTarget.Rbt2:
+        case FlashTarget.Rbt3:
+        case FlashTarget.Rbt4:
             sf.Filter = "Binary files|*.bin;*.dat;*.ldr;*.bit;*.pt;*.rbt";
             break;
-        case FlashTarget.CONFIG:
+        case FlashTarget.Xml:
             sf.Filter = "XML files|*.xml";
             break;
-        case FlashTarget.STORAGE:
+        case FlashTarget.LogFiles:
             sf.Filter = "Archive|*.tar.gz";
             break;
         default:
@@ -296,7 +315,7 @@ public partial class Downloader : Plugin {
         System.Threading.ThreadPool.QueueUserWorkItem(delegate (object _) {
             // flashRead fills config.data through the ref argument; on failure the callback has
             // already shown the error, so only the GUI is re-enabled.
-            if(lorvedorTofApi.flashRead(ref config, progressReportRead) != Status.Success) {
+            if(lorvedorTofApi.flashRead(ref config, progressReportRead) != Status.Ok) {
                 pluginSettings.GuiEnabled = true;
                 return;
             }

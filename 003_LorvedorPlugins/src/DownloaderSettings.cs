@@ -3,7 +3,7 @@ using Lorvedor.Settings;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using static JalveTia.C;
+using JalveTia.C;
 
 namespace Lorvedor.Plugins {
     /// <summary>
@@ -21,7 +21,7 @@ namespace Lorvedor.Plugins {
         /// The second argument, -1, is not a FlashTarget member and acts as the invalid value, so
         /// an unparsable entry never maps to a real target.
         /// </summary>
-        public readonly SettingEnumString<FlashTarget> flashTargetWrite = new(FlashTarget.BOOT, (FlashTarget)(-1), name: nameof(flashTargetWrite)); // Hack: invalid -1
+        public readonly SettingEnumString<FlashTarget> flashTargetWrite = new(FlashTarget.Bootloader, (FlashTarget)(-1), name: nameof(flashTargetWrite)); // Hack: invalid -1
         [Persistent] public string? FlashTargetWrite { get => flashTargetWrite.targetVal; set => flashTargetWrite.setTarget(value); }
 
         /// <summary>
@@ -55,9 +55,9 @@ namespace Lorvedor.Plugins {
         [NotPersistent] public List<FlashTarget> FlashTargetsRead { get => flashTargetsRead_; set => setNotPersistent(ref flashTargetsRead_, value); }
 
         /// <summary>
-        /// Defaults to STORAGE, the target for which the read dialog offers the .tar.gz filter.
+        /// Defaults to LogFiles, the target for which the read dialog offers the .tar.gz filter.
         /// </summary>
-        public readonly SettingEnumString<FlashTarget> flashTargetRead = new(FlashTarget.STORAGE, (FlashTarget)(-1), name: nameof(flashTargetRead)); // Hack: invalid -1
+        public readonly SettingEnumString<FlashTarget> flashTargetRead = new(FlashTarget.LogFiles, (FlashTarget)(-1), name: nameof(flashTargetRead)); // Hack: invalid -1
         [Persistent] public string? FlashTargetRead { get => flashTargetRead.targetVal; set => flashTargetRead.setTarget(value); }
 
         /// <summary>
