@@ -54,7 +54,7 @@ namespace Lorvedor.Plugins
 
         private const int Evk7512x = 0x31ee;
         private const int Evk75027 = 0x31ff;
-        private const int Evk7512xTofCcBa = 0x320e;
+        private const int Evk7512xTofCcBa = 0x32ee;
 
         private bool temperatureExceeded_ = false;
 
@@ -144,7 +144,7 @@ namespace Lorvedor.Plugins
                 this.menuItemEvkConfiguration_ = this.menu_.addMenuItemTool(getPluginType("Evk7512xConfiguration"), getDisplayName("Evk7512xConfiguration"));
                 var binding = new Binding("MenuItemEvkConfigurationVisibility");
                 binding.Source = this.pluginSettings;
-                this.menuItemEvkConfiguration_.SetBinding(VisibilityProperty, binding);
+                this.menuItemEvkConfiguration_?.SetBinding(VisibilityProperty, binding);
                 this.menu_.addConfiguration();
                 this.menu_.addMenuItemFrameModes();
                 this.menu_.add((MenuItem)this.FindResource("itemSave"));
@@ -611,7 +611,7 @@ namespace Lorvedor.Plugins
             var tempGeneric = this.tempGeneric_;
             // double.MaxValue means no frame has reported a temperature yet, so all three values
             // show N.a. until one arrives.
-            if (lorvedorTofApi.connectionState != ConnectionState.CONNECTED || tempIllum == double.MaxValue || tempSensor == double.MaxValue || tempGeneric == double.MaxValue)
+            if (lorvedorTofApi.connectionState != ConnectionState.Connected || tempIllum == double.MaxValue || tempSensor == double.MaxValue || tempGeneric == double.MaxValue)
             {
                 this.pluginSettings.TempIllum = "N.a.";
                 this.pluginSettings.TempSensor = "N.a.";
@@ -1671,12 +1671,12 @@ namespace Lorvedor.Plugins
                             // least two samples. A single sample shows only its average.
                             if (smp > 0)
                             {
-                                anaAvgStrings.Add(avg.toString());
+                                anaAvgStrings.Add(Pix.toString(avg));
                                 if (smp > 1)
                                 {
-                                    anaMinStrings.Add(min.Value.toString());
-                                    anaMaxStrings.Add(max.Value.toString());
-                                    anaStdStrings.Add(std.toString());
+                                    anaMinStrings.Add(Pix.toString(min.Value));
+                                    anaMaxStrings.Add(Pix.toString(max.Value));
+                                    anaStdStrings.Add(Pix.toString(std));
                                 }
                                 else
                                 {
@@ -1807,7 +1807,7 @@ namespace Lorvedor.Plugins
                 for (int i = 0; i < frame.channelsCount; i++)
                 {
                     var mmrange = frame.channels[i].initMinMaxRange();
-                    var bmp = frame.channels[i].generateBmp(ColorPalette.RAINBOW, mmrange);
+                    var bmp = frame.channels[i].generateBmp(ColorPalette.RedYellowGreenCyanBlue, mmrange);
                     string postfix;
                     if ((int)frame.channels[i].id == 0x1000)
                     {
@@ -1816,7 +1816,7 @@ namespace Lorvedor.Plugins
                     else
                     {
                         var unit = frame.channels[i].unit;
-                        postfix = " #" + i + " " + frame.channels[i].id + " (" + mmrange.getMin<double>().toString(unit) + "-" + mmrange.getMax<double>().toString(unit) + ").png";
+                        postfix = " #" + i + " " + frame.channels[i].id + " (" + Pix.toString(mmrange.getMin<double>(), unit) + "-" + Pix.toString(mmrange.getMax<double>(), unit) + ").png";
                     }
                     bmp.Save(filename + postfix, System.Drawing.Imaging.ImageFormat.Png);
                 }
@@ -1836,7 +1836,7 @@ namespace Lorvedor.Plugins
             for (int i = 0; i < frame.channelsCount; i++)
             {
                 var mmrange = frame.channels[i].initMinMaxRange();
-                var bmp = frame.channels[i].generateBmp(ColorPalette.RAINBOW, mmrange);
+                var bmp = frame.channels[i].generateBmp(ColorPalette.RedYellowGreenCyanBlue, mmrange);
                 bitmaps.Add(bmp);
             }
 
@@ -1878,7 +1878,7 @@ namespace Lorvedor.Plugins
 
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
-                        if (status != JalveTia.C.Status.OK)
+                        if (status != JalveTia.C.Status.Ok)
                         {
                             this.popupErrorText.Text = status.ToString();
                             this.popupError.PlacementTarget = ((Button)sender);
