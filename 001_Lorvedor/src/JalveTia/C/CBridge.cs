@@ -122,6 +122,9 @@ namespace JalveTia.C
         /// <summary>Standard Deviation</summary>
         StdDev = 0x20000,
 
+        /// <summary>Extended error values</summary>
+        ExtendedError = 0x40000,
+
         /// <summary>Custom Channel 1</summary>
         Custom01 = 0x1000000,
 
