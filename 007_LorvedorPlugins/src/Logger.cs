@@ -785,7 +785,7 @@ namespace Lorvedor.Plugins
 
                     // The extended error channel is removed before anything is written, so it
                     // never appears in the files or in the channel suffix.
-                    frame = (Frame)frame.removeChannel(JalveTia.C.ChannelId.EXTENDED_ERROR);
+                    frame = (Frame)frame.removeChannel(JalveTia.C.ChannelId.ExtendedError);
 
 
                     // The suffix lists every channel as [index-id]. It keeps runs with different
