@@ -16,6 +16,10 @@ namespace Lorvedor.Plugins
     /// </summary>
     public class Model3dSettings : PluginSettings
     {
+        public Model3dSettings(IPluginHost pluginHost, string typeName)
+            : base(pluginHost, typeName)
+        {
+        }
 
         public readonly SettingPlain<bool> controlsExpanded = new SettingPlain<bool>(true, "controlsExpanded");
 
@@ -70,7 +74,7 @@ namespace Lorvedor.Plugins
         public readonly SettingNumberString<float> fovV = new SettingNumberString<float>(60, 60, 0, 180, null, "fovV");
 
         // expandable: color
-        public readonly SettingEnumString<ColorPalette> colorPalette = new SettingEnumString<ColorPalette>(JalveTia.Enums.ColorPalette.Grayscale, JalveTia.Enums.ColorPalette.Grayscale, null, null, "colorPalette");
+        public readonly SettingEnumString<ColorPalette> colorPalette = new SettingEnumString<ColorPalette>(JalveTia.Enums.ColorPalette.Monochrome, JalveTia.Enums.ColorPalette.Monochrome, null, null, "colorPalette");
         /// <summary>
         /// A plain string setting, so no validator or bounds apply to it, unlike channelSelection.
         /// </summary>
@@ -79,7 +83,7 @@ namespace Lorvedor.Plugins
         /// As with drawingStyle, the ColorPalette and ColorMapAdaptionMode properties hide their
         /// enum types when used as values, so these defaults are named through their namespaces.
         /// </summary>
-        public readonly SettingEnumString<ColorMapAdaptionMode> colorMapAdaptionMode = new SettingEnumString<ColorMapAdaptionMode>(JalveTia.Classes.ColorMapAdaptionMode.Static, (ColorMapAdaptionMode)(-1), null, null, "colorMapAdaptionMode");
+        public readonly SettingEnumString<ColorMapAdaptionMode> colorMapAdaptionMode = new SettingEnumString<ColorMapAdaptionMode>(JalveTia.Classes.ColorMapAdaptionMode.Manual, (ColorMapAdaptionMode)(-1), null, null, "colorMapAdaptionMode");
         /// <summary>
         /// G5 is the .NET general format with five significant digits. For example, 123456.7
         /// becomes 1.2346E+05 and 0.000123456 becomes 0.00012346. Unlike most settings here, the
