@@ -16,10 +16,6 @@ namespace Lorvedor.Plugins
     /// </summary>
     public class Model3dSettings : PluginSettings
     {
-        public Model3dSettings(IPluginHost pluginHost, string typeName)
-            : base(pluginHost, typeName)
-        {
-        }
 
         public readonly SettingPlain<bool> controlsExpanded = new SettingPlain<bool>(true, "controlsExpanded");
 
