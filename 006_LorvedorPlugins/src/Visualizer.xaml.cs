@@ -1807,7 +1807,7 @@ namespace Lorvedor.Plugins
                 for (int i = 0; i < frame.channelsCount; i++)
                 {
                     var mmrange = frame.channels[i].initMinMaxRange();
-                    var bmp = frame.channels[i].generateBmp(ColorPalette.RedYellowGreenCyanBlue, mmrange);
+                    var bmp = frame.channels[i].generateBmp(ColorPalette.RedYellowGreenCyanBlue, mmrange, "");
                     string postfix;
                     if ((int)frame.channels[i].id == 0x1000)
                     {
@@ -1836,7 +1836,7 @@ namespace Lorvedor.Plugins
             for (int i = 0; i < frame.channelsCount; i++)
             {
                 var mmrange = frame.channels[i].initMinMaxRange();
-                var bmp = frame.channels[i].generateBmp(ColorPalette.RedYellowGreenCyanBlue, mmrange);
+                var bmp = frame.channels[i].generateBmp(ColorPalette.RedYellowGreenCyanBlue, mmrange, "");
                 bitmaps.Add(bmp);
             }
 
