@@ -7,7 +7,7 @@ using Xunit;
 namespace CyveTro.Tests
 {
   // Declared the way the program's settings classes declare theirs (001 LorvedorTofApiSettings,
-  // 009 ModuleSettings subclasses), which can't be built here yet.
+  // 009 ModuleSettings subclasses); those can't be created under Mono (WPF-typed data) or built yet.
   public class SampleSettings : Settings
   {
     public SampleSettings() : base("Sample")
