@@ -272,6 +272,16 @@ namespace JalveTia {
          register.write();
       }
 
+      /// <summary>
+      /// Writes the value of a register that has a single field, in the field's unit (its factor
+      /// and sign applied), like the values of writeRegister(string, double[]).
+      /// </summary>
+      public void writeRegister(string name, double value) {
+         var register = newRegister(name);
+         register.firstAndOnlyField = value;
+         register.write();
+      }
+
       public void writeRegister(int address, ulong rawValue) {
          var register = newRegister(address);
          register.rawValue = rawValue;
@@ -348,6 +358,95 @@ namespace JalveTia {
       }
       public void raiseDeviceFound(DeviceInfo deviceInfo) {
          deviceFound?.Invoke(deviceInfo);
+      }
+
+      public delegate void DiscoveryDeviceFound(IntPtr handle, DeviceInfo deviceInfo);
+
+      /// <summary>
+      /// Each running discovery keeps its native callbacks here, under its handle, until
+      /// stopDiscovery, so they stay alive while the library may call them.
+      /// </summary>
+      private static readonly Dictionary<IntPtr, (DiscoveryInst inst, LorvedorTofApiC.InfoEventEx2FunctionPointer infoEvent)> discoveries_ =
+         new Dictionary<IntPtr, (DiscoveryInst, LorvedorTofApiC.InfoEventEx2FunctionPointer)>();
+
+      /// <summary>
+      /// Starts one discovery per config (Ethernet and USB) and returns the handles of those that
+      /// started. A config that fails is listed in errors while the others still go ahead.
+      /// </summary>
+      public static List<IntPtr> startDiscovery(InfoEventEvent infoEvent, IEnumerable<DiscoveryConfig> configs, DiscoveryDeviceFound deviceFound, out List<string> errors) {
+         errors = new List<string>();
+         var discoveryHandles = new List<IntPtr>();
+         foreach(DiscoveryConfig config in configs) {
+            var infoEventReceiver = toInfoEventEx2(infoEvent);
+            DiscoveryInst inst = null;
+            DeviceFound deviceFoundReceiver = deviceInfo => deviceFound?.Invoke(inst == null ? IntPtr.Zero : inst.discoveryHandle, deviceInfo);
+            Status status;
+            switch(config.deviceType) {
+               case InterfaceType.Ethernet:
+                  status = LorvedorTofApiC.startDiscoveryEth(deviceFoundReceiver, config.broadcastIpAddr, config.callbackIpAddr, config.callbackPort, infoEventReceiver, out inst);
+                  break;
+               case InterfaceType.Usb:
+                  status = LorvedorTofApiC.startDiscoveryUsb(deviceFoundReceiver, infoEventReceiver, out inst);
+                  break;
+               default:
+                  status = Status.NotSupported;
+                  break;
+            }
+            if(status != Status.Ok) {
+               errors.Add(config.deviceType + ": " + status);
+               continue;
+            }
+            lock(discoveries_) {
+               discoveries_[inst.discoveryHandle] = (inst, infoEventReceiver);
+            }
+            discoveryHandles.Add(inst.discoveryHandle);
+         }
+         return discoveryHandles;
+      }
+
+      /// <summary>
+      /// The caller's list is emptied as each handle is stopped.
+      /// </summary>
+      public static List<string> stopDiscovery(List<IntPtr> discoveryHandles) {
+         var errors = new List<string>();
+         while(discoveryHandles.Count > 0) {
+            lock(discoveries_) {
+               if(discoveries_.TryGetValue(discoveryHandles[0], out var discovery)) {
+                  LorvedorTofApiC.stopDiscovery(discovery.inst);
+                  discoveries_.Remove(discoveryHandles[0]);
+               } else {
+                  errors.Add("Unknown discovery handle 0x" + discoveryHandles[0].ToString("x"));
+               }
+            }
+            discoveryHandles.RemoveAt(0);
+         }
+         return errors;
+      }
+
+      /// <summary>
+      /// One config for each interface that can be searched without further parameters (Ethernet
+      /// and USB). Addresses are left null, so the library's defaults are used.
+      /// </summary>
+      public static List<DiscoveryConfig> generateGenericDiscoveryConfigs(List<InterfaceType> interfaceTypes, ushort callbackPort) {
+         var configs = new List<DiscoveryConfig>();
+         foreach(InterfaceType interfaceType in interfaceTypes.Distinct()) {
+            if(interfaceType == InterfaceType.Ethernet || interfaceType == InterfaceType.Usb) {
+               configs.Add(new DiscoveryConfig { deviceType = interfaceType, callbackPort = callbackPort });
+            }
+         }
+         return configs;
+      }
+
+      /// <summary>
+      /// The native info event, passed on as status and text. An exception must not travel back
+      /// into the library, so one thrown by a handler is dropped.
+      /// </summary>
+      internal static unsafe LorvedorTofApiC.InfoEventEx2FunctionPointer toInfoEventEx2(InfoEventEvent infoEvent) {
+         return (handle, eventId, msg, userArg) => {
+            try {
+               infoEvent?.Invoke((Status)eventId, System.Runtime.InteropServices.Marshal.PtrToStringAnsi((IntPtr)msg));
+            } catch { }
+         };
       }
 
       public static bool isEthDevice(ushort deviceType) {

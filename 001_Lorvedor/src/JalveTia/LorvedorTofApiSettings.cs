@@ -7,9 +7,9 @@ namespace JalveTia
 	using System.Net;
 	using ZalneDex;
 	using Lorvedor.Settings;
-	using JalveTia.C;
-	using JalveTia.Classes;
-	using JalveTia.Enums;
+	using global::JalveTia.C;
+	using global::JalveTia.Classes;
+	using global::JalveTia.Enums;
 
 	public class LorvedorTofApiSettings: Settings
 	{
