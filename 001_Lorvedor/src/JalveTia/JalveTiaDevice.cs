@@ -141,6 +141,15 @@ namespace JalveTia {
             LibParams.loadRegisterConfigs(getLibParam, setLibParam);
             libParamConfigs_ = LibParams.registerConfigs;
             addRegisterConfigs(libParamConfigs_);
+            if(lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream) {
+               // The stream controls start from the stream's length and playback speed.
+               try {
+                  readRegister(LibParams.LorvedorStreamTotalFrameCount);
+                  readRegister(LibParams.LorvedorStreamAutoPlaybackSpeed);
+               } catch(Exception e) {
+                  raiseInfoEvent(Status.Warning, "Reading the stream parameters: " + e.Message);
+               }
+            }
 
             DeviceInfo deviceInfo = getDeviceInfo();
             if(deviceInfo != null) {
@@ -224,7 +233,7 @@ namespace JalveTia {
                try {
                   triggerFrame();
                } catch(Exception e) {
-                  raiseInfoEvent(Status.RuntimeError, "triggerFrame: " + e.Message);
+                  raiseInfoEvent(Status.Warning, "triggerFrame: " + e.Message);
                }
             }
             getFrame(1000);
