@@ -59,14 +59,14 @@ namespace Lorvedor.Plugins
         private bool temperatureExceeded_ = false;
 
         private Timer gpTimer_ = null;
-        private JalveTia.Classes.Frame frame_ = null;
+        private global::JalveTia.Classes.Frame frame_ = null;
 
         private bool closing_ = false;
 
         private Thread threadStats_ = null;
         private AutoResetEvent statsEvent_ = new AutoResetEvent(false);
-        private LinkedList<JalveTia.Classes.Frame> framesStats_ = new LinkedList<JalveTia.Classes.Frame>();
-        private OrderDictionary<int, SortedDictionary<int, Dictionary<uint, JalveTia.Classes.Channel>>> channelsStats_ = new OrderDictionary<int, SortedDictionary<int, Dictionary<uint, JalveTia.Classes.Channel>>>();
+        private LinkedList<global::JalveTia.Classes.Frame> framesStats_ = new LinkedList<global::JalveTia.Classes.Frame>();
+        private OrderDictionary<int, SortedDictionary<int, Dictionary<uint, global::JalveTia.Classes.Channel>>> channelsStats_ = new OrderDictionary<int, SortedDictionary<int, Dictionary<uint, global::JalveTia.Classes.Channel>>>();
         private FrameRef frameRefStats_ = new FrameRef();
 
         private double tempIllum_ = double.MaxValue;
@@ -74,7 +74,7 @@ namespace Lorvedor.Plugins
         private double tempGeneric_ = double.MaxValue;
 
         private Thread frameArrivedThread_ = null;
-        private Queue<JalveTia.Classes.Frame> frameArrivedQueue_ = new Queue<JalveTia.Classes.Frame>();
+        private Queue<global::JalveTia.Classes.Frame> frameArrivedQueue_ = new Queue<global::JalveTia.Classes.Frame>();
         private AutoResetEvent frameArrivedEvent_ = new AutoResetEvent(false);
 
 
@@ -371,7 +371,7 @@ namespace Lorvedor.Plugins
             }
         }
 
-        public void frameArrivedHandler(JalveTia.Classes.Frame frame)
+        public void frameArrivedHandler(global::JalveTia.Classes.Frame frame)
         {
             lock (frameArrivedQueue_)
             {
@@ -1382,7 +1382,7 @@ namespace Lorvedor.Plugins
         {
             while (this.closing_ == false)
             {
-                JalveTia.Classes.Frame frame = null;
+                global::JalveTia.Classes.Frame frame = null;
                 lock (this.frameArrivedQueue_)
                 {
                     if (this.frameArrivedQueue_.Count > 0)
@@ -1406,7 +1406,7 @@ namespace Lorvedor.Plugins
         /// Stores the latest frame and its temperatures for gpTick. In RECORD mode it also updates
         /// the sliding window used for statistics, then passes the frame to every view.
         /// </summary>
-        private void processFrame(JalveTia.Classes.Frame frame)
+        private void processFrame(global::JalveTia.Classes.Frame frame)
         {
             this.frame_ = frame;
             this.tempIllum_ = frame.ledTemp;
@@ -1433,7 +1433,7 @@ namespace Lorvedor.Plugins
 
                     // A frame that repeats a frame counter already in the window takes the place
                     // of the older entry, so nothing is counted twice.
-                    JalveTia.Classes.Frame remove = null;
+                    global::JalveTia.Classes.Frame remove = null;
                     foreach (var f in this.framesStats_)
                     {
                         if (f.frameCounter == frame.frameCounter)
@@ -1499,13 +1499,13 @@ namespace Lorvedor.Plugins
                                 }
                                 else
                                 {
-                                    this.channelsStats_[i].Add(frame.channels[i].sequenceCounter, new Dictionary<uint, JalveTia.Classes.Channel> { { frame.frameCounter, frame.channels[i] } });
+                                    this.channelsStats_[i].Add(frame.channels[i].sequenceCounter, new Dictionary<uint, global::JalveTia.Classes.Channel> { { frame.frameCounter, frame.channels[i] } });
                                 }
                             }
                             else
                             {
-                                var frames = new Dictionary<uint, JalveTia.Classes.Channel> { { frame.frameCounter, frame.channels[i] } };
-                                var seqs = new SortedDictionary<int, Dictionary<uint, JalveTia.Classes.Channel>> { { frame.channels[i].sequenceCounter, frames } };
+                                var frames = new Dictionary<uint, global::JalveTia.Classes.Channel> { { frame.frameCounter, frame.channels[i] } };
+                                var seqs = new SortedDictionary<int, Dictionary<uint, global::JalveTia.Classes.Channel>> { { frame.channels[i].sequenceCounter, frames } };
                                 this.channelsStats_.Add(i, seqs);
                             }
                         }
@@ -1569,7 +1569,7 @@ namespace Lorvedor.Plugins
                 }
                 else
                 {
-                    var cs = new OrderDictionary<int, SortedDictionary<int, List<JalveTia.Classes.Channel>>>();
+                    var cs = new OrderDictionary<int, SortedDictionary<int, List<global::JalveTia.Classes.Channel>>>();
                     // Each list is copied out while holding the lock, so the heavy ROI maths below
                     // runs without blocking processFrame.
                     lock (this.framesStats_)
@@ -1585,7 +1585,7 @@ namespace Lorvedor.Plugins
                         foreach (System.Collections.DictionaryEntry entry in this.channelsStats_)
                         {
                             var channelIndex = (int)entry.Key;
-                            var seqs = (SortedDictionary<int, Dictionary<uint, JalveTia.Classes.Channel>>)entry.Value;
+                            var seqs = (SortedDictionary<int, Dictionary<uint, global::JalveTia.Classes.Channel>>)entry.Value;
                             foreach (var f in seqs)
                             {
                                 var sequenceCounter = f.Key;
@@ -1602,7 +1602,7 @@ namespace Lorvedor.Plugins
                                 }
                                 else
                                 {
-                                    var cf = new SortedDictionary<int, List<JalveTia.Classes.Channel>> { { sequenceCounter, f.Value.Values.ToList() } };
+                                    var cf = new SortedDictionary<int, List<global::JalveTia.Classes.Channel>> { { sequenceCounter, f.Value.Values.ToList() } };
                                     cs.Add(channelIndex, cf);
                                 }
                             }
@@ -1620,7 +1620,7 @@ namespace Lorvedor.Plugins
 
                     foreach (System.Collections.DictionaryEntry entry in cs)
                     {
-                        var frames = (SortedDictionary<int, List<JalveTia.Classes.Channel>>)entry.Value;
+                        var frames = (SortedDictionary<int, List<global::JalveTia.Classes.Channel>>)entry.Value;
                         // The first channel in each group gives the resolution used to convert the
                         // ROI into pixels. All sequences of one channel are assumed to share it.
                         var ch0 = frames.First().Value[0];
@@ -1631,7 +1631,7 @@ namespace Lorvedor.Plugins
                         foreach (var frame in frames)
                         {
                             var sortCounter = frame.Key;
-                            List<JalveTia.Classes.Channel> chs = frame.Value;
+                            List<global::JalveTia.Classes.Channel> chs = frame.Value;
                             if (chs.Count > 0)
                             {
                                 anaNameStrings.Add(chs[0].id.ToString() + (sortCounter == 0 ? "" : " (seq " + sortCounter + ")"));
@@ -1657,15 +1657,15 @@ namespace Lorvedor.Plugins
                                 anaPosStrings.Add(r.ToString(ch0.xRes, ch0.yRes));
                             }
 
-                            chs = JalveTia.Classes.Channel.cutToRoi(chs, rx0, ry0, rx1, ry1);
+                            chs = global::JalveTia.Classes.Channel.cutToRoi(chs, rx0, ry0, rx1, ry1);
 
                             double avg = 0;
                             double std = 0;
                             int smp = 0;
-                            JalveTia.Classes.Channel.average<double>(chs, out avg, out std, out smp);
+                            global::JalveTia.Classes.Channel.average<double>(chs, out avg, out std, out smp);
                             double? min = null;
                             double? max = null;
-                            JalveTia.Classes.Channel.getMinMax<double>(chs, out min, out max);
+                            global::JalveTia.Classes.Channel.getMinMax<double>(chs, out min, out max);
 
                             // Min, max and standard deviation are only shown when there are at
                             // least two samples. A single sample shows only its average.
@@ -1878,7 +1878,7 @@ namespace Lorvedor.Plugins
 
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
-                        if (status != JalveTia.C.Status.Ok)
+                        if (status != global::JalveTia.C.Status.Ok)
                         {
                             this.popupErrorText.Text = status.ToString();
                             this.popupError.PlacementTarget = ((Button)sender);
