@@ -207,14 +207,14 @@ namespace JalveTia.Classes
         /// <summary>
         /// Middle of min and max
         /// </summary>
-        public new TPix avg => Pix.convert<double, TPix>((Pix.convert<TPix, double>(min) + Pix.convert<TPix, double>(max)) / 2);
+        public TPix avg => Pix.convert<double, TPix>((Pix.convert<TPix, double>(min) + Pix.convert<TPix, double>(max)) / 2);
 
         /// <summary>
         /// Width of the span of values from min to max, both included: one epsilon of the pixel
         /// type more than max - min, so a bucket of a single value is not of width 0. For double
         /// the float epsilon is taken, as a count divided by double.Epsilon overflows.
         /// </summary>
-        public new TPix amplitude => Pix.add(Pix.subt(max, min), typeof(TPix) == typeof(double) ? Pix.convert<float, TPix>(float.Epsilon) : Pix.epsilon<TPix>());
+        public TPix amplitude => Pix.add(Pix.subt(max, min), typeof(TPix) == typeof(double) ? Pix.convert<float, TPix>(float.Epsilon) : Pix.epsilon<TPix>());
 
         #region overrides
 

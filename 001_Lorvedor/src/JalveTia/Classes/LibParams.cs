@@ -675,7 +675,7 @@ namespace JalveTia.Classes
             configs.Add(new RegisterConfig(LibParams.pf, LibParams.DebugFlags01Addr, LibParams.DebugFlags01,
                 new[] { "PrintPacketNumbers", "PrintMissingPackets", "SkipPacketParsing", "x", "PacketCounterMax", "x" },
                 new bool[6],
-                new[] { (ulong)0x0001, (ulong)0x0002, (ulong)0x0004, (ulong)0x00fb, (ulong)0x00fff00, (ulong)0xfffffff00000 },
+                new[] { (ulong)0x0001, (ulong)0x0002, (ulong)0x0004, (ulong)0x00f8, (ulong)0x00fff00, (ulong)0xfffffff00000 },
                 new[] { 1.0, 1.0, 1.0, 1.0, 1.0, 1.0 },
                 getLibParam, setLibParam));
             // The factor 1.0/10000.0 gives a step of 0.0001, so a raw 12345 corresponds to 1.2345.
