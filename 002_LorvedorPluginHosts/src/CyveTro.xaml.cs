@@ -25,6 +25,7 @@ using JalveTia;
 using JalveTia.Classes;
 using JalveTia.Enums;
 using JalveTia.StaticClasses;
+using C = JalveTia.C;
 using Microsoft.Win32;
 
 
@@ -160,7 +161,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 					// A stream file on the command line replaces all other API settings, not just
 					// the interface. It also forces a connect at startup.
 					dicLorvedorTofApiSettings = new Dictionary<string, object> {
-						{ "ConfigInterfaceType", C.InterfaceType.LorvedorStream.enumToString() },
+						{ "ConfigInterfaceType", C.InterfaceType.Bltstream.enumToString() },
 						{ "ConfigBltstreamFilename", tmp },
 					};
 					dicMasterSettings["ConnectAtStartup"] = true;
@@ -668,10 +669,10 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 	}
 
 	public void infoEventReceiver(C.Status status, string msg) {
-		if ( status == C.Status.DeviceAlive ) {   
+		if ( status == C.Status.Alive ) {   
 			alive_ = true;
 			return;
-		} else if ( status == C.Status.Exception ) {       // exceptions
+		} else if ( status == C.Status.RuntimeError ) {       // exceptions
 			// Exception events are shown from a pool thread so that the message box does not block
 			// the API callback. They are still written to the log.
 			if ( !productionInstance_)
@@ -696,7 +697,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 				return;
 			
 			if ( files[0].EndsWith(".bltstream") ) {
-				lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.LorvedorStream;
+				lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.Bltstream;
 				lorvedorTofApiSettings.configBltstreamFilename.sourceVal = files[0];
 				if ( !productionInstance_ ) {
 					cyveTroSettings.saveToAppData();
@@ -1052,7 +1053,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 			// An IP address alone is not enough. The device type must also say Ethernet; otherwise
 			// the USB branch or the error branch is taken.
 			if ( deviceInfo.ipAddr != null && LorvedorTofApi.isEthDevice((ushort)deviceInfo.deviceType) ) {
-				lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.Eth;
+				lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.Ethernet;
 
 				IPAddress localAddr = deviceInfo.ipAddr.getMatchingLocalAddress();
 
@@ -1104,7 +1105,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 				}
 			} else if ( LorvedorTofApi.isUsbDevice((ushort)deviceInfo.deviceType) || LorvedorTofApi.isP100Device((ushort)deviceInfo.deviceType)) {
 				// can only be found with serial number
-				lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.LibUsb;
+				lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.Usb;
 				// The serial is built as pon, a dash and a 6-digit sequential number. For example,
 				// pon "123-4567-8" with number 42 gives "123-4567-8-000042". A part that is
 				// missing or out of range is filled with zeros.
@@ -1163,7 +1164,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 				Thread.Sleep(500);
 
 				// Ping with device in Ethernet mode, every second ping cycle
-				if ( lorvedorTofApi.lorvedorTofApiSettings.configInterfaceType.sourceVal == C.InterfaceType.Eth ) {
+				if ( lorvedorTofApi.lorvedorTofApiSettings.configInterfaceType.sourceVal == C.InterfaceType.Ethernet ) {
 					if ( pingSpacer ) {
 						pingResult = Utils.ping(lorvedorTofApi.lorvedorTofApiSettings.configDeviceIpAddr.sourceVal);
 						cyveTroSettings.PingResult = pingResult;
@@ -1345,7 +1346,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 		}
 
 		if ( dlg.ShowDialog() == true ) {
-			lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.LorvedorStream;
+			lorvedorTofApiSettings.configInterfaceType.sourceVal = C.InterfaceType.Bltstream;
 			lorvedorTofApiSettings.configBltstreamFilename.sourceVal = dlg.FileName;
 			bttnConnect_Click(null, null);
 		}
@@ -1702,7 +1703,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 		if ( cyveTroSettings.GrabbingActive ) {
 			ThreadPool.QueueUserWorkItem(_ => {
 				var retval = lorvedorTofApi.stopGrabbing();
-				if ( retval != C.Status.NoError ) {
+				if ( retval != C.Status.Ok ) {
 					MessageBox.Show($"Could not stop grabbing: {retval}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 				} else {
 					// ok
@@ -1745,12 +1746,12 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 					JalveTia.Structs.GrabbingConfig grabbingConfig = new JalveTia.Structs.GrabbingConfig();
 					grabbingConfig.filename = filename;
 					var retval = lorvedorTofApi.startGrabbing(grabbingConfig);
-					if ( retval != C.Status.NoError ) {
+					if ( retval != C.Status.Ok ) {
 						MessageBox.Show($"Could not start grabbing: {retval}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 					} else {
 						// When recording from a live device, the recording becomes the stream file
 						// to open later. While playing a stream file, that file setting is kept.
-						if ( lorvedorTofApiSettings.configInterfaceType.sourceVal != C.InterfaceType.LorvedorStream ) {
+						if ( lorvedorTofApiSettings.configInterfaceType.sourceVal != C.InterfaceType.Bltstream ) {
 							lorvedorTofApiSettings.configBltstreamFilename.sourceVal = filename;
 						}
 						cyveTroSettings.GrabbingActive = true;

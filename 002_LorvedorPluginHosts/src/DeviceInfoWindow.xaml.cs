@@ -1,6 +1,7 @@
 using ZalneDex;
 using JalveTia;
 using JalveTia.Classes;
+using C = JalveTia.C;
 using Lorvedor.PluginFramework;
 using Lorvedor.Settings;
 using Lorvedor.PluginFramework.UserControls;

@@ -14,6 +14,7 @@ using Lorvedor.Settings;
 using JalveTia;
 using JalveTia.Classes;
 using JalveTia.Structs;
+using C = JalveTia.C;
 
 namespace Lorvedor.PluginHosts {
   public partial class Discovery {
