@@ -148,7 +148,7 @@ namespace Lorvedor.PluginHosts {
           };
           bttnConn.Click += bttnConnect_Click;
 
-          var deviceInfoCtrl = new DeviceInfoControl(false);
+          var deviceInfoCtrl = new DeviceInfoControl(lorvedorTofApi, false);
           deviceInfoCtrl.show(deviceInfo, null);
           var stackV = new StackPanel {Orientation = Orientation.Vertical, Margin = new Thickness(10, 10, 10, 10)};
           stackV.Children.Add(bttnConn);
