@@ -197,6 +197,8 @@ namespace CyveTro.Tests
       Assert.Equal(new ushort[] { 65535 }, (ushort[])Invalidation.getValuesToIgnore(DeviceType.Unknown, ChannelId.Amplitude, typeof(ushort)));
       var unknown = (MinMaxRange<ushort>)Invalidation.getValidRange(DeviceType.Unknown, ChannelId.Distance, typeof(ushort));
       Assert.Equal((ushort)1, unknown.min);
+      // Scaled data, such as metres as float, keeps its small values.
+      Assert.True(((MinMaxRange<float>)Invalidation.getValidRange(DeviceType.Argos3dP100, ChannelId.Distance, typeof(float))).spans(1.5f));
       Assert.Empty(Invalidation.getReasons(DeviceType.Unknown, ChannelId.Distance));
     }
 

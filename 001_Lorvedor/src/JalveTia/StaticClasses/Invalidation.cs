@@ -23,12 +23,15 @@ namespace JalveTia.StaticClasses
         }
 
         /// <summary>
-        /// Range of valid values. Channels with no entry keep all values but the type's minimum.
+        /// Range of valid values. The table holds raw integer codes, so channels with no entry,
+        /// and float or double (scaled) data, keep all values but the type's minimum.
         /// </summary>
         internal static MinMaxRange getValidRange(DeviceType deviceType, ChannelId channelId, Type type)
         {
             getInvalids(deviceType, channelId, out double min, out double max, out _, out _);
-            return double.IsNaN(min) ? MinMaxRange.fullRangeExceptMin(type) : MinMaxRange.create(type, min, max);
+            if (double.IsNaN(min) || type == typeof(float) || type == typeof(double))
+                return MinMaxRange.fullRangeExceptMin(type);
+            return MinMaxRange.create(type, min, max);
         }
 
         /// <summary>
