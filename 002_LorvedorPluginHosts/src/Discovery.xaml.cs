@@ -14,6 +14,7 @@ using Lorvedor.Settings;
 using JalveTia;
 using JalveTia.Classes;
 using JalveTia.Structs;
+using C = JalveTia.C;
 
 namespace Lorvedor.PluginHosts {
   public partial class Discovery {
@@ -147,7 +148,7 @@ namespace Lorvedor.PluginHosts {
           };
           bttnConn.Click += bttnConnect_Click;
 
-          var deviceInfoCtrl = new DeviceInfoControl(false);
+          var deviceInfoCtrl = new DeviceInfoControl(lorvedorTofApi, false);
           deviceInfoCtrl.show(deviceInfo, null);
           var stackV = new StackPanel {Orientation = Orientation.Vertical, Margin = new Thickness(10, 10, 10, 10)};
           stackV.Children.Add(bttnConn);
