@@ -16,7 +16,7 @@ namespace CyveTro.Tests
       => new RegisterConfig("Chip", 0xCD, "CONTROL", new[] { "Low", "High" }, new[] { false, true },
                             new ulong[] { 0x00FF, 0xFF00 }, new[] { 1.0, 0.5 }, read, write);
 
-    private class Holder : IRegisterExtesionHolder
+    internal class Holder : IRegisterExtesionHolder
     {
       public readonly List<RegisterConfig> configs = new List<RegisterConfig>();
       public void addRegisterConfigs(IEnumerable<RegisterConfig> registerConfigs) => configs.AddRange(registerConfigs);
