@@ -50,7 +50,7 @@ namespace ZalneDex
     /// The reverse of enumToString: matches a [Description] or a member name (both ignoring case),
     /// else parses the text as Enum.Parse does. Text that matches nothing throws.
     /// </summary>
-    public static T stringToEnum<T>(string text) where T : struct, Enum
+    public static T stringToEnum<T>(string text) where T : Enum
     {
       foreach (var field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static))
       {

@@ -358,7 +358,7 @@ namespace Lorvedor.Settings
                 {
                     if (Equals(sValue, emptyRep_))
                         return "";
-                    return (sValue.ToString());
+                    return sValue.enumToString();
                 };
             }
             if (targetToSource_ == null)
@@ -367,7 +367,7 @@ namespace Lorvedor.Settings
                 {
                     if (string.IsNullOrWhiteSpace(tValue))
                         return emptyRep_;
-                    return (Source)Enum.Parse(typeof(Source), tValue);
+                    return Utils.stringToEnum<Source>(tValue);
                 };
             }
         }

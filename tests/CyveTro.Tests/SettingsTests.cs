@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using JalveTia.C;
 using Lorvedor.Settings;
+using ZalneDex;
 using Xunit;
 
 namespace CyveTro.Tests
@@ -106,6 +108,17 @@ namespace CyveTro.Tests
       Assert.Equal((ushort)440, settings.port.sourceVal);
       Assert.Equal("440", settings.Port);
       Assert.True(settings.Enabled);
+    }
+
+    [Fact]
+    public void EnumSettingTakesAndGivesTheTextOfEnumToString()
+    {
+      // CyveTro writes the interface type as enumToString(); LorvedorTofApiSettings validates it against that text
+      var setting = new SettingEnumString<InterfaceType>(InterfaceType.Ethernet, InterfaceType.None);
+      setting.setTarget(InterfaceType.Bltstream.enumToString());
+      Assert.Equal(InterfaceType.Bltstream, setting.sourceVal);
+      setting.sourceVal = InterfaceType.Usb;
+      Assert.Equal(InterfaceType.Usb.enumToString(), setting.targetVal);
     }
   }
 }
