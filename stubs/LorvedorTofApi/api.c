@@ -18,7 +18,7 @@
 #define DEVICE_PON "150-2032-1"
 #define DEVICE_SERIAL 1
 #define REG_COUNT 0x10000
-#define FLASH_TARGETS 0x14
+#define FLASH_TARGETS 0x1D   /* every FlashTarget up to Rbt4 */
 #define PORT_TCP_CONTROL 10001
 #define PORT_UDP_DATA 10002
 #define PORT_UDP_CONTROL 10003
@@ -229,8 +229,8 @@ static void stream_loop(Handle *h) {
         if (h->seekTo) {
             idx = h->seekTo;
             h->seekTo = 0;
-        } else if (h->speed > 0 && !h->ended && h->nRec > 0) {
-            int64_t n = (int64_t)h->pos + h->posIncrement;
+        } else if (h->speed != 0 && !h->ended && h->nRec > 0) {   /* a negative speed plays backwards */
+            int64_t n = (int64_t)h->pos + (h->speed < 0 ? -h->posIncrement : h->posIncrement);
             if (now_ms() < due) { cond_wait_ms(&h->c, &h->m, due - now_ms()); continue; }
             if (n > (int64_t)h->nRec || n == (int64_t)h->pos || (n < 1 && h->pos == 1)) {
                 h->pos = 0;
@@ -262,7 +262,7 @@ static void stream_loop(Handle *h) {
             if (lastTs && f->timeStamp - lastTs > 0 && f->timeStamp - lastTs < 5000000 && h->posIncrement == 1)
                 dt = (f->timeStamp - lastTs) / 1000.0;
             lastTs = f->timeStamp;
-            due = now_ms() + (h->speed > 0 ? dt / h->speed : 0);
+            due = now_ms() + (h->speed != 0 ? dt / fabs(h->speed) : 0);
         }
         mutex_unlock(&h->m);
         deliver(h, f);
@@ -358,7 +358,7 @@ BTA_API uint8_t BTA_CALL BTAisRunning(void *handle) {
     uint8_t r;
     if (!valid(h)) return 0;
     mutex_lock(&h->m);
-    r = param(h, LP_PAUSE_CAPTURE_THREAD) == 0 && (h->iface != IF_BLTSTREAM || (h->speed > 0 && !h->ended));
+    r = param(h, LP_PAUSE_CAPTURE_THREAD) == 0 && (h->iface != IF_BLTSTREAM || (h->speed != 0 && !h->ended));
     mutex_unlock(&h->m);
     return r;
 }
@@ -675,8 +675,7 @@ BTA_API int32_t BTA_CALL BTAsetLibParam(void *handle, intptr_t libParam, float v
     case LP_STREAM_TOTAL_FRAME_COUNT:
     case LP_FRAMES_PARSED_COUNT: st = ST_ILLEGAL_OPERATION; break;
     case LP_STREAM_AUTO_PLAYBACK_SPEED:
-        if (value < 0) { st = ST_INVALID_PARAMETER; break; }
-        if (value > 0 && h->ended) { h->ended = 0; h->pos = 0; }   /* play again from the start */
+        if (value != 0 && h->ended) { h->ended = 0; h->pos = value > 0 ? 0 : h->nRec + 1; }   /* play again from the start (end) */
         h->speed = value;
         break;
     case LP_STREAM_POS: {   /* seek to this frame and read it */
@@ -689,7 +688,7 @@ BTA_API int32_t BTA_CALL BTAsetLibParam(void *handle, intptr_t libParam, float v
     case LP_STREAM_POS_INCREMENT: {   /* while stepping, a step by this many frames */
         double p;
         h->posIncrement = (int32_t)floor(value + 0.5);
-        if (h->speed > 0 || h->nRec == 0) break;
+        if (h->speed != 0 || h->nRec == 0) break;
         p = (double)h->pos + h->posIncrement;
         if (p > h->nRec) past = p;
         h->seekTo = p < 1 ? 1 : p > h->nRec ? h->nRec : (uint32_t)p;

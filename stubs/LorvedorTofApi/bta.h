@@ -183,7 +183,7 @@ typedef struct Handle {
     uint32_t seekTo;           /* 1-based frame requested by a seek, 0: none */
     int ended;
     int32_t posIncrement;
-    float speed, playRate;     /* playback speed; the playback's frame rate at speed 1 */
+    float speed, playRate;     /* playback speed (negative: backwards); the playback's frame rate at speed 1 */
     /* grabbing */
     FILE *gf;
     int64_t gCountPos;

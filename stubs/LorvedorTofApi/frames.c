@@ -328,10 +328,9 @@ int32_t grab_start(Handle *h, const char *filename) {
     char date[32];
     time_t now = time(NULL);
     grab_stop(h);
-    fp = fopen(filename, "rb+");
-    if (fp) {
-        if (read_header(fp, &hd) != 0) { fclose(fp); return ST_INVALID_DATA; }
-    } else {
+    fp = fopen(filename, "rb+");   /* a bltstream is appended to; any other file is written anew */
+    if (fp && read_header(fp, &hd) != 0) { fclose(fp); fp = NULL; }
+    if (!fp) {
         fp = fopen(filename, "wb+");
         if (!fp) return ST_INVALID_PARAMETER;
         strftime(date, sizeof date, "%Y-%m-%d %H:%M:%S", localtime(&now));
