@@ -34,6 +34,7 @@ namespace JalveTia {
 
       private Thread getFrameLoop_;
       private volatile bool getFrameLoopRunning_;
+      private bool isStream_;
 
       /// <summary>
       /// Reads the library's version first. A missing native library throws here.
@@ -122,6 +123,7 @@ namespace JalveTia {
                disconnect();
             }
             connectionState = ConnectionState.Connecting;
+            isStream_ = lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream;
             infoEventEx2Receiver_ = toInfoEventEx2(raiseInfoEvent);
             frameArrivedEx2Receiver_ = frameArrivedEx2Receiver;
             try {
@@ -141,7 +143,7 @@ namespace JalveTia {
             LibParams.loadRegisterConfigs(getLibParam, setLibParam);
             libParamConfigs_ = LibParams.registerConfigs;
             addRegisterConfigs(libParamConfigs_);
-            if(lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream) {
+            if(isStream_) {
                // The stream controls start from the stream's length and playback speed.
                try {
                   readRegister(LibParams.LorvedorStreamTotalFrameCount);
@@ -209,7 +211,9 @@ namespace JalveTia {
             frameArrivedReturnOptions->userFreesFrame = 1;
          }
          try {
-            feed(applyFrameSettings(LorvedorTofApiC.toLorvedorFrame(frameC, (DeviceType)lorvedorTofApiSettings.DeviceType)));
+            Frame frame = applyFrameSettings(LorvedorTofApiC.toLorvedorFrame(frameC, (DeviceType)lorvedorTofApiSettings.DeviceType));
+            readStreamPos(handle);
+            feed(frame);
          } catch(Exception e) {
             raiseInfoEvent(Status.RuntimeError, "in frameArrived: " + e.Message);
          }
@@ -218,9 +222,20 @@ namespace JalveTia {
       public override Status getFrame(uint millisecondsTimeout) {
          Status status = LorvedorTofApiC.getFrame(handle_, (DeviceType)lorvedorTofApiSettings.DeviceType, millisecondsTimeout, out Frame frame);
          if(status == Status.Ok) {
+            readStreamPos(handle_);
             feed(applyFrameSettings(frame));
          }
          return status;
+      }
+
+      /// <summary>
+      /// While a stream plays, the library gives the index of the frame it read last; the stream
+      /// controls show it from the settings.
+      /// </summary>
+      private void readStreamPos(IntPtr handle) {
+         if(isStream_ && LorvedorTofApiC.getLibParam(handle, (IntPtr)LibParams.LorvedorStreamPosAddr, out float pos) == Status.Ok) {
+            mirrorLibParam(LibParams.LorvedorStreamPosAddr, pos);
+         }
       }
 
       /// <summary>
