@@ -180,6 +180,12 @@ namespace Lorvedor.Settings
             {
                 persistentSettings[key].revalidate(key);
             }
+            else if (notPersistentFields.ContainsKey(key))
+            {
+                // a value computed elsewhere (ConnectionState, RegisterConfigs) is announced as changed
+                raisePropertyChanged(key);
+                raiseSettingChanged(key, GetType().GetProperty(key).GetValue(this));
+            }
         }
 
         public void raisePropertyChanged(string key)

@@ -111,6 +111,23 @@ namespace CyveTro.Tests
     }
 
     [Fact]
+    public void RevalidatingANotPersistentValueAnnouncesItsChange()
+    {
+      // LorvedorTofApi revalidates "ConnectionState" and "RegisterConfigs" so that views and register rows follow
+      var settings = new SampleSettings();
+      settings.init(new Dictionary<string, object>());
+      var changed = new List<string>();
+      settings.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+      var hooked = new System.Threading.ManualResetEventSlim();
+      settings.hookSettingChanged((key, value) => { if (key == "Title" && value as string == "t") hooked.Set(); });
+      // changed behind the property's back, as LorvedorTofApi changes its connection state
+      typeof(SampleSettings).GetField("title_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, "t");
+      settings.revalidate("Title");
+      Assert.Equal(new[] { "Title" }, changed);
+      Assert.True(hooked.Wait(5000));
+    }
+
+    [Fact]
     public void EnumSettingTakesAndGivesTheTextOfEnumToString()
     {
       // CyveTro writes the interface type as enumToString(); LorvedorTofApiSettings validates it against that text
