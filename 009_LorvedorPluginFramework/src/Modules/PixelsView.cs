@@ -216,9 +216,10 @@ namespace Lorvedor.PluginFramework.Modules
                 double horizontalOffset = mousePosX_ * moduleSettings.ImgWidth / channel.xRes + 20 - scrollViewerContentHorizontalOffset + Math.Max(0, moduleSettings.ScrollViewerWidth - moduleSettings.ImgWidth) / 2;
                 double verticalOffset = mousePosY_ * moduleSettings.ImgHeight / channel.yRes + 20 - scrollViewerContentVerticalOffset + Math.Max(0, moduleSettings.ScrollViewerHeight - moduleSettings.ImgHeight) / 2;
                 // Clamps the popup to the range from 0 to the viewer size minus 10, so it stays
-                // inside the view.
-                moduleSettings.PopupHorizontalOffset = Math.Max(0, Math.Min(scrollViewer.ActualWidth - 10, horizontalOffset));
-                moduleSettings.PopupVerticalOffset = Math.Max(0, Math.Min(scrollViewer.ActualHeight - 10, verticalOffset));
+                // inside the view. This runs on the painter thread, so the size kept by
+                // scrollViewer_SizeChanged is read, not the control's.
+                moduleSettings.PopupHorizontalOffset = Math.Max(0, Math.Min(moduleSettings.ScrollViewerWidth - 10, horizontalOffset));
+                moduleSettings.PopupVerticalOffset = Math.Max(0, Math.Min(moduleSettings.ScrollViewerHeight - 10, verticalOffset));
                 moduleSettings.PopupVisible = true;
             } else {
                 moduleSettings.PopupVisible = false;
