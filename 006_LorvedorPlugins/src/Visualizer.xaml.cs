@@ -1072,8 +1072,9 @@ namespace Lorvedor.Plugins
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 var newValue = pluginSettings.distOffset.sourceVal;
-                // -100000 is taken as no value for the offset and is not sent to the camera.
-                if (newValue == -100000) { return; }
+                // float.MinValue, the setting's empty value, is taken as no value for the offset
+                // and is not sent to the camera.
+                if (newValue == float.MinValue) { return; }
 
                 try
                 {
