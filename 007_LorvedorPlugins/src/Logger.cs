@@ -334,7 +334,7 @@ namespace Lorvedor.Plugins
                         {
                             try
                             {
-                                Register tempReg = lorvedorTofApi.readRegister(registers_[i].name);
+                                Register tempReg = lorvedorTofApi.readRegister(registers_[i].nameOrAddressString);
                                 lock (registers_)
                                 {
                                     // regsChanged compares raw values only. A register that reads
