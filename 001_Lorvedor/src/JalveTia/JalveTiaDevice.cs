@@ -209,6 +209,7 @@ namespace JalveTia {
             frameArrivedReturnOptions->userFreesFrame = 1;
          }
          try {
+            readStreamPos(handle);
             feed(applyFrameSettings(LorvedorTofApiC.toLorvedorFrame(frameC, (DeviceType)lorvedorTofApiSettings.DeviceType)));
          } catch(Exception e) {
             raiseInfoEvent(Status.RuntimeError, "in frameArrived: " + e.Message);
@@ -218,9 +219,21 @@ namespace JalveTia {
       public override Status getFrame(uint millisecondsTimeout) {
          Status status = LorvedorTofApiC.getFrame(handle_, (DeviceType)lorvedorTofApiSettings.DeviceType, millisecondsTimeout, out Frame frame);
          if(status == Status.Ok) {
+            readStreamPos(handle_);
             feed(applyFrameSettings(frame));
          }
          return status;
+      }
+
+      /// <summary>
+      /// A playing stream moves on with each frame; its position goes to the settings the stream
+      /// controls show.
+      /// </summary>
+      private void readStreamPos(IntPtr handle) {
+         if(lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream
+            && LorvedorTofApiC.getLibParam(handle, (IntPtr)LibParams.LorvedorStreamPosAddr, out float pos) == Status.Ok) {
+            mirrorLibParam(LibParams.LorvedorStreamPosAddr, pos);
+         }
       }
 
       /// <summary>
