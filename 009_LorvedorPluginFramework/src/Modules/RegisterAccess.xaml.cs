@@ -43,7 +43,7 @@ namespace Lorvedor.PluginFramework.Modules {
             // construction.
             moduleSettings.hookSettingChanged(localSettingChangedHandler);
             lorvedorTofApi.hookSettingChanged(lorvedorTofApiSettingChangedHandler);
-            moduleHost.hookSettingChanged(pluginHostSettingChangedHandler);
+            masterSettings.hookSettingChanged(pluginHostSettingChangedHandler);
             // The register list comes from the shared API settings, so the combo box offers the
             // same configs as every other module.
             comboRegisterSelection.setSource(lorvedorTofApi.lorvedorTofApiSettings);
@@ -57,7 +57,7 @@ namespace Lorvedor.PluginFramework.Modules {
         public override void module_Closing() {
             // Unhooking the host and API handlers keeps a closed module from reacting to later
             // events from those longer-lived objects.
-            moduleHost.unhookSettingChanged(pluginHostSettingChangedHandler);
+            masterSettings.unhookSettingChanged(pluginHostSettingChangedHandler);
             lorvedorTofApi.unhookSettingChanged(lorvedorTofApiSettingChangedHandler);
             // An interval of zero only disposes the running timer, so no tick reaches the device
             // after close.
