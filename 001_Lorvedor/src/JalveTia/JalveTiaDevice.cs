@@ -34,7 +34,6 @@ namespace JalveTia {
 
       private Thread getFrameLoop_;
       private volatile bool getFrameLoopRunning_;
-      private bool isStream_;
 
       /// <summary>
       /// Reads the library's version first. A missing native library throws here.
@@ -123,7 +122,6 @@ namespace JalveTia {
                disconnect();
             }
             connectionState = ConnectionState.Connecting;
-            isStream_ = lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream;
             infoEventEx2Receiver_ = toInfoEventEx2(raiseInfoEvent);
             frameArrivedEx2Receiver_ = frameArrivedEx2Receiver;
             try {
@@ -143,7 +141,7 @@ namespace JalveTia {
             LibParams.loadRegisterConfigs(getLibParam, setLibParam);
             libParamConfigs_ = LibParams.registerConfigs;
             addRegisterConfigs(libParamConfigs_);
-            if(isStream_) {
+            if(lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream) {
                // The stream controls start from the stream's length and playback speed.
                try {
                   readRegister(LibParams.LorvedorStreamTotalFrameCount);
@@ -211,9 +209,8 @@ namespace JalveTia {
             frameArrivedReturnOptions->userFreesFrame = 1;
          }
          try {
-            Frame frame = applyFrameSettings(LorvedorTofApiC.toLorvedorFrame(frameC, (DeviceType)lorvedorTofApiSettings.DeviceType));
             readStreamPos(handle);
-            feed(frame);
+            feed(applyFrameSettings(LorvedorTofApiC.toLorvedorFrame(frameC, (DeviceType)lorvedorTofApiSettings.DeviceType)));
          } catch(Exception e) {
             raiseInfoEvent(Status.RuntimeError, "in frameArrived: " + e.Message);
          }
@@ -229,11 +226,12 @@ namespace JalveTia {
       }
 
       /// <summary>
-      /// While a stream plays, the library gives the index of the frame it read last; the stream
-      /// controls show it from the settings.
+      /// A playing stream moves on with each frame; its position goes to the settings the stream
+      /// controls show.
       /// </summary>
       private void readStreamPos(IntPtr handle) {
-         if(isStream_ && LorvedorTofApiC.getLibParam(handle, (IntPtr)LibParams.LorvedorStreamPosAddr, out float pos) == Status.Ok) {
+         if(lorvedorTofApiSettings.configInterfaceType.sourceVal == InterfaceType.Bltstream
+            && LorvedorTofApiC.getLibParam(handle, (IntPtr)LibParams.LorvedorStreamPosAddr, out float pos) == Status.Ok) {
             mirrorLibParam(LibParams.LorvedorStreamPosAddr, pos);
          }
       }
