@@ -325,7 +325,7 @@ namespace JalveTia.Classes
 							// Each branch only runs when data, valid range, ignore list and
 							// display range all have the same element type; if any one differs,
 							// control falls through to the NotSupportedException below.
-							if (data_ is ushort[] vals)
+							if (data_ is ushort[] vals && typeof(TPix) == typeof(ushort))
 							{
 								if (validRange is MinMaxRange<ushort> vr)
 								{
@@ -381,7 +381,7 @@ namespace JalveTia.Classes
 									}
 								}
 							}
-							else if (data_ is byte[] valsb)
+							else if (data_ is byte[] valsb && typeof(TPix) == typeof(byte))
 							{
 								if (validRange is MinMaxRange<byte> vr)
 								{
@@ -405,7 +405,7 @@ namespace JalveTia.Classes
 									}
 								}
 							}//else if
-							else if (data_ is int[] vali)
+							else if (data_ is int[] vali && typeof(TPix) == typeof(int))
 							{
 								if (validRange is MinMaxRange<int> vr)
 								{
