@@ -35,7 +35,7 @@ namespace JalveTia.Classes {
 
       // Each branch below repeats the same math for one element type. The other three captures
       // must hold the same element type as phase0 and be at least phase0.data_.Length long.
-      if (phase0.data_ is ushort[]) {
+      if (phase0.data_ is ushort[] && typeof(TPix) == typeof(ushort)) {
         ushort[] data0 = (ushort[])(object)phase0.data_;
         ushort[] data90 = (ushort[])(object)phase90.data_;
         ushort[] data180 = (ushort[])(object)phase180.data_;
@@ -81,7 +81,7 @@ namespace JalveTia.Classes {
           goto finalize;
         }
       }
-      if (phase0.data_ is byte[]) {
+      if (phase0.data_ is byte[] && typeof(TPix) == typeof(byte)) {
         byte[] data0 = (byte[])(object)phase0.data_;
         byte[] data90 = (byte[])(object)phase90.data_;
         byte[] data180 = (byte[])(object)phase180.data_;
@@ -97,7 +97,7 @@ namespace JalveTia.Classes {
           goto finalize;
         }
       }
-      if (phase0.data_ is int[]) {
+      if (phase0.data_ is int[] && typeof(TPix) == typeof(int)) {
         int[] data0 = (int[])(object)phase0.data_;
         int[] data90 = (int[])(object)phase90.data_;
         int[] data180 = (int[])(object)phase180.data_;
@@ -458,7 +458,7 @@ namespace JalveTia.Classes {
 
       // The new channel takes the current channel as template and keeps its resolution (the -1
       // values).
-      return new Channel<TPix>(this, ChannelId.Custom01, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
     }
 
     /// <summary>
@@ -642,7 +642,7 @@ namespace JalveTia.Classes {
         metadata_[i] = metadata_[i].mirrorAtYZPlane(xRes);
       }
 
-      return new Channel<TPix>(this, ChannelId.Custom01, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
     }
 
     /// <summary>
@@ -670,7 +670,7 @@ namespace JalveTia.Classes {
             ushort srcX = undistortionMap.xyMap[2 * i];
             ushort srcY = undistortionMap.xyMap[2 * i + 1];
             if (srcX < this.xRes && srcY < this.yRes) {
-              *p++ = (byte)(_src + srcX)[srcY * this.xRes];
+              p[i] = (byte)(_src + srcX)[srcY * this.xRes];
             }
           }
         }
@@ -687,8 +687,8 @@ namespace JalveTia.Classes {
               ushort val0X = (ushort)(undistortionMap.xyMap[2 * i    ] / 2 * 2); // ensure even pixel X-index
               ushort srcY  = (ushort)(undistortionMap.xyMap[2 * i + 1] / 2 * 2);
               if (val0X < this.xRes && srcY < this.yRes) {
-                *p++ = (ushort)(_src + val0X)    [srcY       * this.xRes];
-                *p++ = (ushort)(_src + val0X + 1)[(srcY + 1) * this.xRes];
+                p[i]     = (ushort)(_src + val0X)    [srcY       * this.xRes];
+                p[i + 1] = (ushort)(_src + val0X + 1)[(srcY + 1) * this.xRes];
               }
             }
           } else {
@@ -696,7 +696,7 @@ namespace JalveTia.Classes {
               ushort srcX = undistortionMap.xyMap[2 * i];
               ushort srcY = undistortionMap.xyMap[2 * i + 1];
               if (srcX < this.xRes && srcY < this.yRes) {
-                *p++ = (ushort)(_src + srcX)[srcY * this.xRes];
+                p[i] = (ushort)(_src + srcX)[srcY * this.xRes];
               }
             }
           }
@@ -708,14 +708,14 @@ namespace JalveTia.Classes {
             ushort srcX = undistortionMap.xyMap[2 * i];
             ushort srcY = undistortionMap.xyMap[2 * i + 1];
             if (srcX < this.xRes && srcY < this.yRes) {
-              *p++ = (uint)(_src + srcX)[srcY * this.xRes];
+              p[i] = (uint)(_src + srcX)[srcY * this.xRes];
             }
           }
         }
       }
 
       // The output keeps this channel's resolution and takes the same element type as the input.
-      return new Channel<TPix>(this, ChannelId.Custom01, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, dst, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, dst, DataFormat.Unknown, null, null, null, null);
     }
   }
 }
