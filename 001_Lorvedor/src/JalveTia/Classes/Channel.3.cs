@@ -375,7 +375,7 @@ namespace JalveTia.Classes {
                     if(idx < 0) {
                         int y = (int) (yRes * (v - mnmxRngInt.min) / mnmxRngInt.amplitude);
                         y = Math.Max(0, Math.Min(yRes - 1, y));
-                        int color = StaticClasses.Helper.pixToRgb24(colorPalette, (int) ((v - mnmxRngInt.min) * 255 / mnmxRngInt.amplitude));
+                        int color = StaticClasses.Helper.pixToRgb24(colorPalette, (int) (((double)v - mnmxRngInt.min) * 255 / mnmxRngInt.amplitude));
                         for(int yy = 0; yy < yRes - y; yy++)
                             pixs[x + yy * xRes] = 0x00ffffff;
                         if(y > 0) {
@@ -461,7 +461,7 @@ namespace JalveTia.Classes {
                         // large uint difference stays exact.
                         int y = (int)(yRes * (long)(v - mnmxRngUInt.min) / mnmxRngUInt.amplitude);
                         y = Math.Max(0, Math.Min(yRes - 1, y));
-                        int color = StaticClasses.Helper.pixToRgb24(colorPalette, (int) ((v - mnmxRngUInt.min) * 255 / mnmxRngUInt.amplitude));
+                        int color = StaticClasses.Helper.pixToRgb24(colorPalette, (int) (((double)v - mnmxRngUInt.min) * 255 / mnmxRngUInt.amplitude));
                         for(int yy = 0; yy < yRes - y; yy++)
                             pixs[x + yy * xRes] = 0x00ffffff;
                         if(y > 0) {

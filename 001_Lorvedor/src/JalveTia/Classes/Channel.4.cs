@@ -421,7 +421,7 @@ namespace JalveTia.Classes
 												if (indeOfMatchingInvalid >= 0)
 													*pColorDataCur++ = colorsInvalidation[(int)reasonsToIgnore_[indeOfMatchingInvalid]];
 												else
-													*pColorDataCur++ = Helper.pixToRgb24(colorPalette, (int)((val - mmr.min) * 255 / mmr.amplitude));
+													*pColorDataCur++ = Helper.pixToRgb24(colorPalette, (int)(((double)val - mmr.min) * 255 / mmr.amplitude));
 											}
 
 											return colorData;
@@ -517,7 +517,7 @@ namespace JalveTia.Classes
 												if (indeOfMatchingInvalid >= 0)
 													*pColorDataCur++ = colorsInvalidation[(int)reasonsToIgnore_[indeOfMatchingInvalid]];
 												else
-													*pColorDataCur++ = Helper.pixToRgb24(colorPalette, (int)((val - mmr.min) * 255 / mmr.amplitude));
+													*pColorDataCur++ = Helper.pixToRgb24(colorPalette, (int)(((double)val - mmr.min) * 255 / mmr.amplitude));
 											}
 
 											return colorData;
