@@ -232,9 +232,10 @@ namespace CyveTro.Tests
       HistoData wide = new HistoData<short>(short.MinValue, 99, 2);
       Assert.Equal(short.MaxValue, wide.amplitude<double>());
       Assert.Equal("-32768 .. 99: 2", wide.hoverValPosText(Unit.UnitLess));
-      // A count per width stays finite for a bucket of one double value.
-      double width = new HistoData<double>(0.5, 0.5, 1).amplitude<double>();
-      Assert.True(width > 0 && !double.IsInfinity(1e6 / width));
+      // A bucket of one float or double value is one step wide, as an integer one is, so its
+      // count per width does not dwarf every other column.
+      Assert.Equal(1, new HistoData<double>(0.5, 0.5, 1).amplitude<double>());
+      Assert.Equal(1, new HistoData<float>(2.5f, 2.5f, 1).amplitude<double>());
     }
 
     [Fact]

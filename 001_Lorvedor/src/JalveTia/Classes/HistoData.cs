@@ -210,11 +210,12 @@ namespace JalveTia.Classes
         public TPix avg => Pix.convert<double, TPix>((Pix.convert<TPix, double>(min) + Pix.convert<TPix, double>(max)) / 2);
 
         /// <summary>
-        /// Width of the span of values from min to max, both included: one epsilon of the pixel
-        /// type more than max - min, so a bucket of a single value is not of width 0. For double
-        /// the float epsilon is taken, as a count divided by double.Epsilon overflows.
+        /// Width of the span of values from min to max, both included: one step of the pixel type
+        /// more than max - min, so a bucket of a single value is not of width 0. Float and double
+        /// step by 1 as the integer types do; their Epsilon would make a single-value bucket (the
+        /// maximum always has its own) so dense that every other column of the histogram is 0.
         /// </summary>
-        public TPix amplitude => Pix.add(Pix.subt(max, min), typeof(TPix) == typeof(double) ? Pix.convert<float, TPix>(float.Epsilon) : Pix.epsilon<TPix>());
+        public TPix amplitude => Pix.add(Pix.subt(max, min), typeof(TPix) == typeof(double) || typeof(TPix) == typeof(float) ? Pix.convert<int, TPix>(1) : Pix.epsilon<TPix>());
 
         #region overrides
 
