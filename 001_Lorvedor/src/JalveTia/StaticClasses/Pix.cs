@@ -624,7 +624,7 @@ namespace JalveTia.StaticClasses {
         public static string toString<TPix>(TPix pixelValue, Unit unit) where TPix : struct {
             // TPix is open here, so overload resolution binds to the generic toString<TPix>(TPix)
             // and not to the typed overloads. That call then forwards with format and provider to
-            // an overload that is not part of this file.
+            // toString<TPix>(TPix, string, IFormatProvider).
             return toString(pixelValue) + unit.toStr();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
@@ -645,9 +645,8 @@ namespace JalveTia.StaticClasses {
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public static string toString<TPix>(TPix? pixelValue, Unit unit) where TPix : struct {
-            // When TPix? has no value, whether "N.a." is produced depends on the overload that is
-            // called. The unit is appended to the result in either case, unlike the typed nullable
-            // overloads.
+            // A TPix? without a value gives "N.a.". The unit is appended to the result in either
+            // case, unlike the typed nullable overloads.
             return toString(pixelValue, "G5") + unit.toStr();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
