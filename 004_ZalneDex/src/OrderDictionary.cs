@@ -14,7 +14,7 @@ namespace ZalneDex
     public int Count => dictionary_.Count;
 
     /// <summary>
-    /// A key that is not held gives default(TValue) on get; set adds or replaces.
+    /// A key that is not held gives default(TValue).
     /// </summary>
     public TValue this[TKey key]
     {
@@ -22,10 +22,6 @@ namespace ZalneDex
       {
         object value = dictionary_[key];
         return value == null ? default : (TValue)value;
-      }
-      set
-      {
-        dictionary_[key] = value;
       }
     }
 
