@@ -12,14 +12,14 @@ namespace Lorvedor.Settings {
 		public string guiVal0 { get; set; }
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-			if (value is T t && guiVal0 != null && EqualityComparer<T>.Default.Equals(t, propVal0))
+			if (value is T t && EqualityComparer<T>.Default.Equals(t, propVal0))
 				return guiVal0;
 			return value?.ToString();
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
 			var str = (value as string)?.Trim();
-			if (guiVal0 != null && str == guiVal0)
+			if (str == guiVal0)
 				return propVal0;
 			if (Enum.TryParse(str, out T result))
 				return result;
