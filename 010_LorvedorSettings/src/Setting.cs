@@ -29,7 +29,7 @@ namespace Lorvedor.Settings
         protected Func<Source, Target> sourcetoTarget_;//database value -> UI value
         protected Func<Target, Source> targetToSource_;//UI value -> database value
 
-        // the key changes are raised under: upperFirst(name), bound to the property name in Settings.collectProperties
+        // the key changes are raised under: the property's name, set with the callbacks in Settings.collectProperties
         public string key { get; set; }
         public Boolean isInitialized { get; set; } = false;
         public Boolean hasError { get => !string.IsNullOrEmpty(error); }
@@ -41,9 +41,9 @@ namespace Lorvedor.Settings
         public Target targetVal { get => tValue_; }
         public Source sourceVal { get => sValue_; set => setSourceIntern(value, key); }
 
+        // name: the field's name, as the callers give it; the key comes from the property
         protected Setting(Source sourceValDefault, Func<Target, string> validation, Func<Source, Target> sourceToTarget, Func<Target, Source> targetToSource, string name = null)
         {
-            key = name == null ? null : char.ToUpper(name[0]) + name.Substring(1);
             validation_ = validation;
             sourcetoTarget_ = sourceToTarget;
             targetToSource_ = targetToSource;
