@@ -1,8 +1,8 @@
 namespace ZalneDex
 {
   /// <summary>
-  /// Table driven CRCs. crctablefast computes the CRC chosen with Init (CRC-32 until then);
-  /// crctable16 always computes the 16-bit CRC-CCITT.
+  /// Table driven CRCs. crctablefast computes CRC-32, the one CrcCode there is to choose with
+  /// Init; crctable16 computes the 16-bit CRC-CCITT.
   /// </summary>
   public class CrcTool
   {
@@ -15,11 +15,7 @@ namespace ZalneDex
       Crc32
     }
 
-    private int order_;
-    private bool reflected_;
-    private ulong init_;
-    private ulong xorOut_;
-    private ulong[] table_;
+    private static readonly ulong[] table32_ = makeTable(32, 0x04C11DB7, true);
 
     /// <summary>
     /// CRC-16/CCITT-FALSE: polynomial 0x1021, not reflected, start value 0xFFFF, no final xor.
@@ -27,23 +23,11 @@ namespace ZalneDex
     /// </summary>
     private static readonly ulong[] tableCcitt_ = makeTable(16, 0x1021, false);
 
-    public CrcTool()
-    {
-      Init(CrcCode.Crc32);
-    }
-
+    /// <summary>
+    /// Crc32 is the only code, so there is nothing to set up.
+    /// </summary>
     public void Init(CrcCode code)
     {
-      switch (code)
-      {
-        case CrcCode.Crc32:
-          order_ = 32;
-          reflected_ = true;
-          init_ = 0xFFFFFFFF;
-          xorOut_ = 0xFFFFFFFF;
-          table_ = makeTable(32, 0x04C11DB7, true);
-          break;
-      }
     }
 
     public ulong crctablefast(byte[] p)
@@ -56,7 +40,7 @@ namespace ZalneDex
     /// </summary>
     public ulong crctablefast(byte[] p, int offset, int length)
     {
-      return compute(table_, order_, reflected_, init_, xorOut_, p, offset, length);
+      return compute(table32_, 32, true, 0xFFFFFFFF, 0xFFFFFFFF, p, offset, length);
     }
 
     public ushort crctable16(byte[] p, int offset, int length)
