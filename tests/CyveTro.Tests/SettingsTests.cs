@@ -67,6 +67,7 @@ namespace CyveTro.Tests
       {
         File.Delete(path);
       }
+      Assert.Empty(Settings.load(path));
     }
 
     [Theory]
