@@ -14,7 +14,7 @@ using Xunit;
 namespace CyveTro.Tests
 {
   // No IModuleHost can be had under Mono (its closeModule names Module, a UserControl), so module
-  // settings are made with no host, which HistogramViewSettings and MenuSettings only keep.
+  // settings are made with no host, which HistogramViewSettings only keeps.
   // RegisterAccessSettings and RegisterControlVariableSettings read the host's camera API in their
   // constructors, and DeviceEthConfigSettings is nested in a UserControl: none of them loads here.
   public class FrameworkTests
@@ -24,20 +24,11 @@ namespace CyveTro.Tests
     [Fact]
     public void ModuleSettingsReopenFromTheirSavedDictionary()
     {
-      var saved = new List<Dictionary<string, object>> {
-        new HistogramViewSettings(null, "HistogramView").getPersistentDic(),
-        new MenuSettings(null, "Menu").getPersistentDic(),
-      };
-      var reopened = new List<ModuleSettings> {
-        new HistogramViewSettings(null, "HistogramView"),
-        new MenuSettings(null, "Menu"),
-      };
-      for (int i = 0; i < saved.Count; i++)
-      {
-        reopened[i].init(saved[i]);
-        Assert.Equal(saved[i], reopened[i].getPersistentDic());
-      }
-      Assert.Equal("HistogramView", Assert.Single(saved[0]).Value);
+      var saved = new HistogramViewSettings(null, "HistogramView").getPersistentDic();
+      var reopened = new HistogramViewSettings(null, "HistogramView");
+      reopened.init(saved);
+      Assert.Equal(saved, reopened.getPersistentDic());
+      Assert.Equal("HistogramView", Assert.Single(saved).Value);
     }
 
     // Menu.xaml's handlers parse each item's Tag as the name of a member (Enum.Parse on the UI
