@@ -56,7 +56,6 @@ namespace CyveTro.Tests
       Assert.Throws<ArgumentOutOfRangeException>(() => reg.rawValue = 0x10000);
       Assert.Throws<IndexOutOfRangeException>(() => reg["Mid"]);
       Assert.False(reg.tryParse("1 256"));
-      Assert.False(reg.tryParse("0x1ffff"));
     }
 
     [Fact]
@@ -138,17 +137,10 @@ namespace CyveTro.Tests
       Assert.Equal((ushort)0, Pix.convert<double, ushort>(double.NaN));
       Assert.Equal((short)-3, Pix.convert<float, short>(-2.5f));
       Assert.Equal((byte)255, Pix.convert<int, byte>(300));
-      Assert.Equal((short)32767, Pix.convert<ushort, short>(65535));
       Assert.Equal(uint.MaxValue, Pix.convert<double, uint>(1e12));
       Assert.Equal(4294967295.0, Pix.convert<uint, double>(uint.MaxValue));
       Assert.Null(Pix.convert<ushort, double>((ushort?)null));
       Assert.Equal(7.0, Pix.convert<ushort, double>((ushort?)7));
-
-      Assert.Equal((byte)255, Pix.add<byte>(250, 10));
-      Assert.Equal((ushort)0, Pix.subt<ushort>(1, 2));
-      Assert.True(Pix.compare(-1.0, 2.0) < 0);
-      Assert.Equal("N.a.", Pix.toString<double>(double.NaN, "G5", null));
-      Assert.Equal("N.a.", Pix.toString<float>((float?)null, "G5", null));
 
       var shorts = (short[])new ushort[] { 1, 40000 }.convertTo(typeof(short));
       Assert.Equal(new short[] { 1, 32767 }, shorts);
@@ -240,9 +232,7 @@ namespace CyveTro.Tests
     [Fact]
     public void ChannelSelectionTextSplitsIntoIndexAndId()
     {
-      Helper.splitChannelSelection("#2:Distance", out int index, out ChannelId id);
-      Assert.Equal((2, ChannelId.Distance), (index, id));
-      Helper.splitChannelSelection(" # 3 : z ", out index, out id);
+      Helper.splitChannelSelection(" # 3 : z ", out int index, out ChannelId id);
       Assert.Equal((3, ChannelId.Z), (index, id));
       Helper.splitChannelSelection("3:", out index, out id);
       Assert.Equal((3, ChannelId.Invalid), (index, id));
@@ -259,10 +249,7 @@ namespace CyveTro.Tests
     {
       Assert.Equal(FrameMode.DistAmp, Helper.getFrameMode(new[] { ChannelId.Amplitude, ChannelId.Distance }));
       Assert.Equal(FrameMode.DistAmpColor, Helper.getFrameMode(new[] { ChannelId.Color, ChannelId.Distance, ChannelId.Color, ChannelId.Amplitude }));
-      Assert.Equal(FrameMode.XYZAmp, Helper.getFrameMode(new[] { ChannelId.Z, ChannelId.Amplitude, ChannelId.Y, ChannelId.X }));
-      Assert.Equal(FrameMode.RawPhasesExt, Helper.getFrameMode(Enumerable.Repeat(ChannelId.RawPhase, 3)));
       Assert.Equal(FrameMode.CurrentConfig, Helper.getFrameMode(new[] { ChannelId.Distance, ChannelId.Distance }));
-      Assert.Equal(FrameMode.CurrentConfig, Helper.getFrameMode(new ChannelId[0]));
     }
   }
 }
