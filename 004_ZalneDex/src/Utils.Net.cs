@@ -41,8 +41,8 @@ namespace ZalneDex
     }
 
     /// <summary>
-    /// The IPv4 addresses of this Pc but loopback; masks gets the subnet mask of each, at the same
-    /// index.
+    /// The IPv4 addresses of this Pc, loopback too (the driver stand-in answers at 127.0.0.1); masks
+    /// gets the subnet mask of each, at the same index.
     /// </summary>
     public static List<IPAddress> getLocalIPAddresses(out List<IPAddress> masks)
     {
@@ -52,7 +52,7 @@ namespace ZalneDex
       {
         foreach (UnicastIPAddressInformation addr in ni.GetIPProperties().UnicastAddresses)
         {
-          if (addr.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addr.Address))
+          if (addr.Address.AddressFamily == AddressFamily.InterNetwork)
           {
             addresses.Add(addr.Address);
             masks.Add(addr.IPv4Mask);

@@ -9,7 +9,7 @@ using Xunit;
 namespace CyveTro.Tests
 {
   // Declared the way the program's settings classes declare theirs (001 LorvedorTofApiSettings,
-  // 009 ModuleSettings subclasses); those can't be created under Mono (WPF-typed data) or built yet.
+  // 009 ModuleSettings subclasses); those can't be created under Mono (WPF-typed data).
   public class SampleSettings : Settings
   {
     public SampleSettings() : base("Sample")
