@@ -216,7 +216,7 @@ namespace CyveTro.Tests
     }
 
     [Fact]
-    public void HistogramBucketsHaveAWidthAMiddleAndAHoverText()
+    public void HistogramBucketsHaveAWidthAndAHoverText()
     {
       HistoData single = new HistoData<ushort>(5, 5, 3);
       Assert.Equal(1, single.amplitude<double>());
