@@ -773,10 +773,6 @@ namespace JalveTia.C
   /// </summary>
   public enum EventId : int
   {
-    Information = Status.Information,
-    Warning = Status.Warning,
-    Alive = Status.Alive,
-    ConfigParamError = Status.ConfigParamError,
   }
 
   #endregion
