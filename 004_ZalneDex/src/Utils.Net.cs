@@ -41,8 +41,8 @@ namespace ZalneDex
     }
 
     /// <summary>
-    /// The IPv4 addresses of this Pc but loopback; masks gets the subnet mask of each, at the same
-    /// index.
+    /// The IPv4 addresses of this Pc, loopback too (a camera may answer there); masks gets the
+    /// subnet mask of each, at the same index.
     /// </summary>
     public static List<IPAddress> getLocalIPAddresses(out List<IPAddress> masks)
     {
@@ -52,10 +52,11 @@ namespace ZalneDex
       {
         foreach (UnicastIPAddressInformation addr in ni.GetIPProperties().UnicastAddresses)
         {
-          if (addr.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addr.Address))
+          if (addr.Address.AddressFamily == AddressFamily.InterNetwork)
           {
             addresses.Add(addr.Address);
-            masks.Add(addr.IPv4Mask);
+            // the loopback net is 127.0.0.0/8, whatever mask its pseudo-interface reports
+            masks.Add(IPAddress.IsLoopback(addr.Address) ? new IPAddress(new byte[] { 255, 0, 0, 0 }) : addr.IPv4Mask);
           }
         }
       }
