@@ -41,8 +41,8 @@ namespace ZalneDex
     }
 
     /// <summary>
-    /// The IPv4 addresses of this Pc, loopback too (a camera may answer there); masks gets the
-    /// subnet mask of each, at the same index.
+    /// The IPv4 addresses of this Pc, loopback too (the driver stand-in answers at 127.0.0.1); masks
+    /// gets the subnet mask of each, at the same index.
     /// </summary>
     public static List<IPAddress> getLocalIPAddresses(out List<IPAddress> masks)
     {
