@@ -55,7 +55,8 @@ namespace ZalneDex
           if (addr.Address.AddressFamily == AddressFamily.InterNetwork)
           {
             addresses.Add(addr.Address);
-            masks.Add(addr.IPv4Mask);
+            // the loopback net is 127.0.0.0/8, whatever mask its pseudo-interface reports
+            masks.Add(IPAddress.IsLoopback(addr.Address) ? new IPAddress(new byte[] { 255, 0, 0, 0 }) : addr.IPv4Mask);
           }
         }
       }
