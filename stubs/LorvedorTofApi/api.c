@@ -626,7 +626,9 @@ BTA_API int32_t BTA_CALL BTAwriteCurrentConfigToNvm(void *handle) {
 
 BTA_API int32_t BTA_CALL BTArestoreDefaultConfig(void *handle) {
     if (!camera((Handle *)handle)) return not_camera((Handle *)handle);
-    mutex_lock(&g_devLock); g_cam = factory; memset(regs, 0, sizeof regs); mutex_unlock(&g_devLock);
+    mutex_lock(&g_devLock);   /* the stored copy too: a reset then starts from the defaults */
+    g_cam = nvm = factory; memset(regs, 0, sizeof regs); memset(nvmRegs, 0, sizeof nvmRegs);
+    mutex_unlock(&g_devLock);
     return ST_OK;
 }
 
