@@ -188,14 +188,21 @@ static float param(Handle *h, int32_t addr) {
 }
 
 static void camera_loop(Handle *h) {
-    double next = h->t0;
+    double next = h->t0, alive = h->t0 + 1000;
     mutex_lock(&h->m);
     while (!h->stop) {
         double now = now_ms(), period;
         CamSettings s;
         uint32_t counter;
         BTA_Frame *f;
-        if (now < next) { cond_wait_ms(&h->c, &h->m, next - now); continue; }
+        if (now >= alive) {   /* the camera tells it is there about once a second */
+            alive = now + 1000;
+            mutex_unlock(&h->m);
+            info_event(h, ST_ALIVE, "Alive");
+            mutex_lock(&h->m);
+            continue;
+        }
+        if (now < next) { cond_wait_ms(&h->c, &h->m, (next < alive ? next : alive) - now); continue; }
         mutex_lock(&g_devLock); s = g_cam; mutex_unlock(&g_devLock);
         period = 1000.0 / s.frameRate;
         counter = h->frameCounter++;
