@@ -236,8 +236,8 @@ static void stream_loop(Handle *h) {
         if (h->seekTo) {
             idx = h->seekTo;
             h->seekTo = 0;
-        } else if (h->speed != 0 && !h->ended && h->nRec > 0) {   /* a negative speed plays backwards */
-            int64_t n = (int64_t)h->pos + (h->speed < 0 ? -h->posIncrement : h->posIncrement);
+        } else if (h->speed != 0 && !h->ended && h->nRec > 0) {   /* one frame at a time; a negative speed plays backwards */
+            int64_t n = (int64_t)h->pos + (h->speed < 0 ? -1 : 1);
             if (now_ms() < due) { cond_wait_ms(&h->c, &h->m, due - now_ms()); continue; }
             if (n > (int64_t)h->nRec || n == (int64_t)h->pos || (n < 1 && h->pos == 1)) {
                 h->pos = 0;
@@ -266,7 +266,7 @@ static void stream_loop(Handle *h) {
         h->pos = idx;
         {   /* the next frame is due one frame period of the recording later, at the set speed */
             double dt = 1000.0 / h->playRate;
-            if (lastTs && f->timeStamp - lastTs > 0 && f->timeStamp - lastTs < 5000000 && h->posIncrement == 1)
+            if (lastTs && f->timeStamp - lastTs > 0 && f->timeStamp - lastTs < 5000000)
                 dt = (f->timeStamp - lastTs) / 1000.0;
             lastTs = f->timeStamp;
             due = now_ms() + (h->speed != 0 ? dt / fabs(h->speed) : 0);
