@@ -11,6 +11,7 @@ namespace NetFwTypeLib
     /// </summary>
     [ComImport]
     [Guid("98325047-C671-4174-8D81-DEFCD3F03186")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetFwPolicy2
     {
@@ -33,6 +34,7 @@ namespace NetFwTypeLib
     /// </summary>
     [ComImport]
     [Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetFwRule
     {
@@ -117,6 +119,7 @@ namespace NetFwTypeLib
     /// </summary>
     [ComImport]
     [Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetFwRules : IEnumerable
     {
