@@ -26,10 +26,10 @@ namespace Lorvedor.PluginFramework
             get { return posX.targetVal; }
             set
             {
-                // Bounds are only taken while windowState.sourceVal is Normal, so bounds reported
-                // while maximized or minimized don't replace the stored normal ones. The same rule
-                // holds for PosY, Width and Height.
-                if (windowState.sourceVal == WindowState.Normal)
+                // Bounds are taken while windowState.sourceVal is Normal, so bounds reported while
+                // maximized or minimized don't replace the stored normal ones, and from init in any
+                // state. The same rule holds for PosY, Width and Height.
+                if (windowState.sourceVal == WindowState.Normal || !posX.isInitialized)
                     posX.setTarget(value);
             }
         }
@@ -39,7 +39,7 @@ namespace Lorvedor.PluginFramework
             get { return posY.targetVal; }
             set
             {
-                if (windowState.sourceVal == WindowState.Normal)
+                if (windowState.sourceVal == WindowState.Normal || !posY.isInitialized)
                     posY.setTarget(value);
             }
         }
@@ -49,7 +49,7 @@ namespace Lorvedor.PluginFramework
             get { return width.targetVal; }
             set
             {
-                if (windowState.sourceVal == WindowState.Normal)
+                if (windowState.sourceVal == WindowState.Normal || !width.isInitialized)
                     width.setTarget(value);
             }
         }
@@ -59,7 +59,7 @@ namespace Lorvedor.PluginFramework
             get { return height.targetVal; }
             set
             {
-                if (windowState.sourceVal == WindowState.Normal)
+                if (windowState.sourceVal == WindowState.Normal || !height.isInitialized)
                     height.setTarget(value);
             }
         }

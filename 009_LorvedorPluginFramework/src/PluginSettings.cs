@@ -25,9 +25,9 @@ namespace Lorvedor.PluginFramework
             get { return posX.targetVal; }
             set
             {
-                // Same rule as in MasterSettings: bounds only change while the window's source
-                // state is Normal.
-                if (windowState.sourceVal == WindowState.Normal)
+                // Same rule as in MasterSettings: bounds change while the window's source state
+                // is Normal, and from init in any state.
+                if (windowState.sourceVal == WindowState.Normal || !posX.isInitialized)
                     posX.setTarget(value);
             }
         }
@@ -37,7 +37,7 @@ namespace Lorvedor.PluginFramework
             get { return posY.targetVal; }
             set
             {
-                if (windowState.sourceVal == WindowState.Normal)
+                if (windowState.sourceVal == WindowState.Normal || !posY.isInitialized)
                     posY.setTarget(value);
             }
         }
@@ -47,7 +47,7 @@ namespace Lorvedor.PluginFramework
             get { return width.targetVal; }
             set
             {
-                if (windowState.sourceVal == WindowState.Normal)
+                if (windowState.sourceVal == WindowState.Normal || !width.isInitialized)
                     width.setTarget(value);
             }
         }
@@ -57,7 +57,7 @@ namespace Lorvedor.PluginFramework
             get { return height.targetVal; }
             set
             {
-                if (windowState.sourceVal == WindowState.Normal)
+                if (windowState.sourceVal == WindowState.Normal || !height.isInitialized)
                     height.setTarget(value);
             }
         }
