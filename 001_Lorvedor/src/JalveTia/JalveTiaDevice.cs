@@ -216,7 +216,13 @@ namespace JalveTia {
          }
       }
 
+      /// <summary>
+      /// With ConfigUseFrameArrived the driver keeps no queue and its callback feeds every frame,
+      /// so this waits for the next one to arrive and does not feed it again.
+      /// </summary>
       public override Status getFrame(uint millisecondsTimeout) {
+         if(lorvedorTofApiSettings.configUseFrameArrived.sourceVal)
+            return getNextFrame(TimeSpan.FromMilliseconds(millisecondsTimeout)) != null ? Status.Ok : Status.Timeout;
          Status status = LorvedorTofApiC.getFrame(handle_, (DeviceType)lorvedorTofApiSettings.DeviceType, millisecondsTimeout, out Frame frame);
          if(status == Status.Ok) {
             readStreamPos(handle_);
