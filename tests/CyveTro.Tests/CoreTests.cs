@@ -179,6 +179,8 @@ namespace CyveTro.Tests
       Assert.Equal(Invalidation.Reason.Overexposed, reasons[Pix.isValid(65535, range, values)]);
       Assert.Equal(0x000000, Invalidation.getColors(null)[(int)Invalidation.Reason.Overexposed]);
       Assert.Equal(0x00ff00, Invalidation.getColors("preset:RedGreenBlue")[(int)Invalidation.Reason.Overexposed]);
+      // "Show invalid pixels black" in the view's menu: every reason paints black.
+      Assert.Equal(new[] { 0, 0, 0, 0 }, Invalidation.getColors("Black"));
 
       var flags = (uint[])Invalidation.getValuesToIgnore(DeviceType.TimUp19kS3Eth, ChannelId.Flags, typeof(uint));
       var flagRange = (MinMaxRange<uint>)Invalidation.getValidRange(DeviceType.TimUp19kS3Eth, ChannelId.Flags, typeof(uint));

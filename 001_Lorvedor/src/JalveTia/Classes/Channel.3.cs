@@ -220,7 +220,7 @@ namespace JalveTia.Classes {
                 if(colorPalette == Enums.ColorPalette.Default)
                     colorPalette = StaticClasses.Helper.getStdColorPalette(id);
 
-                int[] colors = StaticClasses.Invalidation.getColors(null);
+                int[] colors = StaticClasses.Invalidation.getColors(colorMapOfInvalids);
                 // Ignored values get one column each, plus one empty separator column. With no
                 // ignored values there is no separator at all.
                 int xInvalids = valuesToIgnore.Length + (valuesToIgnore.Length > 0 ? 1 : 0);
@@ -291,7 +291,7 @@ namespace JalveTia.Classes {
             // below always has a range to divide by.
             if(minMaxRange == null) minMaxRange = initMinMaxRange();
             xRes = this.xRes * this.yRes;
-            int[] clrs = StaticClasses.Invalidation.getColors(null);
+            int[] clrs = StaticClasses.Invalidation.getColors(colorMapOfInvalids);
             // This allocates pixel count times yRes ints, which grows quickly for large images.
             int[] pixs = new int[xRes * yRes];
             int x = 0;

@@ -309,7 +309,7 @@ namespace JalveTia.Classes
 					if (colorPalette == ColorPalette.Default)
 						colorPalette = Helper.getStdColorPalette(id);
 
-					int[] colorsInvalidation = Invalidation.getColors(null);
+					int[] colorsInvalidation = Invalidation.getColors(colorMapOfInvalids);
 
 					// With no range given, a range is derived from the channel itself so the
 					// scaling below always has a min and amplitude.

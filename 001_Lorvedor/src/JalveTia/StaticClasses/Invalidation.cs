@@ -53,13 +53,15 @@ namespace JalveTia.StaticClasses
         }
 
         /// <summary>
-        /// Rgb24 colour of each reason. "preset:RedGreenBlue" gives coloured markers, any other
-        /// value, null too, the grey scale.
+        /// Rgb24 colour of each reason. "preset:RedGreenBlue" gives coloured markers, "Black"
+        /// black for every reason, any other value, null too, the grey scale.
         /// </summary>
         public static int[] getColors(string colorMapOfInvalids)
         {
             if (colorMapOfInvalids == "preset:RedGreenBlue")
                 return new[] { 0xff0000, 0x00ff00, 0x0000ff, 0x0000ff };
+            if (colorMapOfInvalids == "Black")
+                return new[] { 0x000000, 0x000000, 0x000000, 0x000000 };
             return new[] { 0xffffff, 0x000000, 0x808080, 0x808080 };
         }
 
