@@ -438,6 +438,7 @@ namespace Lorvedor.Plugins
 
                 this.pluginSettings.roi.sourceVal.set(value);
                 this.pluginSettings.roi.revalidate();
+                this.statsEvent_.Set(); // the in-place change above raises no "Roi" change
 
                 lock (this.viewHolders_)
                 {
