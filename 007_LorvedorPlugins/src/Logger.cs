@@ -1626,8 +1626,8 @@ namespace Lorvedor.Plugins
                         // Step and max must both be hex or both decimal. Hex is read as an
                         // unsigned 32-bit value, so a hex step can only go upward. Decimal text
                         // uses the current culture.
-                        bool stepHex =   step.Trim().StartsWith("0x");
-                        bool maxHex =    max.Trim().StartsWith("0x");
+                        bool stepHex =   (step ?? "").Trim().StartsWith("0x");
+                        bool maxHex =    (max ?? "").Trim().StartsWith("0x");
                         if (stepHex ^ maxHex) throw new Exception("Sweep: Both step and max must be either in hex or dec format!");
 
 
@@ -1687,8 +1687,8 @@ namespace Lorvedor.Plugins
 
 
 
-                        bool stepHex =   step.Trim().StartsWith("0x");
-                        bool maxHex =    max.Trim().StartsWith("0x");
+                        bool stepHex =   (step ?? "").Trim().StartsWith("0x");
+                        bool maxHex =    (max ?? "").Trim().StartsWith("0x");
                         if (stepHex ^ maxHex) throw new Exception("Whilst: Both step and max must be either in hex or dec format!");
 
 
