@@ -1852,29 +1852,14 @@ namespace Lorvedor.Plugins
                 if (openFileDialog.ShowDialog() == false) return;
                 string inFilename = openFileDialog.FileName;
 
-                List<string> transposed = null;
-                var reader = new StreamReader(inFilename);
-                string line;
-                while ((line = reader.ReadLine()) != null)
-                {
-                    // The file is transposed by splitting on ';'. The first line sets the number
-                    // of output rows. A later line with more cells than the first one throws, and
-                    // the error is shown in the message box. Example: rows "a;b" and "c;d" become
-                    // "a;c;" and "b;d;".
-                    var lineSep = line.Split(';');
-                    if (transposed == null)
-                    {
-                        transposed = new List<string>(lineSep.Length);
-                        for (int i = 0; i < lineSep.Length; i++) transposed.Add("");
-                    }
-
-                    int count = 0;
-                    foreach (var sep in lineSep)
-                    {
-                        transposed[count++] += sep + ";";
-                    }
-                }
-                reader.Close();
+                List<string> transposed = new List<string>();
+                var lines = File.ReadAllLines(inFilename).Select(l => l.Split(';')).ToList();
+                // The file is transposed by splitting on ';'. The longest line sets the number of
+                // output rows, and a shorter line leaves its missing cells empty, so each line
+                // stays one column. Example: rows "a;b" and "c" become "a;c;" and "b;;".
+                int rows = lines.Select(l => l.Length).DefaultIfEmpty().Max();
+                for (int i = 0; i < rows; i++)
+                    transposed.Add(string.Concat(lines.Select(l => (i < l.Length ? l[i] : "") + ";")));
 
                 // The output goes next to the input file with _transposed added to its name, and
                 // an existing output file is overwritten.
