@@ -22,6 +22,12 @@
 #define PORT_TCP_CONTROL 10001
 #define PORT_UDP_DATA 10002
 #define PORT_UDP_CONTROL 10003
+/* registers with a meaning here, at the addresses the stand-in register description
+ * (stubs/CameraRegisters) names them; the others are plain memory. An IPv4 address a.b.c.d is
+ * two registers, c.d in the first and a.b in the next, the first byte in the high byte. */
+enum { REG_MODE0 = 0x0001, REG_SOFTWARE_TRIGGER = 0x0003, REG_ETH0_IP0 = 0x0030, REG_ETH0_SNM0 = 0x0032,
+       REG_ETH0_GATEWAY0 = 0x0034, REG_ETH0_UDP_STREAM_IP0 = 0x0036, REG_ETH0_UDP_STREAM_PORT = 0x0038 };
+#define MODE0_VIDEO_MODE 0x1   /* off: a frame for each software trigger only */
 
 /* ---- threads ---- */
 #ifdef _WIN32
@@ -91,6 +97,22 @@ static double bootTime;
 uint32_t device_serial(void) { return DEVICE_SERIAL; }
 const char *device_pon(void) { return DEVICE_PON; }
 int32_t device_type(void) { return DEVICE_TYPE; }
+
+/* the registers as they leave the factory: video mode on, at 127.0.0.1/8, streaming to 127.0.0.1 */
+static void factory_regs(uint32_t *r) {
+    memset(r, 0, REG_COUNT * sizeof *r);
+    r[REG_MODE0] = MODE0_VIDEO_MODE;
+    r[REG_ETH0_IP0 + 1] = r[REG_ETH0_UDP_STREAM_IP0 + 1] = 0x7F00;
+    r[REG_ETH0_IP0] = r[REG_ETH0_UDP_STREAM_IP0] = 0x0001;
+    r[REG_ETH0_SNM0 + 1] = 0xFF00;
+    r[REG_ETH0_UDP_STREAM_PORT] = PORT_UDP_DATA;
+}
+
+static void power_on(void) {   /* the camera's first start, with g_devLock */
+    if (bootTime != 0) return;
+    bootTime = now_ms();
+    factory_regs(regs); factory_regs(nvmRegs);
+}
 
 static int valid(Handle *h) { return h != NULL; }
 static int camera(Handle *h) { return h && h->iface != IF_BLTSTREAM; }
@@ -194,9 +216,12 @@ static void camera_loop(Handle *h) {
         double now = now_ms(), period;
         CamSettings s;
         uint32_t counter;
+        int video;
         BTA_Frame *f;
-        if (now < next) { cond_wait_ms(&h->c, &h->m, next - now); continue; }
-        mutex_lock(&g_devLock); s = g_cam; mutex_unlock(&g_devLock);
+        mutex_lock(&g_devLock); s = g_cam; video = (regs[REG_MODE0] & MODE0_VIDEO_MODE) != 0; mutex_unlock(&g_devLock);
+        if (!video && !h->triggered) { cond_wait_ms(&h->c, &h->m, 100); next = now_ms(); continue; }
+        if (video && now < next) { cond_wait_ms(&h->c, &h->m, next - now); continue; }
+        h->triggered = 0;
         period = 1000.0 / s.frameRate;
         counter = h->frameCounter++;
         if (param(h, LP_PAUSE_CAPTURE_THREAD) == 0) {
@@ -321,7 +346,7 @@ BTA_API int32_t BTA_CALL BTAopen(const uintptr_t *config, void **handle) {
         else g_cam.frameMode = (int32_t)config[C_FRAME_MODE];
         mutex_unlock(&g_devLock);
     }
-    mutex_lock(&g_devLock); if (bootTime == 0) bootTime = now_ms(); mutex_unlock(&g_devLock);
+    mutex_lock(&g_devLock); power_on(); mutex_unlock(&g_devLock);
     if (st == ST_OK && thread_start(&h->th, capture_thread, h) != 0) st = ST_RUNTIME_ERROR;
     if (st != ST_OK) {
         stream_close(h); cond_destroy(&h->c); mutex_destroy(&h->m);
@@ -370,24 +395,31 @@ static uint8_t *dup_bytes(const void *src, uint32_t len) {
     return d;
 }
 
+static uint8_t *reg_ip(uint32_t address) {   /* with g_devLock */
+    uint8_t ip[4];
+    ip[0] = (uint8_t)(regs[address + 1] >> 8); ip[1] = (uint8_t)regs[address + 1];
+    ip[2] = (uint8_t)(regs[address] >> 8); ip[3] = (uint8_t)regs[address];
+    return dup_bytes(ip, 4);
+}
+
 static BTA_DeviceInfo *camera_info(void) {
-    static const uint8_t lo[4] = { 127, 0, 0, 1 }, mask[4] = { 255, 0, 0, 0 }, gw[4] = { 0, 0, 0, 0 };
     static const uint8_t mac[6] = { 0x02, 0x00, 0x00, (DEVICE_TYPE >> 8) & 0xFF, DEVICE_TYPE & 0xFF, DEVICE_SERIAL };
     BTA_DeviceInfo *d = (BTA_DeviceInfo *)calloc(1, sizeof *d);
     if (!d) return NULL;
     d->deviceType = DEVICE_TYPE; d->productOrderNumber = dup_bytes(DEVICE_PON, sizeof DEVICE_PON); d->serialNumber = DEVICE_SERIAL;
     d->firmwareVersionMajor = FW_MAJ; d->firmwareVersionMinor = FW_MIN; d->firmwareVersionNonFunc = FW_NF;
     mutex_lock(&g_devLock);
-    if (bootTime == 0) bootTime = now_ms();
+    power_on();
     d->mode0 = (uint32_t)g_cam.frameMode;
     d->upTime = (uint32_t)((now_ms() - bootTime) / 1000);
+    d->deviceIpAddr = reg_ip(REG_ETH0_IP0); d->deviceIpAddrLen = 4;   /* the network settings its registers hold */
+    d->subnetMask = reg_ip(REG_ETH0_SNM0); d->subnetMaskLen = 4;
+    d->gatewayIpAddr = reg_ip(REG_ETH0_GATEWAY0); d->gatewayIpAddrLen = 4;
+    d->udpDataIpAddr = reg_ip(REG_ETH0_UDP_STREAM_IP0); d->udpDataIpAddrLen = 4;
+    d->udpDataPort = (uint16_t)regs[REG_ETH0_UDP_STREAM_PORT];
     mutex_unlock(&g_devLock);
     d->deviceMacAddr = dup_bytes(mac, 6); d->deviceMacAddrLen = 6;
-    d->deviceIpAddr = dup_bytes(lo, 4); d->deviceIpAddrLen = 4;
-    d->subnetMask = dup_bytes(mask, 4); d->subnetMaskLen = 4;
-    d->gatewayIpAddr = dup_bytes(gw, 4); d->gatewayIpAddrLen = 4;
-    d->udpDataIpAddr = dup_bytes(lo, 4); d->udpDataIpAddrLen = 4;
-    d->tcpControlPort = PORT_TCP_CONTROL; d->udpDataPort = PORT_UDP_DATA; d->udpControlPort = PORT_UDP_CONTROL;
+    d->tcpControlPort = PORT_TCP_CONTROL; d->udpControlPort = PORT_UDP_CONTROL;
     return d;
 }
 
@@ -615,7 +647,12 @@ BTA_API int32_t BTA_CALL BTAreadRegister(void *handle, uint32_t address, uint32_
 }
 
 BTA_API int32_t BTA_CALL BTAwriteRegister(void *handle, uint32_t address, const uint32_t *data, uint32_t *length) {
-    return reg_access(handle, address, (uint32_t *)data, length, 1);
+    Handle *h = (Handle *)handle;
+    int32_t st = reg_access(handle, address, (uint32_t *)data, length, 1);
+    if (st == ST_OK && address <= REG_SOFTWARE_TRIGGER && REG_SOFTWARE_TRIGGER - address < *length && data[REG_SOFTWARE_TRIGGER - address]) {
+        mutex_lock(&h->m); h->triggered = 1; cond_broadcast(&h->c); mutex_unlock(&h->m);   /* one frame, also with video mode off */
+    }
+    return st;
 }
 
 BTA_API int32_t BTA_CALL BTAwriteCurrentConfigToNvm(void *handle) {
@@ -626,7 +663,7 @@ BTA_API int32_t BTA_CALL BTAwriteCurrentConfigToNvm(void *handle) {
 
 BTA_API int32_t BTA_CALL BTArestoreDefaultConfig(void *handle) {
     if (!camera((Handle *)handle)) return not_camera((Handle *)handle);
-    mutex_lock(&g_devLock); g_cam = factory; memset(regs, 0, sizeof regs); mutex_unlock(&g_devLock);
+    mutex_lock(&g_devLock); g_cam = factory; factory_regs(regs); mutex_unlock(&g_devLock);
     return ST_OK;
 }
 

@@ -170,6 +170,7 @@ typedef struct Handle {
     /* capture */
     uint32_t frameCounter, delivered;
     double t0;
+    int triggered;             /* a software trigger not yet answered with a frame */
     struct { int32_t addr; float val; } params[MAX_PARAMS];
     int nParams;
     /* playback of a bltstream file */
