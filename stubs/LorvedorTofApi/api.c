@@ -470,11 +470,13 @@ BTA_API int32_t BTA_CALL BTAgetVersion(uint32_t *verMaj, uint32_t *verMin, uint3
 typedef struct { mutex_t m; cond_t c; thread_t th; int stop; uint32_t deviceType; BTA_DeviceFoundEx deviceFound; void *userArg; } Discovery;
 
 static THREAD_FUNC(discovery_thread) {
+    static const uint8_t lo[4] = { 127, 0, 0, 1 };
     Discovery *d = (Discovery *)arg;
     mutex_lock(&d->m);
     while (!d->stop) {   /* the camera answers every discovery round; only Ethernet finds it */
         if (d->deviceFound && (d->deviceType == 0 || d->deviceType == IF_ETHERNET)) {
             BTA_DeviceInfo *di = camera_info();
+            if (di && di->deviceIpAddr) memcpy(di->deviceIpAddr, lo, 4);   /* found where it answers, whatever its registers hold */
             mutex_unlock(&d->m);
             if (di) { d->deviceFound(d, di, d->userArg); BTAfreeDeviceInfo(di); }
             mutex_lock(&d->m);
