@@ -127,7 +127,7 @@ namespace JalveTia.Classes
         throw new Exception("Channel c'tor: data_ is null!");
       // JPEG data is compressed, so its byte count is unrelated to xRes*yRes and the size check is
       // skipped for it.
-      if (this.xRes * this.yRes != data_.Length && dataFormat != DataFormat.Jpeg)
+      if (this.xRes * this.yRes != data_.Length && dataFormat_ != DataFormat.Jpeg)
         throw new Exception("Channel c'tor: resolution and data lengths don't match!");
       // Ignored values and their reasons are parallel arrays; entry i of one belongs to entry i of
       // the other.
