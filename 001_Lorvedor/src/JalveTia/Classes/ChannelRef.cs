@@ -176,7 +176,7 @@ namespace JalveTia.Classes
             // The pixel type name is shortened by removing "System.", so a pixel type of
             // System.UInt16 prints as UInt16.
             return "channelId " + channelId.ToString() + ", unit " + unit.ToString() + ", xRes " + xRes.ToString() + ", yRes " + yRes.ToString()
-                 + ", sequenceCounter " + sequenceCounter.ToString() + ", lensIndex " + lensIndex.ToString() + ", pxType " + pxType.ToString().Replace("System.","");
+                 + ", sequenceCounter " + sequenceCounter.ToString() + ", lensIndex " + lensIndex.ToString() + ", pxType " + (pxType == null ? "null" : pxType.ToString().Replace("System.",""));
         }
 
         #region static methods
