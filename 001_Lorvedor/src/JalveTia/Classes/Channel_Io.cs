@@ -262,10 +262,9 @@ namespace JalveTia.Classes
                         double s = (x - centerX) * (x - centerX) + (y - centerY) * (y - centerY);
                         // The pixel is stretched linearly so min maps to 0 and max to 255. It is
                         // then multiplied by the radial gain a * s / smax + b, which is b at the
-                        // center and a + b at the corners. The result is not clamped, so a gain
-                        // above 1 or a value outside [min, max] goes past the byte range before
-                        // the cast.
-                        data[x + y * xRes] = (Byte)((kde[x + y * xRes] - min) * fac * (a * s / smax + b));
+                        // center and a + b at the corners. The result is clamped to the byte
+                        // range before the cast.
+                        data[x + y * xRes] = (Byte)Math.Min(255.0, Math.Max(0.0, (kde[x + y * xRes] - min) * fac * (a * s / smax + b)));
                     }
                 }
                 // The result is a new GrayScale channel holding 8-bit data. Its valid range is the
@@ -281,7 +280,7 @@ namespace JalveTia.Classes
                     for (int x = 0; x < xRes; x++)
                     {
                         double s = (x - centerX) * (x - centerX) + (y - centerY) * (y - centerY);
-                        data[x + y * xRes] = (Byte)((rde[x + y * xRes] - min) * fac * (a * s / smax + b));
+                        data[x + y * xRes] = (Byte)Math.Min(255.0, Math.Max(0.0, (rde[x + y * xRes] - min) * fac * (a * s / smax + b)));
                     }
                 }
                 return new Channel<byte>(this, C.ChannelId.GrayScale, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], reasonsToIgnore: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
@@ -294,7 +293,7 @@ namespace JalveTia.Classes
                     for (int x = 0; x < xRes; x++)
                     {
                         double s = (x - centerX) * (x - centerX) + (y - centerY) * (y - centerY);
-                        data[x + y * xRes] = (Byte)((dbl[x + y * xRes] - min) * fac * (a * s / smax + b));
+                        data[x + y * xRes] = (Byte)Math.Min(255.0, Math.Max(0.0, (dbl[x + y * xRes] - min) * fac * (a * s / smax + b)));
                     }
                 }
                 return new Channel<byte>(this, C.ChannelId.GrayScale, data: data, dataFormat: C.DataFormat.UInt8, validRange: MinMaxRange<byte>.fullRange(), valuesToIgnore: new byte[0], reasonsToIgnore: new StaticClasses.Invalidation.Reason[0], metadata: new Metadata[0]);
