@@ -83,6 +83,7 @@ namespace JalveTia.Classes
       mode_ = (ColorMapAdaptionMode)info.GetValue("mode", typeof(ColorMapAdaptionMode));
       min_ = (TPix)info.GetValue("min", typeof(TPix));
       max_ = (TPix)info.GetValue("max", typeof(TPix));
+      windowLengthSmoothSeconds_ = 5;
       // Forces the first read of changed to report true, so a loaded range gets applied once.
       changesMade_ = true;
     }
