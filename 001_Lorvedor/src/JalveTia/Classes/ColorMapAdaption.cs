@@ -77,7 +77,7 @@ public class ColorMapAdaption {
   public bool changed {
     // Reading this clears the flag. In Smooth mode a recalculation that is due also counts as a
     // change.
-    get { var result=changesMade_ || (DateTime.Now>timeMinMaxCalculationDue_ && mode_==ColorMapAdaptionMode.Smooth && ticks_.Count>0); changesMade_=false; return result; }
+    get { lock(ticks_) { var result=changesMade_ || (DateTime.Now>timeMinMaxCalculationDue_ && mode_==ColorMapAdaptionMode.Smooth && ticks_.Count>0); changesMade_=false; return result; } }
   }
 
 
