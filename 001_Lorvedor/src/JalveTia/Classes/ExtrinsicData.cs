@@ -82,9 +82,9 @@ namespace JalveTia.Classes
         public Single[] rotTrlMatInv
         {
             get => rotTrlMatInv_ ?? (rotTrlMatInv_ = new Single[] {
-                                                    rotMatInv[0], rotMatInv[1], rotMatInv[2],  -trlArr[0],
-                                                    rotMatInv[3], rotMatInv[4], rotMatInv[5],  -trlArr[1],
-                                                    rotMatInv[6], rotMatInv[7], rotMatInv[8],  -trlArr[2] });
+                                                    rotMatInv[0], rotMatInv[1], rotMatInv[2],  -(rotMatInv[0]*trlArr[0] + rotMatInv[1]*trlArr[1] + rotMatInv[2]*trlArr[2]),
+                                                    rotMatInv[3], rotMatInv[4], rotMatInv[5],  -(rotMatInv[3]*trlArr[0] + rotMatInv[4]*trlArr[1] + rotMatInv[5]*trlArr[2]),
+                                                    rotMatInv[6], rotMatInv[7], rotMatInv[8],  -(rotMatInv[6]*trlArr[0] + rotMatInv[7]*trlArr[1] + rotMatInv[8]*trlArr[2]) });
         }
 
 
@@ -156,10 +156,12 @@ namespace JalveTia.Classes
             // converted to a rotation vector.
             Single[] rotMat    = cvInvert(rotMatInv); // inverse a 3x3 matrix is the same as tanspose.
 
-            // The translation is stored negated, mirroring how rotTrlMatInv builds its last
-            // column.
+            // The last column holds the inverse translation, mirroring how rotTrlMatInv builds its
+            // last column, so the forward translation is the negated forward rotation applied to it.
             return new ExtrinsicData(cvRodrigues(rotMat), 
-                                     new Single[] { -rotTrlMatInv[3], -rotTrlMatInv[7], -rotTrlMatInv[11] }, 
+                                     new Single[] { -(rotMat[0]*rotTrlMatInv[3] + rotMat[1]*rotTrlMatInv[7] + rotMat[2]*rotTrlMatInv[11]),
+                                                    -(rotMat[3]*rotTrlMatInv[3] + rotMat[4]*rotTrlMatInv[7] + rotMat[5]*rotTrlMatInv[11]),
+                                                    -(rotMat[6]*rotTrlMatInv[3] + rotMat[7]*rotTrlMatInv[7] + rotMat[8]*rotTrlMatInv[11]) }, 
                                      lensIndex, 
                                      lensId,
                                      cvRodrigues,
