@@ -138,6 +138,7 @@ namespace JalveTia.Classes
             this.frameCounter = frame.frameCounter;
             this.timeStamp = frame.timeStamp;
             this.channels_ = channels;
+            this.metadata_ = frame.metadata_;
             this.timeStampLocal = frame.timeStampLocal;
         }
         #endregion
@@ -993,11 +994,13 @@ namespace JalveTia.Classes
             double[] destX = new double[xRes * yRes];
             double[] destY = new double[xRes * yRes];
             double[] destZ = new double[xRes * yRes];
+            bool applied = false;
             foreach (var extData in extDatas.ToArray())
             {
                 var t = extData.rotTrlMatInv;
                 if (ChannelRef.check(x, extData))
                 {
+                    applied = true;
                     //rotate and translate point cloud
                     for (int i = 0; i < xRes * yRes; i++)
                     {
@@ -1016,6 +1019,7 @@ namespace JalveTia.Classes
                 }
             }
 
+            if (!applied) { return this; }
             // create new frame
             var cnls = new List<Channel>();
             foreach (var cnl in channels)
