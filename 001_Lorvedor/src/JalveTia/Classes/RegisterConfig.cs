@@ -146,8 +146,13 @@ namespace JalveTia.Classes
 						return prefix + ": " + name;
 					}
 
-					// With no prefix, the address takes the prefix position, even when it is
+					// With no prefix, the address takes the prefix position, unless it is
 					// negative.
+					if (address < 0)
+					{
+						return name;
+					}
+
 					return "0x" + address.ToString("x4") + ": " + name;
 				}
 
