@@ -633,9 +633,9 @@ namespace JalveTia {
          } catch {
             frameRate = 1;
          }
-         // Deadline in ms = 15000 + count * (100 + 1/frameRate). For example, count 10 at 25 fps
-         // gives 15000 + 10 * 100.04 = 16000.4 ms.
-         var stopTime = DateTime.Now.Add(TimeSpan.FromMilliseconds(15000.0 + count * (100.0 + 1.0 / frameRate)));
+         // Deadline in ms = 15000 + count * (100 + 1000/frameRate). For example, count 10 at 25 fps
+         // gives 15000 + 10 * 140 = 16400 ms.
+         var stopTime = DateTime.Now.Add(TimeSpan.FromMilliseconds(15000.0 + count * (100.0 + 1000.0 / frameRate)));
          var result = new List<Frame>();
          while(result.Count < count) {
             // Each wait uses only the time that remains, so the total never exceeds the shared
