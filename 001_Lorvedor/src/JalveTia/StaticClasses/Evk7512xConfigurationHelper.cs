@@ -86,7 +86,7 @@ namespace JalveTia.StaticClasses
             {
                 // The copy keeps the same offsets, writing each value at the same distance from
                 // the new table's start.
-                writeRegs[i] = lorvedorTofApi.newRegister(newFrameTableRegAddr + i);
+                writeRegs[i] = lorvedorTofApi.newRegister(newFrameTableRegAddr + (readRegs[i].address - curFrameTableRegAddr));
                 writeRegs[i].rawValue = readRegs[i].rawValue;
             }
             lorvedorTofApi.writeRegisters(writeRegs);
