@@ -396,9 +396,10 @@ namespace Lorvedor.JalveTia
 			for (int y = 0; y < newYRes; y++)
 				for (int x = 0; x < newXRes; x++)
 					dataNew[x + y * newXRes] = data[x * step + y * step * xRes];
+			Metadata[] metadataNew = new Metadata[metadata_.Length];
 			for (int i = 0; i < metadata_.Length; i++)
-				metadata_[i] = metadata_[i].scaleDown(step);
-			return new Channel(this, xRes: xRes / step, yRes: yRes / step, data: dataNew);
+				metadataNew[i] = metadata_[i].scaleDown(step);
+			return new Channel(this, xRes: xRes / step, yRes: yRes / step, data: dataNew, metadata: metadataNew);
 		}
 
 		/// <summary>
@@ -821,15 +822,16 @@ namespace Lorvedor.JalveTia
 					byte max3 = 0;
 					foreach (Channel channel in channels)
 					{
-						// Color channels are combined through each channel's own minimum only,
-						// split into components.
+						// Color channels are combined through each channel's own minimum and
+						// maximum, split into components.
 						Utils.toRgb(channel.min, out byte b1, out byte b2, out byte b3);
+						Utils.toRgb(channel.max, out byte c1, out byte c2, out byte c3);
 						if (b1 < min1) min1 = b1;
-						if (b1 > max1) max1 = b1;
+						if (c1 > max1) max1 = c1;
 						if (b2 < min2) min2 = b2;
-						if (b2 > max2) max2 = b2;
+						if (c2 > max2) max2 = c2;
 						if (b3 < min3) min3 = b3;
-						if (b3 > max3) max3 = b3;
+						if (c3 > max3) max3 = c3;
 					}
 					if (min1 == 255 || min2 == 255 || min3 == 255)
 					{
@@ -1797,11 +1799,11 @@ namespace Lorvedor.JalveTia
 					}
 				}
 			}
-			// Metadata is mirrored in place before the copy, and the new channel shares this
-			// array.
+			// Metadata is mirrored into a new array, which the new channel receives.
+			Metadata[] metadataNew = new Metadata[metadata_.Length];
 			for (int i = 0; i < metadata_.Length; i++)
-				metadata_[i] = metadata_[i].mirrorAtYZPlane(xRes);
-			return new Channel(this, data: dataNew);
+				metadataNew[i] = metadata_[i].mirrorAtYZPlane(xRes);
+			return new Channel(this, data: dataNew, metadata: metadataNew);
 		}
 
 		/// <summary>
@@ -1830,9 +1832,10 @@ namespace Lorvedor.JalveTia
 					dataNew[xRes * yRes - 1 - i] = data_[i];
 				}
 			}
+			Metadata[] metadataNew = new Metadata[metadata_.Length];
 			for (int i = 0; i < metadata_.Length; i++)
-				metadata_[i] = metadata_[i].rotate180AroundZ(xRes, yRes);
-			return new Channel(this, data: dataNew);
+				metadataNew[i] = metadata_[i].rotate180AroundZ(xRes, yRes);
+			return new Channel(this, data: dataNew, metadata: metadataNew);
 		}
 		#endregion
 
