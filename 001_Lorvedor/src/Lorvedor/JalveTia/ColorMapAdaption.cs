@@ -52,20 +52,26 @@ namespace Lorvedor.JalveTia
                     changesMade_ |= value != mode_;
                     if (value == Mode.Once)
                     {
-                        // Once and OnceRoi are never stored; they copy the current limits and fall
-                        // back to Manual.
+                        // Once and OnceRoi are never stored; they copy the current limits, if a
+                        // channel was fed, and fall back to Manual.
                         mode_ = Mode.Manual;
-                        min = channel_.min;
-                        max = channel_.max;
+                        if (channel_ != null)
+                        {
+                            min = channel_.min;
+                            max = channel_.max;
+                        }
                     }
                     else if (value == Mode.OnceRoi)
                     {
                         // This nested setter call re-enters the lock and raises the mode event a
                         // second time.
                         mode = Mode.Manual;
-                        var ch = channel_.cutToRoi(roi_);
-                        min = ch.min;
-                        max = ch.max;
+                        if (channel_ != null)
+                        {
+                            var ch = channel_.cutToRoi(roi_);
+                            min = ch.min;
+                            max = ch.max;
+                        }
                     }
                     else
                         this.mode_ = value;
