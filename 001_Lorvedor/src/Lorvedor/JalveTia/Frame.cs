@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -788,18 +789,18 @@ namespace Lorvedor.JalveTia
                     if (colors == null)
                     {
                         lines.Add(
-                            channels_[x].data[i].ToString() + " " +
-                            channels_[y].data[i].ToString() + " " +
-                            channels_[z].data[i].ToString()
+                            channels_[x].data[i].ToString(CultureInfo.InvariantCulture) + " " +
+                            channels_[y].data[i].ToString(CultureInfo.InvariantCulture) + " " +
+                            channels_[z].data[i].ToString(CultureInfo.InvariantCulture)
                         );
                     }
                     else
                     {
                         lines.Add(
-                            channels_[x].data[i].ToString() + " " +
-                            channels_[y].data[i].ToString() + " " +
-                            channels_[z].data[i].ToString() + " " +
-                            colors[i]
+                            channels_[x].data[i].ToString(CultureInfo.InvariantCulture) + " " +
+                            channels_[y].data[i].ToString(CultureInfo.InvariantCulture) + " " +
+                            channels_[z].data[i].ToString(CultureInfo.InvariantCulture) + " " +
+                            colors[i].ToString(CultureInfo.InvariantCulture)
                         );
                     }
                 }
