@@ -24,8 +24,7 @@ namespace Lorvedor.JalveTia {
 
     /// <summary>
     /// Every RegisterExtension subclass found in a DLL beside this assembly or in its plugins
-    /// folder is created with this API as its argument. Directory.GetFiles throws when the plugins
-    /// folder does not exist, and that exception is not caught here.
+    /// folder is created with this API as its argument. A missing plugins folder is skipped.
     /// </summary>
     protected LorvedorTofApi(Dictionary<string, object> dicParent) {
       settings = new LorvedorTofApiSettings();
@@ -36,7 +35,8 @@ namespace Lorvedor.JalveTia {
       string directory = Directory.GetParent(Assembly.GetExecutingAssembly().Location).ToString();
       var dllFiles = new List<string>(Directory.GetFiles(directory, "*.dll"));
       directory = Path.Combine(Directory.GetParent(Assembly.GetExecutingAssembly().Location).ToString(), "plugins");
-      dllFiles.AddRange(Directory.GetFiles(directory, "*.dll"));
+      if (Directory.Exists(directory))
+        dllFiles.AddRange(Directory.GetFiles(directory, "*.dll"));
       for (int k = 0; k < dllFiles.Count; k++) {
         try {
           // Each DLL gets its own catch, so an assembly that fails to load or reflect shows a
