@@ -17,16 +17,20 @@ namespace Lorvedor.JalveTia
         public override bool isConnected => true;
         public override bool isRunning => true;
 
+        private readonly object feedLock = new object();
+        private System.Threading.Tasks.Task feedTail = System.Threading.Tasks.Task.FromResult(0);
+
         public override void feed(Frame frame)
         {
             // Null frames are dropped silently; nothing is queued or reported for them.
             if (frame != null)
-                System.Threading.ThreadPool.QueueUserWorkItem((_) =>
-                {
-                    // Statistics are updated before the frame enters the base processing path.
-                    feedStatistics(frame);
-                    base.feed(frame);
-                });
+                lock (feedLock)
+                    feedTail = feedTail.ContinueWith((_) =>
+                    {
+                        // Statistics are updated before the frame enters the base processing path.
+                        feedStatistics(frame);
+                        base.feed(frame);
+                    }, System.Threading.Tasks.TaskScheduler.Default);
         }
 
         public override C.Status setFrameMode(C.FrameMode frameMode)
