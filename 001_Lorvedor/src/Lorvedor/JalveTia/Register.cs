@@ -291,9 +291,11 @@ namespace Lorvedor.JalveTia
             //if we have a hex value, read that
             if (values.Length == 1 && values[0].StartsWith("0x"))
             {
-                // For hex input this only reports whether the text parses; the register value is
-                // never changed.
-                return ulong.TryParse(values[0].Substring(2) /*delete 0x*/, System.Globalization.NumberStyles.HexNumber, null, out var i);
+                // For hex input the parsed value is stored if it fits the register.
+                if (!ulong.TryParse(values[0].Substring(2) /*delete 0x*/, System.Globalization.NumberStyles.HexNumber, null, out var i)) { return false; }
+                if (i > registerConfig_.getMaxValueRaw()) { return false; }
+                rawValue_ = i;
+                return true;
             }
 
             if (values.Length != nofFieldsInReg) { return false; }
