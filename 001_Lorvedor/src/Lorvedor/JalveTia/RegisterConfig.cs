@@ -138,8 +138,8 @@ namespace Lorvedor.JalveTia
                 string[] splits = denotation.Split(':');
                 int _ = splits.Length;
                 int denotationPrefix = splits[0].toRegisterAddress();
-                // This assumes the register was created with a non-null prefix.
-                int thisPrefix = prefix.toRegisterAddress();
+                // A register created without a prefix is denoted by its address instead.
+                int thisPrefix = string.IsNullOrEmpty(prefix) ? address : prefix.toRegisterAddress();
                 if (denotationPrefix >= 0 && thisPrefix >= 0)
                 {
                     return denotationPrefix == thisPrefix && string.Equals(splits[1].Trim(), name, StringComparison.InvariantCultureIgnoreCase);
