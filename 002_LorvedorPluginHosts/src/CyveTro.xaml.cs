@@ -827,12 +827,12 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 		ThreadPool.QueueUserWorkItem(_ => {
 			try {
 				float oldRaw = lorvedorTofApi.lorvedorTofApiSettings.LorvedorStreamAutoPlaybackSpeed;
-				float oldAbs = (float)Math.Round(Math.Abs(oldRaw), 2);
+				float oldAbs = (float)Math.Round(Math.Abs(oldRaw), 3);
 				if ( oldAbs == 0 )
 					oldAbs = lorvedorTofApi.lorvedorTofApiSettings.lorvedorStreamAutoPlaybackSpeedBeforePause.sourceVal;
-				// The lookup uses exact float equality, so the stored speed must be rounded to two
+				// The lookup uses exact float equality, so the stored speed must be rounded to three
 				// decimals first. For example, 0.2500001 becomes 0.25 and is found at index 5.
-				// Values such as 0.075 may still miss after rounding, and a miss falls back to
+				// A speed not in the table still misses, and a miss falls back to
 				// index 8 (1x).
 				int idx = Array.IndexOf(autoPlayBackSpeeds_, Math.Abs(oldAbs));
 				// The guard also rejects idx 0, because idx - 1 is read below. At the slowest
@@ -865,7 +865,7 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 		ThreadPool.QueueUserWorkItem(_ => {
 			try {
 				float oldRaw = lorvedorTofApi.lorvedorTofApiSettings.LorvedorStreamAutoPlaybackSpeed;
-				float oldAbs = (float)Math.Round(Math.Abs(oldRaw), 2);
+				float oldAbs = (float)Math.Round(Math.Abs(oldRaw), 3);
 				if ( oldAbs == 0 )
 					oldAbs = lorvedorTofApi.lorvedorTofApiSettings.lorvedorStreamAutoPlaybackSpeedBeforePause.sourceVal;
 				int idx = Array.IndexOf(autoPlayBackSpeeds_, Math.Abs(oldAbs));
@@ -900,7 +900,11 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 		if ( !lorvedorTofApi.isConnected )
 			return;
 		double pos = sliderStreamControl.Value;
-		ThreadPool.QueueUserWorkItem(_ => lorvedorTofApi.writeRegister("LorvedorStreamPos", pos));
+		ThreadPool.QueueUserWorkItem(_ => {
+			try {
+				lorvedorTofApi.writeRegister("LorvedorStreamPos", pos);
+			} catch { }
+		});
 	}
 
 	private void streamPosInputInput_Opened(object sender, RoutedEventArgs e) {
@@ -939,7 +943,9 @@ public partial class CyveTro : Window, IPluginHost, IModuleHost {
 					// Here the value is shifted back and clamped so that an input of 0 or below
 					// lands on frame 0.
 					pos = Math.Max(0, pos-1);
-					lorvedorTofApi.writeRegister("LorvedorStreamPos", pos);
+					try {
+						lorvedorTofApi.writeRegister("LorvedorStreamPos", pos);
+					} catch { }
 					this.Dispatcher.BeginInvoke(new Action(() => {
 						Mouse.OverrideCursor = null;
 					}));
