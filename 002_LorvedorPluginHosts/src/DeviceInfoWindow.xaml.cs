@@ -276,6 +276,7 @@ namespace Lorvedor.PluginHosts {
 
             tbIdentification.Text = string.Format("{0} #{1} ({2})", dic.deviceName, dic.sequentialNr, dic.interfaceType);
 
+            gridDic.Children.Remove(deviceInfoControl_);
             gridDic.Children.Add(deviceInfoControl_);
           });
         }
