@@ -97,7 +97,7 @@ namespace Lorvedor.PluginHosts {
 
     /// <summary>
     /// Runs on the timer thread when the timeout expires, or on the UI thread from a new click; UI
-    /// work goes through Dispatcher.Invoke.
+    /// work runs inline on the UI thread, otherwise it is queued with Dispatcher.BeginInvoke.
     /// </summary>
     private void stopDiscovery(object e) {
       timer_?.Dispose();
@@ -112,12 +112,14 @@ namespace Lorvedor.PluginHosts {
       // being added.
       lock (stackDic) {
         pluginSettings.InProgress = false;
-        Dispatcher.Invoke(() => {
+        Action showResult = () => {
           Mouse.OverrideCursor = null;
           if (stackDic.Children.Count == 0) {
             stackDic.Children.Add(new Label {Content = $"No device found.{Utils.nl}(USB and Ethernet were scanned)"});
           }
-        });
+        };
+        if (Dispatcher.CheckAccess()) showResult();
+        else Dispatcher.BeginInvoke(showResult);
       }
     }
 
@@ -127,10 +129,10 @@ namespace Lorvedor.PluginHosts {
     /// </summary>
     private void deviceFound(IntPtr handle, DeviceInfo deviceInfo) {
       lock (stackDic) {
-        Dispatcher.Invoke(() => {
-          // Every child here is a Grid tagged with DeviceInfo; the label added by stopDiscovery is
-          // cleared by the next scan before devices are added.
-          foreach (Grid oldDevice in stackDic.Children) {
+        Dispatcher.BeginInvoke(new Action(() => {
+          // Only Grid children tagged with DeviceInfo are compared; the label added by stopDiscovery
+          // is skipped.
+          foreach (var oldDevice in stackDic.Children.OfType<Grid>()) {
             var oldDeviceInfo = (DeviceInfo) oldDevice.Tag;
             if (oldDeviceInfo.deviceType == deviceInfo.deviceType && oldDeviceInfo.pon == deviceInfo.pon &&
                 oldDeviceInfo.sequentialNr == deviceInfo.sequentialNr) {
@@ -159,7 +161,7 @@ namespace Lorvedor.PluginHosts {
           gridOneDic.Children.Add(stackV);
           gridOneDic.Tag = deviceInfo;
           stackDic.Children.Add(gridOneDic);
-        });
+        }));
       }
     }
 
