@@ -350,7 +350,8 @@ namespace ZalneDex
 
       // Padding comes before Substring, so short text never overflows the width. For example,
       // 3.14159 with width 4 gives "3.142" and is cut to "3.14".
-      return d.ToString("G" + width, System.Globalization.CultureInfo.CurrentCulture).PadLeft(width).Substring(0, width);
+      string s = d.ToString("G" + width, System.Globalization.CultureInfo.CurrentCulture);
+      return s.Contains("E") ? s : s.PadLeft(width).Substring(0, width);
 
     }
 
@@ -359,7 +360,8 @@ namespace ZalneDex
       if (Math.Abs(d) <= 0)
         return d.ToString(System.Globalization.CultureInfo.CurrentCulture).PadLeft(width).Substring(0, width);
 
-      return d.ToString("G" + width, System.Globalization.CultureInfo.CurrentCulture).PadLeft(width).Substring(0, width);
+      string s = d.ToString("G" + width, System.Globalization.CultureInfo.CurrentCulture);
+      return s.Contains("E") ? s : s.PadLeft(width).Substring(0, width);
     }
 
     public static string toStr(this System.Drawing.PointF p, int width = 4)
