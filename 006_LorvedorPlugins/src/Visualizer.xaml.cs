@@ -1578,7 +1578,7 @@ namespace Lorvedor.Plugins
                     {
                         if (this.channelsStats_.Count == 0)
                         {
-                            this.Dispatcher.Invoke(() => { this.addRemoveAnaChildren(0); });
+                            this.Dispatcher.BeginInvoke((Action)(() => { this.addRemoveAnaChildren(0); }));
                             // The continue skips the recalculation below, and the loop goes back
                             // to waiting.
                             continue;
