@@ -226,12 +226,14 @@ namespace Lorvedor.Plugins
 
             Register[] regsToProgram;
             // When streams are written on register change, every captured frame is kept in the
-            // history queue. The register thread drops frames older than 15 s from it.
+            // history queue. Frames older than 15 s are dropped from it here and by the register
+            // thread.
             if (pluginSettings.logBltstreamOnRegChange.sourceVal)
             {
                 lock (historyQueue)
                 {
                     historyQueue.Enqueue(frame);
+                    while (historyQueue.Count > 0 && historyQueue.Peek().timeStampLocal.AddSeconds(15) < DateTime.Now) historyQueue.Dequeue();
                 }
             }
 
