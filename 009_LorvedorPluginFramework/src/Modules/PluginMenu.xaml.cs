@@ -75,7 +75,7 @@ namespace Lorvedor.PluginFramework.Modules {
 				// one.
 				if(plugin.type == null || plugin.displayName == "---") {
 					//add separator
-					if(!(itemTools.Items.GetItemAt(itemTools.Items.Count-1) is Separator)) {
+					if(itemTools.Items.Count > 0 && !(itemTools.Items.GetItemAt(itemTools.Items.Count-1) is Separator)) {
 						itemTools.Items.Add(new Separator());
 					}
 				} else {
