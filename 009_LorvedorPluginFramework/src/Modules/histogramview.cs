@@ -186,6 +186,8 @@ namespace Lorvedor.PluginFramework.Modules
 
       // A negative roiStartX_ means there is no selection. In that case the whole channel is drawn
       // and no cut is made.
+      int xResFull = channel.xRes;
+      int yResFull = channel.yRes;
       paintInfo.roi.calcAbsolute(channel.xRes, channel.yRes, out roiStartX_, out roiStartY_, out roiEndX_, out roiEndY_);
       if (roiStartX_ >= 0)
       {
@@ -212,9 +214,9 @@ namespace Lorvedor.PluginFramework.Modules
       int xResBars;
       int[] bars = channel.calcBars(paintInfo.colorPalette, paintInfo.minMaxRange, paintInfo.colorMapOfInvalids, out xResBars, 100);
 
-      // Stores the resolution after the ROI cut. getPixelCoordinates divides by these values.
-      xRes_ = channel.xRes;
-      yRes_ = channel.yRes;
+      // Stores the resolution before the ROI cut. getPixelCoordinates divides by these values.
+      xRes_ = xResFull;
+      yRes_ = yResFull;
 
       string popupTextPos = null, popupTextValue = null;
 
