@@ -114,6 +114,7 @@ namespace Lorvedor.PluginFramework.UserControls
             first_ = Math.Max(0, first);
             last_ = Math.Max(first_ + 1, last);
             disableFeedbackMsg_ = disableFeedbackMsg;
+            finishedEvent_ = finishedEvent;
 
             lbCaption.Text = "";
             pbProgress.Value = 0;
