@@ -92,14 +92,17 @@ namespace Lorvedor.PluginFramework.UserControls
             {
                 // Removing items can clear the selection and with it the text, so the text is
                 // saved and restored.
-                string text = textBox.Text;
+                string text = textBox?.Text;
                 foreach (var registerConfig in registerConfigs)
                 {
                     Items.Remove(registerConfig);
                 }
 
                 // Handle denotation which is already in the text box
-                textBox.Text = text;
+                if (textBox != null)
+                {
+                    textBox.Text = text;
+                }
             };
             this.Dispatcher.BeginInvoke(action);
         }
