@@ -450,15 +450,16 @@ namespace JalveTia.Classes {
         throw new NotSupportedException(Utils.prename(string.Format("pixel data format not supported: {0}", pxType), "mirrorAtYZPlane"));
       }
 
-    // This updates the metadata of this channel in place, not of the returned copy.
+    // The metadata is mirrored into a new array, which the returned copy receives.
     outerLoop:
+      var metadataNew = new Metadata[metadata_.Length];
       for (int i = 0; i < metadata_.Length; i++) {
-        metadata_[i] = metadata_[i].mirrorAtYZPlane(xRes);
+        metadataNew[i] = metadata_[i].mirrorAtYZPlane(xRes);
       }
 
       // The new channel takes the current channel as template and keeps its resolution (the -1
       // values).
-      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, metadataNew);
     }
 
     /// <summary>
@@ -638,11 +639,12 @@ namespace JalveTia.Classes {
       }
 
     outerLoop:
+      var metadataNew = new Metadata[metadata_.Length];
       for (int i = 0; i < metadata_.Length; i++) {
-        metadata_[i] = metadata_[i].mirrorAtYZPlane(xRes);
+        metadataNew[i] = metadata_[i].rotate180AroundZ(xRes, yRes);
       }
 
-      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, null);
+      return new Channel<TPix>(this, ChannelId.Unknown, -1, -1, Unit.Unknown, -1, -1, -1, null, -1, null, (TPix[])data, DataFormat.Unknown, null, null, null, metadataNew);
     }
 
     /// <summary>
