@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -732,16 +733,16 @@ namespace JalveTia.Classes
                 {
                     if (rgbCh == -1)
                     {
-                    fileString.Add(channels_[xCh].pixelToString(i)
-                                + " " + channels_[yCh].pixelToString(i)
-                                + " " + channels_[zCh].pixelToString(i));
+                    fileString.Add(channels_[xCh].pixelToString(i, CultureInfo.InvariantCulture)
+                                + " " + channels_[yCh].pixelToString(i, CultureInfo.InvariantCulture)
+                                + " " + channels_[zCh].pixelToString(i, CultureInfo.InvariantCulture));
                     }
                     else
                     {
-                        fileString.Add(channels_[xCh].pixelToString(i)
-                                    + " " + channels_[yCh].pixelToString(i)
-                                    + " " + channels_[zCh].pixelToString(i)
-                                    + " " + channels_[rgbCh].pixelToString(i));
+                        fileString.Add(channels_[xCh].pixelToString(i, CultureInfo.InvariantCulture)
+                                    + " " + channels_[yCh].pixelToString(i, CultureInfo.InvariantCulture)
+                                    + " " + channels_[zCh].pixelToString(i, CultureInfo.InvariantCulture)
+                                    + " " + channels_[rgbCh].pixelToString(i, CultureInfo.InvariantCulture));
                     }
                 }
                 else
