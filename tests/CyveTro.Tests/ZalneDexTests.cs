@@ -20,5 +20,14 @@ namespace CyveTro.Tests
       Assert.False("00:1a:2B:3c:4d".isMacAddr());
       Assert.False("1.2".isVersion());
     }
+
+    [Fact]
+    public void ShortNumberTextKeepsTheMagnitude()
+    {
+      // The pixel difference in a view's hover text: five integer digits no longer fit the
+      // width, so the exponent form is kept whole instead of being cut to "1.23".
+      Assert.Equal(12350.0, double.Parse(12345.0.toStr()));
+      Assert.Equal(3.14, double.Parse(3.14159.toStr()));
+    }
   }
 }
