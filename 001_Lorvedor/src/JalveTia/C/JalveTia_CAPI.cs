@@ -135,7 +135,7 @@ namespace JalveTia.C
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = sizeof(Single) * 3 * 3)]
     [UnsafeValueType]
-    public struct m
+    public struct RotMatBuffer
     {
       /// <summary>
       /// Fixed buffer keeps the nine floats inline instead of as a managed array reference, which a
@@ -148,7 +148,7 @@ namespace JalveTia.C
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = sizeof(Single) * 3)]
     [UnsafeValueType]
-    public struct o
+    public struct TrlVecBuffer
     {
       /// <summary>
       /// Inline fixed buffer of three floats; reading it needs an unsafe context.
@@ -157,9 +157,9 @@ namespace JalveTia.C
     }
 
     /// <summary>Rotation matrix describing the orientation of the standalone (as if single) lens sensor relating to the lens sensor in assembled position (3x3 matrix)</summary>
-    internal m rotMat;
+    internal RotMatBuffer rotMat;
     /// <summary>Translation vector describing the position of the focal points from origin. With respect to a right-handed coordinate system, the x-axis points to the right, the y-axis up (down-to-up), and the z-axis back (out-of-picture) (3x1 vector)</summary>
-    internal o trlVec;
+    internal TrlVecBuffer trlVec;
     /// <summary>Index of the lens (min=1, max=250)</summary>
     internal UInt16 lensIndex;
     /// <summary>Identifier of lens model (e.g. 0x238 corresponds to variant 0x23 ("0010 0011") and model 8)</summary>
