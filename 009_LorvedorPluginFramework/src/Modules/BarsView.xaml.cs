@@ -76,7 +76,7 @@ namespace Lorvedor.PluginFramework.Modules
   } // class MenuSettings
 
   /// <summary>
-  /// Interaction logic for barsview.xaml
+  /// Interaction logic for BarsView.xaml
   /// </summary>
   public partial class BarsView : Module, Interfaces.IView
   {
