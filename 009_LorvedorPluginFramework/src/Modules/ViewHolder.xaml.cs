@@ -82,7 +82,8 @@ namespace Lorvedor.PluginFramework.Modules
             base.moduleSettings = new ViewHolderSettings(moduleHost, this.GetType().Name);
             this.DataContext = moduleSettings;
             // init runs before hookSettingChanged, so values restored from dicParent do not go
-            // through localSettingChangedHandler.
+            // through localSettingChangedHandler one by one; hookSettingChanged then passes each
+            // current value to it once, which creates the view for ViewType.
             moduleSettings.init(dicParent);
             moduleSettings.hookSettingChanged(localSettingChangedHandler);
 
