@@ -218,6 +218,21 @@ namespace Lorvedor.Plugins
         }
 
 
+        /// <summary>
+        /// Drops the frames older than 15 s from the front of the history queue; the caller holds
+        /// its lock.
+        /// </summary>
+        private void dropOldHistory()
+        {
+            while (historyQueue.Count > 0)
+            {
+                var f = historyQueue.Peek();
+                if (f.timeStampLocal.AddSeconds(15) < DateTime.Now) historyQueue.Dequeue();
+                else break;
+            }
+        }
+
+
         private void frameArrivedHandler(Frame frame)
         {
 
@@ -233,7 +248,7 @@ namespace Lorvedor.Plugins
                 lock (historyQueue)
                 {
                     historyQueue.Enqueue(frame);
-                    while (historyQueue.Count > 0 && historyQueue.Peek().timeStampLocal.AddSeconds(15) < DateTime.Now) historyQueue.Dequeue();
+                    dropOldHistory();
                 }
             }
 
@@ -370,12 +385,7 @@ namespace Lorvedor.Plugins
                                 lock (historyQueue)
                                 {
                                     //in warteschlange alle frames ermitteln die aelter als 15 sekunden sind und entfernen:
-                                    while (historyQueue.Count > 0)
-                                    {
-                                        var f = historyQueue.Peek();
-                                        if (f.timeStampLocal.AddSeconds(15) < DateTime.Now) historyQueue.Dequeue();
-                                        else break;
-                                    }
+                                    dropOldHistory();
 
                                     if (historyQueue.Count > 0)
                                     {
