@@ -180,14 +180,13 @@ namespace Lorvedor.PluginHosts {
             minute = registerMinuteSecond["Minute"];
             second = registerMinuteSecond["Second"];
 
-            // Register values that form no valid date still get shown as raw numbers, but under
-            // the label "Assembly date", not "Firmware build date".
+            // Register values that form no valid date still get shown as raw numbers.
             try {
               DateTime dateTime = new DateTime((int)year, (int)month, (int)day, (int)hour, (int)minute, (int)second);
               infosAddittional.Add("Firmware build date");
               infosAddittional.Add(dateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.CurrentCulture));
             } catch {
-              infosAddittional.Add("Assembly date");
+              infosAddittional.Add("Firmware build date");
               infosAddittional.Add(year + "-" + month + "-" + day + " " + hour + ":" + minute + ":" + second);
             }
           } catch { }
