@@ -105,7 +105,7 @@ namespace Lorvedor.Plugins
 
                 //- view holder settings
                 var viewHolders = Lorvedor.Settings.Settings.tryGetSetting("ViewHoldersSettings", dic, new List<Dictionary<string, object>> { viewHolder1, viewHolder2 });
-                // At most 9 views and 20 registers are restored. Each one is inserted at position
+                // At most 9 views and 30 registers are restored. Each one is inserted at position
                 // 0, so reading the list backwards rebuilds the saved order.
                 for (int i = 0; i < Math.Min(9, viewHolders.Count); i++)
                 {
@@ -118,7 +118,7 @@ namespace Lorvedor.Plugins
 
                 //- register settings
                 var registers = Lorvedor.Settings.Settings.tryGetSetting("RegisterAccessesSettings", dic, new List<Dictionary<string, object>> { registerAccess });
-                for (int i = 0; i < Math.Min(20, registers.Count); i++)
+                for (int i = 0; i < Math.Min(30, registers.Count); i++)
                 {
                     addRegisterAccess(null, registers[registers.Count - i - 1]);
                 }
@@ -629,9 +629,8 @@ namespace Lorvedor.Plugins
                         (1.8 * tempIllum + 32).ToString("F0") + "°F)";
                     var tempIllumMax = this.lorvedorTofApiSettings.MaxLedTemp;
                     // The warning only acts when the configured LED limit is above 10 and below
-                    // 254; otherwise the limit is ignored. It starts at 85% of the limit. For
-                    // example, a limit of 80 °C gives 68 °C.
-                    if (tempIllumMax > 10 && tempIllumMax < 254 && tempIllum >= tempIllumMax * 0.85)
+                    // 254; otherwise the limit is ignored. It starts at the limit.
+                    if (tempIllumMax > 10 && tempIllumMax < 254 && tempIllum >= tempIllumMax)
                     {
                         pluginSettings.TempIllumColor = Brushes.Orange;
                         // The automatic drop in integration time and the message box happen once
