@@ -210,13 +210,13 @@ public class ViewHolderSettings : ModuleSettings {
 	public readonly SettingNumberString<int> sequenceNr		= new SettingNumberString<int>(-1, -1, 0, 255);
 	/// <summary>
 	/// Accepts a selection when either an index or a channel id can be split from it; an error text
-	/// is returned only when the index is negative and the id is Unknown, and null means valid.
+	/// is returned only when the index is negative and the id is Invalid, and null means valid.
 	/// </summary>
 	public readonly SettingStringString channelSelection	= new SettingStringString("#0: Distance", ch => {
 		int idx;
 		ChannelId id;
 		Helper.splitChannelSelection(ch, out idx, out id);
-		if (idx < 0 && id == ChannelId.Unknown)
+		if (idx < 0 && id == ChannelId.Invalid)
 			return "Not a valid channel identifier or index";
 		return null;
 	});
