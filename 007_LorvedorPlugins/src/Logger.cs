@@ -1745,7 +1745,7 @@ namespace Lorvedor.Plugins
                     {
                         // This only warns: fewer captured frames than framesToAverage means an
                         // average is never written, but the run still starts.
-                        if (pluginSettings.framesToCapture.sourceVal < pluginSettings.framesToAverage.sourceVal) MessageBox.Show("Average of " + pluginSettings.framesToAverage + " frames won't work if you only capture " + pluginSettings.framesToCapture + " frames", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        if (pluginSettings.framesToCapture.sourceVal < pluginSettings.framesToAverage.sourceVal) MessageBox.Show("Average of " + pluginSettings.framesToAverage.sourceVal + " frames won't work if you only capture " + pluginSettings.framesToCapture.sourceVal + " frames", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                 }
             }
