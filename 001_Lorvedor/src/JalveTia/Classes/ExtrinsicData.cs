@@ -295,9 +295,9 @@ namespace JalveTia.Classes
             ret += "Lens index                   " + this.lensIndex.ToString() + Utils.nl;
             ret += "Lens id                      " + this.lensId.ToString();
             ret += Utils.nl;
-            ret += "Inverse rot-trl matrix       ( " + this.rotMatInv[0].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[1].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[2].ToString().PadLeft(maxLenElem) + "; " + (-this.trlArr[0]).ToString().PadLeft(maxLenElem) + " )" + Utils.nl;
-            ret += "                             ( " + this.rotMatInv[3].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[4].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[5].ToString().PadLeft(maxLenElem) + "; " + (-this.trlArr[1]).ToString().PadLeft(maxLenElem) + " )" + Utils.nl;
-            ret += "                             ( " + this.rotMatInv[6].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[7].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[8].ToString().PadLeft(maxLenElem) + "; " + (-this.trlArr[2]).ToString().PadLeft(maxLenElem) + " )" + Utils.nl;
+            ret += "Inverse rot-trl matrix       ( " + this.rotMatInv[0].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[1].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[2].ToString().PadLeft(maxLenElem) + "; " + this.rotTrlMatInv[3].ToString().PadLeft(maxLenElem) + " )" + Utils.nl;
+            ret += "                             ( " + this.rotMatInv[3].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[4].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[5].ToString().PadLeft(maxLenElem) + "; " + this.rotTrlMatInv[7].ToString().PadLeft(maxLenElem) + " )" + Utils.nl;
+            ret += "                             ( " + this.rotMatInv[6].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[7].ToString().PadLeft(maxLenElem) + "; " + this.rotMatInv[8].ToString().PadLeft(maxLenElem) + "; " + this.rotTrlMatInv[11].ToString().PadLeft(maxLenElem) + " )" + Utils.nl;
             return ret;
         }
 
