@@ -592,11 +592,8 @@ namespace JalveTia.Classes
 							{
 								foreach (int yuv in vals)
 								{
-									// The field order here is the one calcColor24 uses for
-									// Yuv444UYV, not for Yuv444, and the branch below swaps it in
-									// the same way; gray is the plain mean of R, G and B.
-									int u1 = (yuv >> 16) - 128;
-									int y1 = ((yuv >> 8) & 0xff) - 16;
+									int y1 = (yuv >> 16) - 16;
+									int u1 = ((yuv >> 8) & 0xff) - 128;
 									int v1 = (yuv & 0xff) - 128;
 
 									var r = Utils.clampByte((298 * y1 + 409 * v1 + 128) >> 8);
@@ -625,8 +622,8 @@ namespace JalveTia.Classes
 							{
 								foreach (int yuv in vals)
 								{
-									int y1 = (yuv >> 16) - 16;
-									int u1 = ((yuv >> 8) & 0xff) - 128;
+									int u1 = (yuv >> 16) - 128;
+									int y1 = ((yuv >> 8) & 0xff) - 16;
 									int v1 = (yuv & 0xff) - 128;
 
 									var r = Utils.clampByte((298 * y1 + 409 * v1 + 128) >> 8);
