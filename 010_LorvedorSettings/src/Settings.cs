@@ -334,7 +334,7 @@ namespace Lorvedor.Settings
             try
             {
                 Byte[] bytes = File.ReadAllBytes(folderAndFilename);
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = new PlainDataBinder() };
                 Stream stream = new MemoryStream(bytes);
                 return (Dictionary<string, object>)formatter.Deserialize(stream);
             }
@@ -342,6 +342,32 @@ namespace Lorvedor.Settings
             {
                 Utils.saveBreak(ex);
                 return new Dictionary<string, object>();
+            }
+        }
+
+        /// <summary>
+        /// Lets a settings file name only what save writes: the dictionaries of getPersistentDic
+        /// and serializable types that are plain data (lists, enums, a Roi), which run no code of
+        /// their own while they are read. Any other type fails the load like a damaged file.
+        /// </summary>
+        private class PlainDataBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (type == typeof(Dictionary<string, object>) || isPlainData(type))
+                    return type;
+                throw new SerializationException(type + " is no settings value");
+            }
+
+            private static bool isPlainData(Type type)
+            {
+                if (!type.IsSerializable || typeof(ISerializable).IsAssignableFrom(type) || typeof(IObjectReference).IsAssignableFrom(type) || typeof(IDeserializationCallback).IsAssignableFrom(type))
+                    return false;
+                for (Type t = type; t != null; t = t.BaseType)
+                    if (t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Any(m => m.IsDefined(typeof(OnDeserializingAttribute)) || m.IsDefined(typeof(OnDeserializedAttribute))))
+                        return false;
+                return true;
             }
         }
 

@@ -62,6 +62,10 @@ namespace CyveTro.Tests
         var children = Settings.tryGetSetting("Children", dic, new List<Dictionary<string, object>>());
         Assert.Equal("9000", Assert.Single(children)["Port"]);
         Assert.Equal("Sample", children[0]["typeName"]);
+
+        // a file holding a type that save never writes (not plain data) loads as no settings
+        Settings.save(new Dictionary<string, object> { { "typeName", new Exception("Sample") } }, path);
+        Assert.Empty(Settings.load(path));
       }
       finally
       {
