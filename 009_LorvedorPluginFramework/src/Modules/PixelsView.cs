@@ -38,6 +38,13 @@ namespace Lorvedor.PluginFramework.Modules
         private int mousePosY_ = -1;
 
         /// <summary>
+        /// The scroll offsets of the image, kept by paint's dispatcher action for the popup of the
+        /// next paint, which runs on the painter thread.
+        /// </summary>
+        private double scrollViewerContentHorizontalOffset_ = 0;
+        private double scrollViewerContentVerticalOffset_ = 0;
+
+        /// <summary>
         /// PixelViews constructor
         /// </summary>
         public PixelsView(IModuleHost moduleHost)
@@ -166,11 +173,10 @@ namespace Lorvedor.PluginFramework.Modules
                 }
             }
 
-            // this somehow fixes a bug that the popup sometimes appears in an awkward position
-            double scrollViewerContentHorizontalOffset = 0;
-            // Filled in by the dispatcher action. The popup math below reads whatever value they
-            // hold at that moment.
-            double scrollViewerContentVerticalOffset = 0;
+            // The dispatcher action below runs later, so the popup takes the offsets the last one
+            // kept.
+            double scrollViewerContentHorizontalOffset = scrollViewerContentHorizontalOffset_;
+            double scrollViewerContentVerticalOffset = scrollViewerContentVerticalOffset_;
 
             // write native image to image source on ui thread
             Dispatcher.BeginInvoke(new Action(() =>
@@ -206,8 +212,8 @@ namespace Lorvedor.PluginFramework.Modules
                     }
                 } catch (OutOfMemoryException) {
                 }
-                scrollViewerContentHorizontalOffset = scrollViewer.ContentHorizontalOffset;
-                scrollViewerContentVerticalOffset = scrollViewer.ContentVerticalOffset;
+                scrollViewerContentHorizontalOffset_ = scrollViewer.ContentHorizontalOffset;
+                scrollViewerContentVerticalOffset_ = scrollViewer.ContentVerticalOffset;
             }));
 
             if (mousePosX_ >= 0) {
