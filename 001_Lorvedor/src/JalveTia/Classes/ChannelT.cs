@@ -229,13 +229,15 @@ namespace JalveTia.Classes {
         int   Y            = 0;
         // Output is written scanline by scanline: for tile row r and scanline i, the i-th line of
         // each channel in that row is appended in turn. Y counts elements written so far, not
-        // rows.
+        // rows. The tiles after the last channel in the last row stay zero.
         for (int r = 0; r < rows; r++) {
           for (int i = 0; i < channelRef.yRes; i++) {
             for (int c = 0; c < channelsPerRow; c++) {
-              Channel<TPix> tmp = channels.ElementAt(c + r * channelsPerRow);
-              Buffer.BlockCopy(tmp.data_, pxSize * i * channelRef.xRes, combinedData, pxSize * Y, pxSize * channelRef.xRes);
-              Y += tmp.xRes;
+              if (c + r * channelsPerRow < channels.Count()) {
+                Channel<TPix> tmp = channels.ElementAt(c + r * channelsPerRow);
+                Buffer.BlockCopy(tmp.data_, pxSize * i * channelRef.xRes, combinedData, pxSize * Y, pxSize * channelRef.xRes);
+              }
+              Y += channelRef.xRes;
             }
           }
         }
