@@ -266,8 +266,9 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              // Each iteration writes a pixel and its partner, so only half the width is looped.
-              for (int x = 0; x < xRes / 2; x++) {
+              // Each iteration writes a pixel and its partner, so only half the width is looped;
+              // an odd width's middle column is its own partner.
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = (short)-source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = (short)-source[x + y * xRes];
               }
@@ -281,7 +282,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = -source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = -source[x + y * xRes];
               }
@@ -295,7 +296,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = -source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = -source[x + y * xRes];
               }
@@ -309,7 +310,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = -source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = -source[x + y * xRes];
               }
@@ -323,7 +324,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = (sbyte)-source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = (sbyte)-source[x + y * xRes];
               }
@@ -343,7 +344,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -357,7 +358,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -371,7 +372,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -385,7 +386,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -399,7 +400,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -413,7 +414,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -427,7 +428,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -441,7 +442,7 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             for (int y = 0; y < yRes; y++) {
-              for (int x = 0; x < xRes / 2; x++) {
+              for (int x = 0; x < (xRes + 1) / 2; x++) {
                 target[x + y * xRes] = source[xRes - 1 - x + y * xRes];
                 target[xRes - 1 - x + y * xRes] = source[x + y * xRes];
               }
@@ -478,8 +479,9 @@ namespace JalveTia.Classes {
 
           if (source != null && target != null) {
             // This swaps index i with its mirror xRes*yRes-1-i, so half the pixel count is enough.
-            // For example, a 4x2 image swaps 0↔7, 1↔6, 2↔5 and 3↔4.
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            // For example, a 4x2 image swaps 0↔7, 1↔6, 2↔5 and 3↔4; a 3x3 image's middle pixel 4
+            // is its own mirror.
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = (short)-source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = (short)-source[i];
             }
@@ -491,7 +493,7 @@ namespace JalveTia.Classes {
           int[] target = (int[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = -source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = -source[i];
             }
@@ -503,7 +505,7 @@ namespace JalveTia.Classes {
           float[] target = (float[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = -source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = -source[i];
             }
@@ -515,7 +517,7 @@ namespace JalveTia.Classes {
           double[] target = (double[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = -source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = -source[i];
             }
@@ -527,7 +529,7 @@ namespace JalveTia.Classes {
           sbyte[] target = (sbyte[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = (sbyte)-source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = (sbyte)-source[i];
             }
@@ -545,7 +547,7 @@ namespace JalveTia.Classes {
           ushort[] target = (ushort[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -557,7 +559,7 @@ namespace JalveTia.Classes {
           short[] target = (short[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -569,7 +571,7 @@ namespace JalveTia.Classes {
           byte[] target = (byte[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -581,7 +583,7 @@ namespace JalveTia.Classes {
           int[] target = (int[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -593,7 +595,7 @@ namespace JalveTia.Classes {
           float[] target = (float[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -605,7 +607,7 @@ namespace JalveTia.Classes {
           double[] target = (double[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -617,7 +619,7 @@ namespace JalveTia.Classes {
           sbyte[] target = (sbyte[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
@@ -629,7 +631,7 @@ namespace JalveTia.Classes {
           uint[] target = (uint[])(object)data;
 
           if (source != null && target != null) {
-            for (int i = 0; i < xRes * yRes / 2; i++) {
+            for (int i = 0; i < (xRes * yRes + 1) / 2; i++) {
               target[i] = source[xRes * yRes - 1 - i];
               target[xRes * yRes - 1 - i] = source[i];
             }
