@@ -661,7 +661,7 @@ namespace JalveTia.Classes {
     /// <summary>
     /// For each destination pixel i, xyMap holds the source x at index 2*i and the source y at
     /// index 2*i+1. The branch is picked by element size only, so arrays of the same width share
-    /// one loop through a reinterpreting cast.
+    /// one loop through a reinterpreting pointer.
     /// </summary>
     public override unsafe Channel undistort(UndistortionMap undistortionMap) {
       Type srcType = this.data_.GetType().GetElementType();
@@ -708,8 +708,12 @@ namespace JalveTia.Classes {
           }
         }
       } else if (System.Runtime.InteropServices.Marshal.SizeOf(srcType) == 4) {
-        fixed (uint* _src = (uint[])(object)this.data_, _dst = (uint[])(object)dst) {
-          uint* p = _dst;
+        // A float array casts to no uint array, so 4-byte arrays are pinned and read as uint.
+        var pinSrc = System.Runtime.InteropServices.GCHandle.Alloc(this.data_, System.Runtime.InteropServices.GCHandleType.Pinned);
+        var pinDst = System.Runtime.InteropServices.GCHandle.Alloc(dst, System.Runtime.InteropServices.GCHandleType.Pinned);
+        try {
+          uint* _src = (uint*)pinSrc.AddrOfPinnedObject();
+          uint* p = (uint*)pinDst.AddrOfPinnedObject();
           for (int i = 0; i < this.xRes * this.yRes; i++) {
             ushort srcX = undistortionMap.xyMap[2 * i];
             ushort srcY = undistortionMap.xyMap[2 * i + 1];
@@ -717,6 +721,9 @@ namespace JalveTia.Classes {
               p[i] = (uint)(_src + srcX)[srcY * this.xRes];
             }
           }
+        } finally {
+          pinSrc.Free();
+          pinDst.Free();
         }
       }
 
