@@ -707,18 +707,20 @@ namespace JalveTia.Classes {
             }
           }
         }
-      } else if (System.Runtime.InteropServices.Marshal.SizeOf(srcType) == 4) {
-        // A float array casts to no uint array, so 4-byte arrays are pinned and read as uint.
+      } else if (System.Runtime.InteropServices.Marshal.SizeOf(srcType) >= 4) {
+        // A float or double array casts to no uint array, so 4- and 8-byte arrays (the latter,
+        // for example, calcPhaseAmplitude's phase) are pinned and each pixel is copied as bytes.
+        int size = System.Runtime.InteropServices.Marshal.SizeOf(srcType);
         var pinSrc = System.Runtime.InteropServices.GCHandle.Alloc(this.data_, System.Runtime.InteropServices.GCHandleType.Pinned);
         var pinDst = System.Runtime.InteropServices.GCHandle.Alloc(dst, System.Runtime.InteropServices.GCHandleType.Pinned);
         try {
-          uint* _src = (uint*)pinSrc.AddrOfPinnedObject();
-          uint* p = (uint*)pinDst.AddrOfPinnedObject();
+          byte* _src = (byte*)pinSrc.AddrOfPinnedObject();
+          byte* p = (byte*)pinDst.AddrOfPinnedObject();
           for (int i = 0; i < this.xRes * this.yRes; i++) {
             ushort srcX = undistortionMap.xyMap[2 * i];
             ushort srcY = undistortionMap.xyMap[2 * i + 1];
             if (srcX < this.xRes && srcY < this.yRes) {
-              p[i] = (uint)(_src + srcX)[srcY * this.xRes];
+              Buffer.MemoryCopy(_src + (srcY * this.xRes + srcX) * size, p + i * size, size, size);
             }
           }
         } finally {
